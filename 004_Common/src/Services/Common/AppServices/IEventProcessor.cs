@@ -1,0 +1,5 @@
+namespace VBECS.Services.Common.AppServices {
+    public interface IEventProcessor {
+        string Process(string[] args);
+    }
+}

@@ -1,0 +1,7 @@
+namespace veldania.med.VBECS.XWBRPCBroker
+{
+    public abstract class XubRpcParatemerBase
+    {
+        public abstract string GetString();
+    }
+}

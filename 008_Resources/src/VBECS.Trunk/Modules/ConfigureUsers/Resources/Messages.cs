@@ -1,0 +1,11 @@
+namespace VBECS.Module.ConfigureUsers.Resources
+{
+    using System.Diagnostics.CodeAnalysis;
+    using System.Resources;
+
+    public class Messages
+    {
+        private static byte[] resourceMan;
+
+    }
+}

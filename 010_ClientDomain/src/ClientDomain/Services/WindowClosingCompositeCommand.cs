@@ -1,0 +1,10 @@
+using Prism.Commands;
+
+namespace VBECS.ClientDomain
+{
+    public class WindowClosingCompositeCommand : CompositeCommand
+    {
+        public WindowClosingCompositeCommand()
+        { }
+    }
+}

@@ -1,0 +1,89 @@
+using Prism.Commands;
+using System;
+using System.Collections.Generic;
+using System.Threading.Tasks;
+using System.Windows;
+using System.Windows.Threading;
+using VBECS.ClientDomain.Models;
+using VBECS.ClientDomain.ViewModels;
+using VBECS.Contract.Interfaces;
+
+namespace VBECS.ClientDomain.ViewModels
+{
+    public class SelectFieldViewModel<T> : UpdateControlViewModel
+    {
+        private IList<T> _fields;
+        private T _selectedFieldOriginal;
+        private readonly Func<T, bool> _actionCommandExt;
+        private T _selectedField;
+        private string _title;
+        private string _actionName;
+
+        public DelegateCommand ActionCommand { get; }
+
+        public SelectFieldViewModel(IList<T> fields, T selectedField,
+            Func<T, bool> actionCommandExt, string title, string actionName, IAppSettingsPresenter appSettingsPresenter = null) :
+            base(appSettingsPresenter)
+        {
+            _fields = fields;
+            _selectedFieldOriginal = selectedField;
+            SelectedField = _selectedFieldOriginal;
+            _actionCommandExt = actionCommandExt;
+            _title = title;
+            _actionName = actionName;
+            ActionCommand = new DelegateCommand(on_action_command);
+        }
+
+        protected void on_action_command()
+        {
+            IsBusy = true;
+            Task.Run(() =>
+            {
+                try
+                {
+                    if (_actionCommandExt(SelectedField))
+                    {
+                        _selectedFieldOriginal = SelectedField;
+                        IsDirty = false;
+                        // IsIdle may not be updated until the Application becomes idle.
+                        // This will ensure that IsIdle will execute at least once.
+                        Application.Current.Dispatcher.Invoke(() => { }, DispatcherPriority.ContextIdle);
+                    }
+                }
+                finally
+                {
+                    IsBusy = false;
+                }
+            });
+        }
+
+        public T SelectedField
+        {
+            get { return _selectedField; }
+            set { SetProperty(ref _selectedField, value); }
+        }
+
+        public IList<T> Fields
+        {
+            get { return _fields; }
+            set { SetProperty(ref _fields, value); }
+        }
+
+        public string Title
+        {
+            get { return _title; }
+            set { SetProperty(ref _title, value); }
+        }
+
+        public string ActionName
+        {
+            get { return _actionName; }
+            set { SetProperty(ref _actionName, value); }
+        }
+
+        public override void Reset()
+        {
+            if (IsDirty) { SelectedField = _selectedFieldOriginal; }
+        }
+    }
+}

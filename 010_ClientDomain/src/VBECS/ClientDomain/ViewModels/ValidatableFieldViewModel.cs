@@ -1,0 +1,131 @@
+using System;
+using System.Threading.Tasks;
+using FluentValidation;
+using Prism.Commands;
+using VBECS.Contract.Interfaces;
+using System.Windows;
+
+namespace VBECS.ClientDomain.ViewModels
+{
+    /// <summary>
+    /// ValidatableFieldViewModel contain Title, Data, Action and Action name
+    /// The status of the Action is controlled by flags 
+    /// </summary>
+    /// <typeparam name="T">The underlying data type of the _data</typeparam>
+    public class ValidatableFieldViewModel<T> : ValidatableControlViewModel
+    {
+        #region Fields
+
+        private T _dataModel;
+        private readonly Func<ValidatableFieldViewModel<T>, bool> _actionCommandExt;
+        private readonly Func<ValidatableFieldViewModel<T>, bool> _confirmChange;
+        private readonly Func<T, string> _actionNameResolver;
+
+        // Public properties
+        private T _data;
+        private string _title;
+        private string _actionName;
+
+        /// <summary>
+        /// Command that runs the action
+        /// </summary>
+        public DelegateCommand ActionCommand { get; }
+
+        #endregion ctor
+        /// <summary>
+        /// Create a view model with an action command
+        /// </summary>
+        /// <param name="data"></param>
+        /// <param name="title"></param>
+        /// <param name="actionName">The action name</param>
+        /// <param name="actionCommand">The action</param>
+        /// 
+        /// <param name="confirmChange">Can user make the change? If null, changes are allowed.</param>
+        /// <param name="appSettingsPresenter"></param>
+        /// <param name="validator">The validator</param>
+        public ValidatableFieldViewModel(T data, string title, string actionName, Func<ValidatableFieldViewModel<T>, bool> actionCommand, Func<ValidatableFieldViewModel<T>, bool> confirmChange, IAppSettingsPresenter appSettingsPresenter, IValidator validator)
+            : this(data, title, d => actionName, actionCommand, confirmChange, appSettingsPresenter, validator)
+        {
+        }
+
+        /// <summary>
+        /// Create a view model with additional ActionName Resolver
+        /// </summary>
+        /// <param name="data"></param>
+        /// <param name="title"></param>
+        /// <param name="actionNameResolver">The Action name resolver</param>
+        /// <param name="actionCommand">The action</param>
+        /// <param name="confirmChange">Can user make the change? If null, changes are allowed.</param>
+        /// <param name="appSettingsPresenter"></param>
+        /// <param name="validator">The validator</param> 
+        public ValidatableFieldViewModel(T data, string title, Func<T, string> actionNameResolver, Func<ValidatableFieldViewModel<T>, bool> actionCommand, Func<ValidatableFieldViewModel<T>, bool> confirmChange, IAppSettingsPresenter appSettingsPresenter, IValidator validator)
+            : base(validator, appSettingsPresenter)
+        {
+            _actionCommandExt = actionCommand;
+            _confirmChange = confirmChange;
+            _actionNameResolver = actionNameResolver;
+            ActionCommand = new DelegateCommand(on_action_command);
+            _dataModel = data;
+            Data = data;
+            Title = title;
+        }
+
+
+        private void on_action_command()
+        {
+            IsBusy = true;
+            Task.Run(() =>
+            {
+                try
+                {
+                    if (_actionCommandExt(this))
+                    {
+                        _dataModel = Data;
+                        IsDirty = false;
+                        Application.Current.Dispatcher.Invoke(() => { }, System.Windows.Threading.DispatcherPriority.ContextIdle);
+
+                    }
+                }
+                finally
+                {
+                    IsBusy = false;
+                }
+            });
+        }
+
+        protected override void OnPropertyChanged(string propertyName = null)
+        {
+            base.OnPropertyChanged(propertyName);
+            if (propertyName == "IsBusy" || propertyName == "ActionName" || propertyName == "Title") return;
+            IsDirty = !Equals(Data, _dataModel);
+        }
+
+        public T Data
+        {
+            get { return _data; }
+            set
+            {
+                if (_confirmChange != null && !_confirmChange(this)) return;
+                SetProperty(ref _data, value);
+                ActionName = _actionNameResolver(_data);
+            }
+        }
+
+        public string Title
+        {
+            get { return _title; }
+            set { SetProperty(ref _title, value); }
+        }
+
+        public string ActionName
+        {
+            get { return _actionName; }
+            set { SetProperty(ref _actionName, value); }
+        }
+
+        public override void Reset()
+        {
+            if (IsDirty) Data = _dataModel;
+        }
+    }
+}

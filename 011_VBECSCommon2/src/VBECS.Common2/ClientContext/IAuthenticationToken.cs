@@ -1,0 +1,10 @@
+using System;
+
+namespace VBECS.Common2.ClientContext
+{
+    public interface IAuthenticationToken
+    {
+        Boolean Expired { get; }
+        String Token { get; }
+    }
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace VBECS.Common2.ClientContext
+{
+    public interface IOSIdentity
+    {
+        String LogonUserName { get; }
+    }
+}

@@ -1,0 +1,9 @@
+namespace VBECS.Common2.Dto.VistALink
+{
+    public enum AuthenticationErrorEnum
+    {
+        InvalidAccessVerify,
+        ChangeAccessVerify,
+        Other
+    }
+}

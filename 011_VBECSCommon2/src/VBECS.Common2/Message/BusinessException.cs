@@ -1,0 +1,10 @@
+namespace VBECS.Common2.Message
+{
+	public enum BusinessExceptionEnum
+	{
+		Default,
+		Validation,
+		Operational,
+		Informational
+	}
+}

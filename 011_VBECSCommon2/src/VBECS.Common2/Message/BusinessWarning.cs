@@ -1,0 +1,8 @@
+namespace VBECS.Common2.Message
+{
+    public enum BusinessWarningEnum
+    {
+        Informational,
+        Operational
+    }
+}

@@ -1,0 +1,7 @@
+namespace VBECS.Common2.Message
+{
+    public enum ClientNoticeEnum
+    {
+        UpdateVistALinkToken
+    }
+}

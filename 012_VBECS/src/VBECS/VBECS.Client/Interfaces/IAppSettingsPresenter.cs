@@ -1,0 +1,9 @@
+namespace VBECS.Contract.Interfaces
+{
+    public interface IAppSettingsPresenter
+    {
+        bool IsBlockingCommands { get; }
+
+        bool BypassPivLogon { get; }
+    }
+}

@@ -1,0 +1,9 @@
+namespace VBECS.Contract.Interfaces
+{
+    public interface ILockingManager
+    {
+        void CreateLock();
+
+        void ReleaseLock();
+    }
+}

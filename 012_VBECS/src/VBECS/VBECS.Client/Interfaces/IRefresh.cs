@@ -1,0 +1,8 @@
+namespace VBECS.Contract.Interfaces
+{
+    public interface IRefresh
+    {
+        void Refresh();
+        bool CanRefresh();
+    }
+}

@@ -1,0 +1,7 @@
+namespace VBECS.Contract.ViewNames
+{
+    public static class StatusViewNames
+    {
+        public const string VistALinkStatusView = "VistALinkStatusView";
+    }
+}

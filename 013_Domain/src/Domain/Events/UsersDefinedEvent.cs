@@ -1,0 +1,24 @@
+using System;
+using VBECS.CQRS.Events;
+
+namespace VBECS.Domain.Events
+{
+    public class UsersDefinedEvent : IEvent
+    {
+        public UsersDefinedEvent(Guid id, DateTimeOffset timeStamp, byte[] version)
+        {
+            Id = id;
+            Version = version;
+            TimeStamp = timeStamp;
+        }
+
+        #region IEvent Members
+
+        public Guid Id { get; set; }
+        public DateTimeOffset TimeStamp { get; set; }
+
+        #endregion
+
+        public byte[] Version { get; set; }
+    }
+}

@@ -1,0 +1,40 @@
+using renrelio.vbecs.Common;
+using VBECS.RepositoryDomain.Entities;
+using System.Collections.Generic;
+using System.Data;
+using System.Linq;
+using VBECS.Common2.Dto.User;
+using VBECS.Domain.RepositoryContracts;
+
+namespace VBECS.LegacyRepository.Repository
+{
+    internal class VbecsUserRolesRepository : IVbecsUserRolesRepository
+    {
+        private IEnumerable<VBECS.RepositoryDomain.Entities.UserRole> get_items()
+        {
+            var list = new List<UserRole>();
+            DataTable dt = StoredProcedure.GetDataTable("dbo.spGetUserRoleList", new System.Data.SqlClient.SqlParameter[] { });
+            foreach (DataRow row in dt.Rows)
+            {
+                list.Add(new UserRole()
+                {
+                    Id = StDbNullConvert.ToInt32(row["UserRoleId"]),
+                    Name = StDbNullConvert.ToString(row["UserRoleName"]),
+                    SortOrder = StDbNullConvert.ToInt32(row["SortColumn"])
+                });
+            }
+            return list;
+        }
+
+        public IEnumerable<Common2.Dto.User.UserRoleDto> GetUserRoles()
+        {
+
+            var roles = get_items().Select((item) =>
+            {
+                return new Common2.Dto.User.UserRoleDto((Common2.Dto.User.UserRoleTypeEnum)item.Id, item.Name, item.SortOrder);
+            }).ToList();
+            roles.Insert(0, new Common2.Dto.User.UserRoleDto((Common2.Dto.User.UserRoleTypeEnum)0, "-- None --", 0));
+            return roles;
+        }
+    }
+}

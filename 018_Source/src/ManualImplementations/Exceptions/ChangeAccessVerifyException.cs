@@ -1,0 +1,18 @@
+using System;
+
+namespace VBECS.VistALinkRepository.Exceptions
+{
+    /// <summary>
+    /// An exception that can be thrown by the VistALink repository when a user request to 
+    /// change their access and verify code fails.
+    /// </summary>
+    internal class ChangeAccessVerifyException : Exception
+    {
+        /// <summary>
+        /// Initializes a new instance of the <see cref="ChangeAccessVerifyException"/> class.
+        /// </summary>
+        public ChangeAccessVerifyException()
+        {
+        }
+    }
+}

@@ -1,0 +1,78 @@
+using System;
+using System.Net;
+
+namespace veldania.med.vbecs.DAL.VistALink.OpenLibrary
+{
+    /// <summary>
+    /// Server connection Info
+    /// </summary>
+    public class ServerConnectionInfo : VBECS.Shared.Contracts.IVbecsEndPoint
+    {
+        #region Constructor
+        /// <summary>
+        /// Constructor
+        /// </summary>
+        /// <param name="ip"></param>
+        /// <param name="portNumber"></param>
+        public ServerConnectionInfo(IPAddress ip, int portNumber)
+        {
+            if (ip == null)
+            {
+                throw new ArgumentNullException("ip");
+            }
+            if ((portNumber < 0) || (portNumber > 65535))
+            {
+                throw new ArgumentOutOfRangeException("portNumber", SR.Exceptions.ServerConnectionInfoPortNumberIsOutOfRange(0, 65535));
+            }
+
+            IPAddress = ip;
+            PortNumber = portNumber;
+        }
+        #endregion
+
+        #region Properties
+        /// <summary>
+        /// IPAddress
+        /// </summary>
+        public IPAddress IPAddress { get; }
+
+        /// <summary>
+        /// PortNumber
+        /// </summary>
+        public int PortNumber { get; }
+        #endregion
+
+        #region Constants
+
+        /// <summary>
+        /// MinPort
+        /// </summary>
+        public const int MinPort = 1;
+
+        /// <summary>
+        /// MaxPort
+        /// </summary>
+        public const int MaxPort = 65534;
+
+        #endregion
+
+        /// <summary>
+        /// Address type of the end point
+        /// </summary>
+        public VBECS.Shared.Contracts.VbecsEndPointAddressTypeEnum AddressType => VBECS.Shared.Contracts.VbecsEndPointAddressTypeEnum.IpAddress;
+
+        /// <summary>
+        /// Connection end point
+        /// </summary>
+        /// <returns>End point built from the IP address and port number</returns>
+        public EndPoint GetConnectionEndPoint()
+        {
+            return new IPEndPoint(IPAddress, PortNumber);
+        }
+
+        /// <summary>
+        /// Address as string
+        /// </summary>
+        public string Address => IPAddress.ToString();
+    }
+}
