@@ -10,6 +10,7 @@ namespace VBECS.Service
 	using log4net.Config;
 	using Services.Common.AppServices;
 	using Shared.AppServices;
+	using GlobalContext = Services.Common.AppServices.GlobalContext;
 	using Shared.DependencyInjection;
 	using Spring.Context.Support;
 

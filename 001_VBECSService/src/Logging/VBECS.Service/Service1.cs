@@ -8,6 +8,7 @@ namespace VBECS.Service
 	using renrelio.vbecs.Common;
 	using Services.Common.AppServices;
 	using Shared.AppServices;
+	using GlobalContext = Services.Common.AppServices.GlobalContext;
 
 	/// <summary>
 	/// The service from windows service control

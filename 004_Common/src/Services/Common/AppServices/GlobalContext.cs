@@ -1,4 +1,5 @@
 using renrelio.vbecs.Common;
+using VBECS.Shared.DependencyInjection;
 
 namespace VBECS.Services.Common.AppServices {
     // Global Context is a global container which can be referenced 
@@ -9,7 +10,10 @@ namespace VBECS.Services.Common.AppServices {
         // lock object which is used to prevent more than one instance of global context
         private static readonly object LocatorLock = new object();
 
-        protected GlobalContext() { }
+        protected GlobalContext() {
+            ServiceProperties = (ServiceProperties)DiContext.AppContext.GetObject("ServiceProperties");
+            Server = (IServer)DiContext.AppContext.GetObject("Server");
+        }
         
         // instance method to get hold of the singleton instance of global context
         public static GlobalContext Instance() {

@@ -1,0 +1,95 @@
+using System.Configuration;
+using System.Data;
+using System.Data.SqlClient;
+using System.Linq;
+using Npgsql;
+
+namespace renrelio.vbecs.Common
+{
+	/// <summary>
+	/// Runs the stored procedures of the VBECS database. Each procedure is a function dbo.[name] whose
+	/// parameters are the SqlParameter names without '@', in lower case.
+	/// </summary>
+	public class StoredProcedure
+	{
+		private readonly ConnectionType _connectionType;
+
+		public StoredProcedure() : this(ConnectionType.VbecsSQLServerDB)
+		{
+		}
+
+		public StoredProcedure(ConnectionType connectionType)
+		{
+			_connectionType = connectionType;
+		}
+
+		/// <summary>
+		/// Makes a parameter of the given type
+		/// </summary>
+		public static SqlParameter MakeParameter(string name, object value, SqlDbType type)
+		{
+			return new SqlParameter(name, type) { Value = value };
+		}
+
+		/// <summary>
+		/// Runs the procedure and returns its rows in the first table of a data set
+		/// </summary>
+		public static DataSet GetData(string storedProcName, SqlParameter[] parameters)
+		{
+			var dataSet = new DataSet();
+			dataSet.Tables.Add(GetDataTable(storedProcName, parameters));
+			return dataSet;
+		}
+
+		/// <summary>
+		/// Runs the procedure and returns its rows
+		/// </summary>
+		public static DataTable GetDataTable(string storedProcName, params SqlParameter[] parameters)
+		{
+			using (var connection = open_connection(ConnectionType.VbecsSQLServerDB))
+			using (var command = make_command(connection, "SELECT * FROM ", storedProcName, parameters))
+			using (var adapter = new NpgsqlDataAdapter(command))
+			{
+				var table = new DataTable(storedProcName);
+				adapter.Fill(table);
+				return table;
+			}
+		}
+
+		/// <summary>
+		/// Runs the procedure and returns the integer it returns
+		/// </summary>
+		public int GetIntReturnValue(string storedProcName, SqlParameter[] parameters)
+		{
+			using (var connection = open_connection(_connectionType))
+			using (var command = make_command(connection, "SELECT ", storedProcName, parameters))
+			{
+				return System.Convert.ToInt32(command.ExecuteScalar());
+			}
+		}
+
+		private static NpgsqlConnection open_connection(ConnectionType connectionType)
+		{
+			var connection = new NpgsqlConnection(ConfigurationManager.ConnectionStrings[connectionType.ToString()].ConnectionString);
+			connection.Open();
+			return connection;
+		}
+
+		private static NpgsqlCommand make_command(NpgsqlConnection connection, string select, string storedProcName, SqlParameter[] parameters)
+		{
+			var given = (parameters ?? new SqlParameter[0]).Where(p => p.Value != null).ToArray();
+			var name = storedProcName.StartsWith("dbo.") ? storedProcName : "dbo." + storedProcName;
+			var command = new NpgsqlCommand(select + name + "(" + string.Join(", ", given.Select(p => parameter_name(p) + " => @" + parameter_name(p))) + ")", connection);
+			foreach (var parameter in given)
+			{
+				command.Parameters.Add(new NpgsqlParameter(parameter_name(parameter), parameter.Value) { DbType = parameter.DbType });
+			}
+			return command;
+		}
+
+		private static string parameter_name(SqlParameter parameter)
+		{
+			return parameter.ParameterName.TrimStart('@').ToLowerInvariant();
+		}
+	}
+}

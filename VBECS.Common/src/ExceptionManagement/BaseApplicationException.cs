@@ -1,0 +1,15 @@
+using System;
+
+namespace renrelio.vbecs.ExceptionManagement
+{
+	/// <summary>
+	/// Base of the VBECS application exceptions
+	/// </summary>
+	public class BaseApplicationException : ApplicationException
+	{
+		public BaseApplicationException(string message, Exception inner)
+			: base(message, inner)
+		{
+		}
+	}
+}

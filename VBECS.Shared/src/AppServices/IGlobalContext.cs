@@ -1,0 +1,5 @@
+namespace VBECS.Shared.AppServices {
+    public interface IGlobalContext {
+        AppSettingsReader AppSettingsReader { get; }
+    }
+}

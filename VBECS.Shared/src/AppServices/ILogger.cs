@@ -1,0 +1,11 @@
+using System;
+
+namespace VBECS.Shared.AppServices {
+    // The logger every VBECS part writes to
+    public interface ILogger {
+        void Debug(string message);
+        void Info(string message);
+        void Error(string message);
+        void Error(string message, Exception exception);
+    }
+}
