@@ -3,23 +3,14 @@ using System.Configuration;
 namespace VBECS.Shared.AppServices {
     // Global Context of the shared application services: the settings of this application
     public class GlobalContext : IGlobalContext {
-        private static volatile GlobalContext _internalInstance;
-        private static readonly object LocatorLock = new object();
+        private static readonly GlobalContext InternalInstance = new GlobalContext();
 
         protected GlobalContext() {
             AppSettingsReader = new AppSettingsReader(ConfigurationManager.AppSettings.Get("ApplicationName"));
         }
 
         public static GlobalContext Instance() {
-            if(null != _internalInstance) {
-                return _internalInstance;
-            }
-            lock(LocatorLock) {
-                if(null == _internalInstance) {
-                    _internalInstance = new GlobalContext();
-                }
-            }
-            return _internalInstance;
+            return InternalInstance;
         }
 
         public AppSettingsReader AppSettingsReader { get; private set; }
