@@ -74,6 +74,90 @@ BEGIN
 	RETURN 0;
 END $$;
 
+-- End points (address and port) of the interfaces
+CREATE TABLE dbo.VbecsEndPoint (
+	VbecsEndPointId int PRIMARY KEY,
+	EndPointAddress varchar(255),
+	EndPointPort int);
+
+-- HL7 interfaces
+CREATE TABLE dbo.HL7Interface (
+	InterfaceId int PRIMARY KEY,
+	InterfaceName varchar(50) NOT NULL UNIQUE,
+	EndPointId int REFERENCES dbo.VbecsEndPoint,
+	LogEventsIndicator boolean NOT NULL DEFAULT false);
+
+CREATE FUNCTION dbo.spHL7GetInterface(interfaceid int DEFAULT NULL)
+RETURNS TABLE ("InterfaceId" int, "InterfaceName" varchar, "EndPointId" int, "LogEventsIndicator" boolean, "EndPointAddress" varchar, "EndPointPort" int)
+LANGUAGE sql AS $$
+	SELECT i.InterfaceId, i.InterfaceName, i.EndPointId, i.LogEventsIndicator, e.EndPointAddress, e.EndPointPort
+	FROM dbo.HL7Interface i LEFT JOIN dbo.VbecsEndPoint e ON e.VbecsEndPointId = i.EndPointId
+	WHERE $1 IS NULL OR i.InterfaceId = $1 ORDER BY i.InterfaceId $$;
+
+-- HL7 message log: the messages VBECS sends and the acknowledgments it gets.
+-- MessageStatusCode R ready, P pending (both wait to be sent), C complete, E error
+CREATE TABLE dbo.HL7MessageLog (
+	MessageLogId serial PRIMARY KEY,
+	MessageControlId varchar(50) NOT NULL,
+	InterfaceId int NOT NULL REFERENCES dbo.HL7Interface,
+	MessageStream text NOT NULL,
+	MessageStatusCode char(1) NOT NULL,
+	TransmitCount int NOT NULL DEFAULT 0,
+	AckMessageControlId varchar(50),
+	MessageErrorText text,
+	LastUpdateUser varchar(50),
+	LastUpdateFunctionId int);
+
+CREATE FUNCTION dbo.spHL7InsertMessageLog(messagecontrolid text, interfaceid int, messagestream text, messagestatuscode text,
+	lastupdateuser text, lastupdatefunctionid int)
+RETURNS int LANGUAGE sql AS $$
+	INSERT INTO dbo.HL7MessageLog (MessageControlId, InterfaceId, MessageStream, MessageStatusCode, LastUpdateUser, LastUpdateFunctionId)
+	VALUES ($1, $2, $3, $4, $5, $6);
+	SELECT 0 $$;
+
+CREATE FUNCTION dbo.spHL7GetPendingTransmissionMessages()
+RETURNS TABLE ("InterfaceId" int, "MessageStream" text, "TransmitCount" int) LANGUAGE sql AS $$
+	SELECT l.InterfaceId, l.MessageStream, l.TransmitCount FROM dbo.HL7MessageLog l
+	WHERE l.MessageStatusCode IN ('R', 'P') ORDER BY l.MessageLogId LIMIT 1 $$;
+
+CREATE FUNCTION dbo.spHL7InsertAckMessageControlId(messagecontrolid text, ackmessagecontrolid text, messagestatuscode text,
+	interfacename text, lastupdateuser text, lastupdatefunctionid int)
+RETURNS int LANGUAGE sql AS $$
+	UPDATE dbo.HL7MessageLog l SET AckMessageControlId = $2, MessageStatusCode = $3, LastUpdateUser = $5, LastUpdateFunctionId = $6
+	WHERE l.MessageControlId = $1 AND l.InterfaceId = (SELECT i.InterfaceId FROM dbo.HL7Interface i WHERE i.InterfaceName = $4);
+	SELECT 0 $$;
+
+CREATE FUNCTION dbo.spHL7UpdateMessageStatus(messagestatuscode text, messagecontrolid text, transmitcount int,
+	lastupdateuser text, lastupdatefunctionid int, messageerrortext text DEFAULT NULL)
+RETURNS int LANGUAGE sql AS $$
+	UPDATE dbo.HL7MessageLog l SET MessageStatusCode = $1, TransmitCount = $3, LastUpdateUser = $4, LastUpdateFunctionId = $5, MessageErrorText = $6
+	WHERE l.MessageControlId = $2;
+	SELECT 0 $$;
+
+-- The last order number VBECS gave
+CREATE TABLE dbo.VbecsOrderNumber (
+	VbecsOrderNumber int NOT NULL,
+	LastUpdateUser varchar(50),
+	LastUpdateFunctionId int);
+
+CREATE FUNCTION dbo.spHL7GetNextVbecsOrderNumber(lastupdateuser text, lastupdatefunctionid int)
+RETURNS TABLE ("VbecsOrderNumber" int) LANGUAGE sql AS $$
+	UPDATE dbo.VbecsOrderNumber SET VbecsOrderNumber = VbecsOrderNumber + 1, LastUpdateUser = $1, LastUpdateFunctionId = $2
+	RETURNING VbecsOrderNumber $$;
+
 -- Seed data
 INSERT INTO dbo.VbecsGlobalConfig (ApplicationName, ParameterName, ParameterValue) VALUES
-	('ReportScheduler', 'TimeOut', '5');
+	('ReportScheduler', 'TimeOut', '5'),
+	('Hl7Service', 'VBECS_EmailAlertAddress', 'vbecs.hl7.admin@example.org'),
+	('Hl7Service', 'VBECS_AckTimeout', '10'),
+	('Hl7Service', 'VBECS_ReTransmitAttempts', '3');
+INSERT INTO dbo.VbecsEndPoint VALUES
+	(1, '127.0.0.1', 5101),
+	(2, '127.0.0.1', 5102);
+INSERT INTO dbo.HL7Interface VALUES
+	(1, 'CPRS', 1, true),
+	(2, 'BCE_COTS', 2, true),
+	(3, 'Auto_Instrument', NULL, true),
+	(4, 'Patient_Update', NULL, true),
+	(5, 'Patient_Merge', NULL, true);
+INSERT INTO dbo.VbecsOrderNumber VALUES (0, NULL, NULL);

@@ -57,6 +57,41 @@ namespace renrelio.vbecs.Common
 		}
 
 		/// <summary>
+		/// Runs the procedure and returns its first row, or null when it returns none
+		/// </summary>
+		public static DataRow GetSingleDataRow(string storedProcName, params SqlParameter[] parameters)
+		{
+			var table = GetDataTable(storedProcName, parameters);
+			return table.Rows.Count == 0 ? null : table.Rows[0];
+		}
+
+		/// <summary>
+		/// Runs the procedure once for each row of the table, the columns giving the parameters, in one
+		/// transaction; stops and rolls back at the first run that does not return 0, and returns what it returned
+		/// </summary>
+		public int TransactionalGetValue(string storedProcName, DataTable dataTable)
+		{
+			using (var connection = open_connection(_connectionType))
+			using (var transaction = connection.BeginTransaction())
+			{
+				foreach (DataRow row in dataTable.Rows)
+				{
+					var parameters = dataTable.Columns.Cast<DataColumn>().Select(column => new SqlParameter("@" + column.ColumnName, row[column])).ToArray();
+					using (var command = make_command(connection, "SELECT ", storedProcName, parameters))
+					{
+						var result = System.Convert.ToInt32(command.ExecuteScalar());
+						if (result != 0)
+						{
+							return result;
+						}
+					}
+				}
+				transaction.Commit();
+				return 0;
+			}
+		}
+
+		/// <summary>
 		/// Runs the procedure and returns the integer it returns
 		/// </summary>
 		public int GetIntReturnValue(string storedProcName, SqlParameter[] parameters)
@@ -82,7 +117,8 @@ namespace renrelio.vbecs.Common
 			var command = new NpgsqlCommand(select + name + "(" + string.Join(", ", given.Select(p => parameter_name(p) + " => @" + parameter_name(p))) + ")", connection);
 			foreach (var parameter in given)
 			{
-				command.Parameters.Add(new NpgsqlParameter(parameter_name(parameter), parameter.Value) { DbType = parameter.DbType });
+				var value = parameter.Value is System.Enum ? System.Convert.ToInt32(parameter.Value) : parameter.Value;
+				command.Parameters.Add(new NpgsqlParameter(parameter_name(parameter), value) { DbType = parameter.DbType });
 			}
 			return command;
 		}

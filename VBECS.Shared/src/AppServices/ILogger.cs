@@ -5,6 +5,7 @@ namespace VBECS.Shared.AppServices {
     public interface ILogger {
         void Debug(string message);
         void Info(string message);
+        void Warn(string message);
         void Error(string message);
         void Error(string message, Exception exception);
     }

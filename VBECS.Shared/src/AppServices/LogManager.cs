@@ -42,6 +42,10 @@ namespace VBECS.Shared.AppServices {
             _log.Info(message);
         }
 
+        public void Warn(string message) {
+            _log.Warn(message);
+        }
+
         public void Error(string message) {
             _log.Error(message);
         }

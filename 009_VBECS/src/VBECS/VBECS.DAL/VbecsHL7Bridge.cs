@@ -1,9 +1,9 @@
-namespace veldania.med.vbecs.DAL.HL7AL
+namespace renrelio.vbecs.DAL.HL7AL
 {
 	using System;
 	using System.Data;
 	using System.Data.SqlClient;
-    using VBECS.Shared.AppServices;
+    using global::VBECS.Shared.AppServices;
     using DAL.HL7.OpenLibrary;
 	using DAL.HL7.OpenLibrary.Messages;
 	using Common;

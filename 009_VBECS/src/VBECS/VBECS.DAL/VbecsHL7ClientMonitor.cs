@@ -1,13 +1,13 @@
-namespace veldania.med.vbecs.DAL.HL7AL
+namespace renrelio.vbecs.DAL.HL7AL
 {
 	using System;
 	using System.Data;
-	using VBECS.Services.Common;
-	using veldania.med.vbecs.Common;
-	using veldania.med.vbecs.DAL.HL7.OpenLibrary;
-	using veldania.med.vbecs.DAL.HL7.OpenLibrary.Messages;
+	using global::VBECS.Services.Common;
+	using renrelio.vbecs.Common;
+	using renrelio.vbecs.DAL.HL7.OpenLibrary;
+	using renrelio.vbecs.DAL.HL7.OpenLibrary.Messages;
 	using System.Data.SqlClient;
-    using VBECS.Shared.AppServices;
+    using global::VBECS.Shared.AppServices;
     using System.Threading;
     using System.Text;
 	using System.Collections.Concurrent;
@@ -18,8 +18,10 @@ namespace veldania.med.vbecs.DAL.HL7AL
 	/// <summary>
 	/// This class monitors for HL7 Messages to send to VBECS Client Interfaces. 
 	/// </summary>
-	public class VbecsHL7ClientMonitor
+	public class VbecsHL7ClientMonitor : IServer
 	{
+		public event EventHandler<ThreadExceptionEventArgs> FatalErrorOccured;
+
         /// <summary>Thread that monitors the HL7 client interface.</summary>
 	    private Thread _monitorThread;
 
@@ -97,7 +99,7 @@ namespace veldania.med.vbecs.DAL.HL7AL
 						messageTitle.Append ("\n\nThe Message ID is: ");
 						messageTitle.Append (HL7Utility.ParseGetRequiredMessageSegment(
                             pendingTransmissionMessage.MessageStream, 
-                            SegmentTypeNames.MESSAGE_CONTROL_ID));
+                            SegmentTypeNames.MSH));
 						messageTitle.Append ("\n\nPlease check the server event log for the full HL7 message details.");
 						string strMessage =
 							"Maximum number of retry attempts met for message: \n\n\n" + 
@@ -120,6 +122,7 @@ namespace veldania.med.vbecs.DAL.HL7AL
 						mailMessageProtocol.SendMessage(Hl7ServerParameterNames.VBECS_EmailAlertAddress, 
 							"VbecsHL7ClientMonitor@alerts.example", subject, strMessage);
                         _eventsLogger.Warn(string.Format("{0}: {1}", "VBECS HL7 Client Monitor", strMessage));
+						return;
 					}
 
 					if (hl7Message != null)

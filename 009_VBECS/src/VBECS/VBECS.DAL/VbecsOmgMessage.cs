@@ -1,10 +1,10 @@
-namespace veldania.med.vbecs.DAL.HL7AL
+namespace renrelio.vbecs.DAL.HL7AL
 {
     using System;
     using System.Data;
     using System.Text;
-    using veldania.med.vbecs.Common;
-    using veldania.med.vbecs.Common.Extensions;
+    using renrelio.vbecs.Common;
+    using renrelio.vbecs.Common.Extensions;
 
     /// <summary>
     /// Represents an OMG^O19 message type.

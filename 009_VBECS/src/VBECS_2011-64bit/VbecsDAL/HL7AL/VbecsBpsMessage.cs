@@ -4,11 +4,11 @@ using System.Data;
 using System.Data.SqlClient;
 using System.Text;
 
-using veldania.med.vbecs.Common;
-using veldania.med.vbecs.DAL;
-using veldania.med.vbecs.DAL.HL7.OpenLibrary;
+using renrelio.vbecs.Common;
+using renrelio.vbecs.DAL;
+using renrelio.vbecs.DAL.HL7.OpenLibrary;
 
-namespace veldania.med.vbecs.DAL.HL7AL
+namespace renrelio.vbecs.DAL.HL7AL
 {
     public sealed class VbecsBpsMessage
     {

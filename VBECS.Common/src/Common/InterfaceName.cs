@@ -1,0 +1,10 @@
+namespace renrelio.vbecs.Common
+{
+	/// <summary>
+	/// Names of the HL7 interfaces (InterfaceName of dbo.HL7Interface)
+	/// </summary>
+	public enum InterfaceName
+	{
+		PATIENT_ADMINISTRATION
+	}
+}

@@ -1,0 +1,12 @@
+namespace renrelio.vbecs.Common
+{
+	/// <summary>
+	/// The function that last updated a row (LastUpdateFunctionId)
+	/// </summary>
+	public enum UpdateFunction
+	{
+		DALHL7BRIDGE = 1,
+		HL7_MESSAGE_LOG_INSERT_INBOUND_ADT = 2,
+		CLASS_HL7_CLIENT_MONITOR = 3
+	}
+}
