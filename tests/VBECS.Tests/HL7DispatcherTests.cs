@@ -88,7 +88,7 @@ namespace VBECS.Tests
 
 			Assert.Equal("E", Status(controlId));
 			Assert.Equal(limit, Database.Scalar("SELECT TransmitCount FROM dbo.HL7MessageLog WHERE MessageControlId = @p0", controlId));
-			Assert.Single(Directory.GetFiles(MailDirectory).Where(file => File.ReadAllText(file).Contains(controlId)));
+			Assert.Single(Directory.GetFiles(MailDirectory), file => File.ReadAllText(file).Contains(controlId));
 		}
 
 		[Fact]
