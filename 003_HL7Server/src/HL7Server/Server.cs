@@ -107,6 +107,11 @@ namespace renrelio.vbecs.HL7Server
 						ackMessage = SimpleListenerHL7Manager.ProcessIncomingHL7Message(hl7Interface, hl7Message.Text);
 					}
 				}
+				else
+				{
+					// An inactive Patient_Merge interface takes the message without processing it.
+					ackMessage = HL7AckMessage.BuildAckMessage(hl7Message.Text, AckCodes.AA, string.Empty);
+				}
 				//log outgoing ack message
 				if(ackMessage != null)
 				{
@@ -136,7 +141,7 @@ namespace renrelio.vbecs.HL7Server
 					{
 						sendingClient.Send(new RawDataMessage(ack.ToByteArrayWithoutControlCharacters()));
 					}
-					xcp = xcp.InnerException;
+					xcp = xcp.InnerException ?? xcp;
 				}
 
 				_logger.Error(string.Format("Exception occurred while processing client request. Message:\r\n{0}",
@@ -342,7 +347,7 @@ namespace renrelio.vbecs.HL7Server
 								string lastName = patientNameParts.Length >= 1 ? HL7Utility.ConvertString(patientNameParts[0])
 									: null;
 								string firstName = patientNameParts.Length >= 2 ? HL7Utility.ConvertString(patientNameParts[1])
-									: null;
+									?? string.Empty : string.Empty;
 								string middleName = patientNameParts.Length >= 3 ? HL7Utility.ConvertString(patientNameParts[2])
 									: null;
 								string suffix = patientNameParts.Length >= 4 ? HL7Utility.ConvertString(patientNameParts[3])

@@ -16,7 +16,7 @@ namespace renrelio.vbecs.DAL.HL7AL
 {
   public class PendingResultsController
   {
-    static readonly VBECS.Shared.AppServices.ILogger _eventsLogger = VBECS.Shared.AppServices.LogManager.Instance().LoggerLocator.GetLogger("SystemEvents");
+    static readonly global::VBECS.Shared.AppServices.ILogger _eventsLogger = global::VBECS.Shared.AppServices.LogManager.Instance().LoggerLocator.GetLogger("SystemEvents");
     static readonly int MIN_USER_ID_LENGTH = 3;
     private static Hashtable _testResultLookup;
     private static Hashtable TestResultLookup
@@ -999,8 +999,8 @@ namespace renrelio.vbecs.DAL.HL7AL
       {
         if (bloodUnitTable.Rows.Count > 1)
         {
-          bool resultsTest = bloodUnitTable.Select("orderedtestguid<>'" + System.DBNull.Value + "'").Length > 0;
-          bool resultsComponentTest = bloodUnitTable.Select("orderedcomponentguid<>'" + System.DBNull.Value + "'").Length > 0;
+          bool resultsTest = bloodUnitTable.Select("orderedtestguid IS NOT NULL").Length > 0;
+          bool resultsComponentTest = bloodUnitTable.Select("orderedcomponentguid IS NOT NULL").Length > 0;
 
           if (resultsTest && resultsComponentTest)
           {
@@ -1156,7 +1156,7 @@ namespace renrelio.vbecs.DAL.HL7AL
       else if (bloodTestPanelName == BloodTestPanelName.CrossMatch)
       {
         XMInterpISHandling(ref pendingTests, ref errorList);
-        if(pendingTests[0].OrderedTestGuid != Guid.Empty)
+        if(pendingTests.Any() && pendingTests[0].OrderedTestGuid != Guid.Empty)
         {
           if(pendingTests[0].TaskStatusCode != Utility.GetTaskStatusCodeFromEnum(TaskStatus.Available).ToString())
           {
@@ -1203,7 +1203,7 @@ namespace renrelio.vbecs.DAL.HL7AL
 
         if (!isBloodUnit)
         {
-          if(pendingTests[0].TaskStatusCode != Utility.GetTaskStatusCodeFromEnum(TaskStatus.Available).ToString())
+          if(result.TaskStatusCode != Utility.GetTaskStatusCodeFromEnum(TaskStatus.Available).ToString())
           {
             AddUpdateOrderedTestTaskStatus(ref orderTaskStatusTable, result, ref errorList);
           }

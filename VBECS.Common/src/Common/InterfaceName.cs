@@ -5,6 +5,10 @@ namespace renrelio.vbecs.Common
 	/// </summary>
 	public enum InterfaceName
 	{
+		CPRS,
+		Auto_Instrument,
+		Patient_Update,
+		Patient_Merge,
 		PATIENT_ADMINISTRATION
 	}
 }

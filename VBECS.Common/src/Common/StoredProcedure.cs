@@ -1,3 +1,4 @@
+using System.Collections;
 using System.Configuration;
 using System.Data;
 using System.Data.SqlClient;
@@ -71,18 +72,30 @@ namespace renrelio.vbecs.Common
 		/// </summary>
 		public int TransactionalGetValue(string storedProcName, DataTable dataTable)
 		{
+			return TransactionalGetValue(new ArrayList { storedProcName }, new ArrayList { dataTable });
+		}
+
+		/// <summary>
+		/// Runs each procedure over the rows of the table of the same index, as above, all in one transaction
+		/// </summary>
+		public int TransactionalGetValue(ArrayList storedProcNames, ArrayList dataTables)
+		{
 			using (var connection = open_connection(_connectionType))
 			using (var transaction = connection.BeginTransaction())
 			{
-				foreach (DataRow row in dataTable.Rows)
+				for (var i = 0; i < storedProcNames.Count; i++)
 				{
-					var parameters = dataTable.Columns.Cast<DataColumn>().Select(column => new SqlParameter("@" + column.ColumnName, row[column])).ToArray();
-					using (var command = make_command(connection, "SELECT ", storedProcName, parameters))
+					var dataTable = (DataTable)dataTables[i];
+					foreach (DataRow row in dataTable.Rows)
 					{
-						var result = System.Convert.ToInt32(command.ExecuteScalar());
-						if (result != 0)
+						var parameters = dataTable.Columns.Cast<DataColumn>().Select(column => new SqlParameter("@" + column.ColumnName, row[column])).ToArray();
+						using (var command = make_command(connection, "SELECT ", (string)storedProcNames[i], parameters))
 						{
-							return result;
+							var result = System.Convert.ToInt32(command.ExecuteScalar());
+							if (result != 0)
+							{
+								return result;
+							}
 						}
 					}
 				}
@@ -118,7 +131,12 @@ namespace renrelio.vbecs.Common
 			foreach (var parameter in given)
 			{
 				var value = parameter.Value is System.Enum ? System.Convert.ToInt32(parameter.Value) : parameter.Value;
-				command.Parameters.Add(new NpgsqlParameter(parameter_name(parameter), value) { DbType = parameter.DbType });
+				var npgsqlParameter = new NpgsqlParameter(parameter_name(parameter), value);
+				if (value != System.DBNull.Value)
+				{
+					npgsqlParameter.DbType = parameter.DbType;
+				}
+				command.Parameters.Add(npgsqlParameter);
 			}
 			return command;
 		}

@@ -7,6 +7,8 @@ namespace renrelio.vbecs.Common
 	{
 		DALHL7BRIDGE = 1,
 		HL7_MESSAGE_LOG_INSERT_INBOUND_ADT = 2,
-		CLASS_HL7_CLIENT_MONITOR = 3
+		CLASS_HL7_CLIENT_MONITOR = 3,
+		HL7NewCPRSOrder = 4,
+		HL7AutoInstrumentInterface = 5
 	}
 }

@@ -11,5 +11,13 @@ namespace renrelio.vbecs.ExceptionManagement
 			: base(message, inner)
 		{
 		}
+
+		/// <summary>
+		/// Writes out the exception and its inner exceptions, each with its type, message and stack trace
+		/// </summary>
+		public static string FormatExceptionInfoAndDumpToString(Exception exception)
+		{
+			return exception.ToString();
+		}
 	}
 }

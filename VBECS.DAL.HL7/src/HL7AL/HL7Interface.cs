@@ -1,11 +1,12 @@
 using System;
 using System.Data;
+using System.Linq;
 using renrelio.vbecs.Common;
 
 namespace renrelio.vbecs.DAL.HL7AL
 {
 	/// <summary>
-	/// An HL7 interface of VBECS (dbo.HL7Interface) with its end point
+	/// An HL7 interface of VBECS (dbo.HL7Interface) with its end point and its settings
 	/// </summary>
 	public class HL7Interface
 	{
@@ -13,6 +14,9 @@ namespace renrelio.vbecs.DAL.HL7AL
 		{
 			InterfaceId = Convert.ToInt32(row["InterfaceId"]);
 			InterfaceName = StDbNullConvert.ToString(row["InterfaceName"]);
+			InterfaceApplicationId = StDbNullConvert.ToString(row["InterfaceApplicationId"]);
+			VbecsApplicationId = StDbNullConvert.ToString(row["VbecsApplicationId"]);
+			InterfaceActiveIndicator = Convert.ToBoolean(row["InterfaceActiveIndicator"]);
 			LogEvents = Convert.ToBoolean(row["LogEventsIndicator"]);
 			InterfaceEndPointAddress = StDbNullConvert.ToString(row["EndPointAddress"]);
 			InterfacePortNumber = row.IsNull("EndPointPort") ? 0 : Convert.ToInt32(row["EndPointPort"]);
@@ -28,9 +32,36 @@ namespace renrelio.vbecs.DAL.HL7AL
 			return row == null ? null : new HL7Interface(row);
 		}
 
+		/// <summary>
+		/// Gets the interface whose messages come from the sending application (MSH-3) to the receiving one (MSH-5),
+		/// or null when there is none
+		/// </summary>
+		public static HL7Interface GetInterfaceByApplicationIdentifiers(string sendingApplication, string receivingApplication)
+		{
+			var row = StoredProcedure.GetDataTable("dbo.spHL7GetInterface").Rows.Cast<DataRow>().FirstOrDefault(interfaceRow =>
+				StDbNullConvert.ToString(interfaceRow["InterfaceApplicationId"]) == sendingApplication
+				&& StDbNullConvert.ToString(interfaceRow["VbecsApplicationId"]) == receivingApplication);
+			return row == null ? null : new HL7Interface(row);
+		}
+
 		public int InterfaceId { get; }
 
 		public string InterfaceName { get; }
+
+		/// <summary>
+		/// The application id of the system at the other end (MSH-3 of its messages)
+		/// </summary>
+		public string InterfaceApplicationId { get; }
+
+		/// <summary>
+		/// The application id of VBECS for this interface (MSH-5 of the messages it receives)
+		/// </summary>
+		public string VbecsApplicationId { get; }
+
+		/// <summary>
+		/// Whether the interface is switched on (the global setting Interface_[name]_IsActive of Hl7Service)
+		/// </summary>
+		public bool InterfaceActiveIndicator { get; }
 
 		/// <summary>
 		/// Whether the messages sent and received are written to the SystemEvents log

@@ -3,9 +3,11 @@ using System.Data;
 using System.Data.SqlClient;
 using System.Linq;
 using renrelio.vbecs.Common;
+using VBECS.Shared.Contracts;
 
 namespace VBECS.Shared.AppServices {
-    // Reads the settings of the VBECS global configuration (dbo.spGetAllVbecsGlobalConfigValue)
+    // Reads the settings of the VBECS global configuration (dbo.spGetAllVbecsGlobalConfigValue); an end point
+    // setting holds the id of its dbo.VbecsEndPoint row
     public class AppSettingsReader {
         public AppSettingsReader(string appName) {
             AppName = appName;
@@ -27,7 +29,28 @@ namespace VBECS.Shared.AppServices {
             if(null == row) {
                 throw new ArgumentException($"No setting {key} for application {appName}", nameof(key));
             }
+            if(typeof(T) == typeof(IVbecsEndPoint)) {
+                return (T)(object)get_end_point(Convert.ToInt32(row["ParameterValue"]));
+            }
             return (T)Convert.ChangeType(row["ParameterValue"], typeof(T));
+        }
+
+        private static IVbecsEndPoint get_end_point(int id) {
+            var row = StoredProcedure.GetSingleDataRow("dbo.spGetVbecsEndPoint", StoredProcedure.MakeParameter("@vbecsEndPointId", id, SqlDbType.Int));
+            if(null == row) {
+                throw new ArgumentException($"No end point {id}", nameof(id));
+            }
+            return new EndPoint {
+                Address = StDbNullConvert.ToString(row["EndPointAddress"]),
+                PortNumber = Convert.ToInt32(row["EndPointPort"]),
+                AddressType = (VbecsEndPointAddressTypeEnum)Enum.Parse(typeof(VbecsEndPointAddressTypeEnum), Convert.ToString(row["EndPointType"]))
+            };
+        }
+
+        private class EndPoint : IVbecsEndPoint {
+            public string Address { get; set; }
+            public int PortNumber { get; set; }
+            public VbecsEndPointAddressTypeEnum AddressType { get; set; }
         }
     }
 }

@@ -7,6 +7,7 @@ namespace VBECS.Shared.AppServices {
         void Info(string message);
         void Warn(string message);
         void Error(string message);
+        void Error(Exception exception);
         void Error(string message, Exception exception);
     }
 }

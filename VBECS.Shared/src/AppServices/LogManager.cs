@@ -50,6 +50,10 @@ namespace VBECS.Shared.AppServices {
             _log.Error(message);
         }
 
+        public void Error(Exception exception) {
+            _log.Error(exception.Message, exception);
+        }
+
         public void Error(string message, Exception exception) {
             _log.Error(message, exception);
         }

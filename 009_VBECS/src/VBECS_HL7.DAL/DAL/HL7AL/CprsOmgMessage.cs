@@ -13,8 +13,8 @@ namespace renrelio.vbecs.DAL.HL7AL {
 				private const string LAST_UPDATE_USER_PARAMETER_VALUE = "CPRS";
 				private const string LAST_UPDATE_USER_VALUE = "VAFC PIMS (New Order)";
 				private const string LAST_UPDATE_FUNCTION_PARAMETER_NAME = "@LastUpdateFunctionId";
-				private static readonly VBECS.Shared.AppServices.ILogger Logger = VBECS.Shared.AppServices.LogManager.Instance().LoggerLocator.GetLogger(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
-	            private static readonly VBECS.Shared.AppServices.ILogger EventsLogger = VBECS.Shared.AppServices.LogManager.Instance().LoggerLocator.GetLogger("SystemEvents");
+				private static readonly global::VBECS.Shared.AppServices.ILogger Logger = global::VBECS.Shared.AppServices.LogManager.Instance().LoggerLocator.GetLogger(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
+	            private static readonly global::VBECS.Shared.AppServices.ILogger EventsLogger = global::VBECS.Shared.AppServices.LogManager.Instance().LoggerLocator.GetLogger("SystemEvents");
 
 		public CprsOmgMessage(){ }
 
@@ -238,7 +238,7 @@ namespace renrelio.vbecs.DAL.HL7AL {
             }
         }
 
-	    private static void DeterminePatientUpdateNeeds(DataRow drCPRSNewOrderPatientInfo,
+	    internal static void DeterminePatientUpdateNeeds(DataRow drCPRSNewOrderPatientInfo,
 	                                                    ref ArrayList storedProcedureList,
 	                                                    ref ArrayList updatedTableList)
 	    {
@@ -280,15 +280,15 @@ namespace renrelio.vbecs.DAL.HL7AL {
 			    }
 			    
 			    // Check the first name.
-			    if (drCPRSNewOrderPatientInfo["PatientFirstName"] == null) {
-				    if (vbecsPatientInfo["PatientFirstName"] != null) {
+			    if (drCPRSNewOrderPatientInfo["PatientFirstName"] == DBNull.Value) {
+				    if (vbecsPatientInfo["PatientFirstName"] != DBNull.Value) {
 					    createPatientChange = true;
 					    inboundPatientChangeRow["ToPatientFirstName"] = null;
 					    outboundPatientChangeRow["PatientFirstName"] = null;
 					    inboundPatientChangeRow["FromPatientFirstName"] = vbecsPatientInfo["PatientFirstName"];
 				    }
 			    }
-			    else if (vbecsPatientInfo["PatientFirstName"] == null) {
+			    else if (vbecsPatientInfo["PatientFirstName"] == DBNull.Value) {
 				    createPatientChange = true;
 				    inboundPatientChangeRow["ToPatientFirstName"] = drCPRSNewOrderPatientInfo["PatientFirstName"].ToString();
 				    outboundPatientChangeRow["PatientFirstName"] = drCPRSNewOrderPatientInfo["PatientFirstName"];
@@ -311,15 +311,15 @@ namespace renrelio.vbecs.DAL.HL7AL {
 			    }
 
 			    // Middle name.
-			    if (drCPRSNewOrderPatientInfo["PatientMiddleName"] == null) {
-				    if (vbecsPatientInfo["PatientMiddleName"] != null) {
+			    if (drCPRSNewOrderPatientInfo["PatientMiddleName"] == DBNull.Value) {
+				    if (vbecsPatientInfo["PatientMiddleName"] != DBNull.Value) {
 					    createPatientChange = true;
 					    inboundPatientChangeRow["ToPatientMIddleName"] = null;
 					    outboundPatientChangeRow["PatientMiddleName"] = null;
 					    inboundPatientChangeRow["FromPatientMIddleName"] = vbecsPatientInfo["PatientMiddleName"];
 				    }
 			    }
-			    else if (vbecsPatientInfo["PatientMiddleName"] == null) {
+			    else if (vbecsPatientInfo["PatientMiddleName"] == DBNull.Value) {
 				    createPatientChange = true;
 				    inboundPatientChangeRow["ToPatientMIddleName"] = drCPRSNewOrderPatientInfo["PatientMiddleName"].ToString();
 				    outboundPatientChangeRow["PatientMiddleName"] = drCPRSNewOrderPatientInfo["PatientMiddleName"];
@@ -333,15 +333,15 @@ namespace renrelio.vbecs.DAL.HL7AL {
 			    }
 
 			    // Name Suffix.
-			    if (drCPRSNewOrderPatientInfo["PatientNameSuffix"] == null) {
-				    if (vbecsPatientInfo["PatientNameSuffix"] != null) {
+			    if (drCPRSNewOrderPatientInfo["PatientNameSuffix"] == DBNull.Value) {
+				    if (vbecsPatientInfo["PatientNameSuffix"] != DBNull.Value) {
 					    createPatientChange = true;
 					    inboundPatientChangeRow["ToPatientNameSuffix"] = null;
 					    outboundPatientChangeRow["PatientNameSuffix"] = null;
 					    inboundPatientChangeRow["FromPatientNameSuffix"] = vbecsPatientInfo["PatientNameSuffix"];
 				    }
 			    }
-			    else if (vbecsPatientInfo["PatientNameSuffix"] == null) {
+			    else if (vbecsPatientInfo["PatientNameSuffix"] == DBNull.Value) {
 				    createPatientChange = true;
 				    inboundPatientChangeRow["ToPatientNameSuffix"] = drCPRSNewOrderPatientInfo["PatientNameSuffix"].ToString();
 				    outboundPatientChangeRow["PatientNameSuffix"] = drCPRSNewOrderPatientInfo["PatientNameSuffix"];
@@ -364,7 +364,7 @@ namespace renrelio.vbecs.DAL.HL7AL {
 				    cprsPatientDob = (DateTime) drCPRSNewOrderPatientInfo["PatientDob"];
 			    }
 
-			    if (cprsPatientDob.ToShortDateString().Trim() != vbecsPatientDob.ToShortDateString().Trim()) {
+			    if (drCPRSNewOrderPatientInfo["PatientDob"] != DBNull.Value && cprsPatientDob.ToShortDateString().Trim() != vbecsPatientDob.ToShortDateString().Trim()) {
 				    createPatientChange = true;
 				    inboundPatientChangeRow["ToPatientDob"] = cprsPatientDob.ToShortDateString();
 				    outboundPatientChangeRow["PatientDob"] = cprsPatientDob.ToShortDateString();

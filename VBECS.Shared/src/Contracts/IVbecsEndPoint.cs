@@ -1,0 +1,15 @@
+namespace VBECS.Shared.Contracts {
+    // The address and port of a VBECS service or of an interface it talks to
+    public interface IVbecsEndPoint {
+        string Address { get; }
+        int PortNumber { get; }
+        VbecsEndPointAddressTypeEnum AddressType { get; }
+    }
+
+    public enum VbecsEndPointAddressTypeEnum {
+        None,
+        IpAddress,
+        Localhost,
+        DnsName
+    }
+}
