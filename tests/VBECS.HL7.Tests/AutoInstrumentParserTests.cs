@@ -71,7 +71,7 @@ namespace VBECS.Tests
 			Assert.Contains("Invalid User ID: NOBODY", Listener.Send(Results("TypeAndScreen", specimenUid, "NOBODY", "AntiA", "4"))[1]);
 			Assert.Contains("No Blood Unit Or Specimen Available", Listener.Send(Results("TypeAndScreen", "NOSUCHSPECIMEN", "TECH02", "AntiA", "4"))[1]);
 
-			Database.Scalar("INSERT INTO dbo.VbecsLock SELECT gen_random_uuid(), PatientSpecimenGuid, '589', 'OTHER' FROM dbo.PatientSpecimen WHERE SpecimenUid = @p0", specimenUid);
+			Database.Scalar("INSERT INTO dbo.VbecsLock (LockedRecordGuid, DivisionCode) SELECT PatientSpecimenGuid, '589' FROM dbo.PatientSpecimen WHERE SpecimenUid = @p0", specimenUid);
 			var mails = Directory.GetFiles("/var/spool/vbecs/mail").Length;
 			Assert.Contains("locked by a VBECS user", Listener.Send(Results("TypeAndScreen", specimenUid, "TECH02", "AntiA", "4"))[1]);
 			Assert.Equal(mails + 1, Directory.GetFiles("/var/spool/vbecs/mail").Length);

@@ -9,11 +9,55 @@ namespace renrelio.vbecs.Common
 {
 	/// <summary>
 	/// Runs the stored procedures of the VBECS database. Each procedure is a function dbo.[name] whose
-	/// parameters are the SqlParameter names without '@', in lower case.
+	/// parameters are the SqlParameter names without '@', in lower case. Between BeginTransaction and
+	/// CommitTransaction (or RollbackTransaction) every procedure the thread runs is part of one transaction.
 	/// </summary>
 	public class StoredProcedure
 	{
 		private readonly ConnectionType _connectionType;
+
+		[System.ThreadStatic]
+		private static NpgsqlConnection _transactionConnection;
+
+		[System.ThreadStatic]
+		private static NpgsqlTransaction _transaction;
+
+		/// <summary>
+		/// Starts the thread's transaction
+		/// </summary>
+		public static void BeginTransaction()
+		{
+			_transactionConnection = new_connection(ConnectionType.VbecsSQLServerDB);
+			_transaction = _transactionConnection.BeginTransaction();
+		}
+
+		/// <summary>
+		/// Commits the thread's transaction
+		/// </summary>
+		public static void CommitTransaction()
+		{
+			_transaction.Commit();
+			end_transaction();
+		}
+
+		/// <summary>
+		/// Rolls back the thread's transaction, if it has one
+		/// </summary>
+		public static void RollbackTransaction()
+		{
+			if (_transaction != null)
+			{
+				_transaction.Rollback();
+				end_transaction();
+			}
+		}
+
+		private static void end_transaction()
+		{
+			_transactionConnection.Dispose();
+			_transactionConnection = null;
+			_transaction = null;
+		}
 
 		public StoredProcedure() : this(ConnectionType.VbecsSQLServerDB)
 		{
@@ -81,7 +125,7 @@ namespace renrelio.vbecs.Common
 		public int TransactionalGetValue(ArrayList storedProcNames, ArrayList dataTables)
 		{
 			using (var connection = open_connection(_connectionType))
-			using (var transaction = connection.BeginTransaction())
+			using (var transaction = _transaction == null ? connection.Connection.BeginTransaction() : null)
 			{
 				for (var i = 0; i < storedProcNames.Count; i++)
 				{
@@ -91,7 +135,7 @@ namespace renrelio.vbecs.Common
 						var parameters = dataTable.Columns.Cast<DataColumn>().Select(column => new SqlParameter("@" + column.ColumnName, row[column])).ToArray();
 						using (var command = make_command(connection, "SELECT ", (string)storedProcNames[i], parameters))
 						{
-							var result = System.Convert.ToInt32(command.ExecuteScalar());
+							var result = System.Convert.ToInt32(execute_scalar(command));
 							if (result != 0)
 							{
 								return result;
@@ -99,8 +143,20 @@ namespace renrelio.vbecs.Common
 						}
 					}
 				}
-				transaction.Commit();
+				transaction?.Commit();
 				return 0;
+			}
+		}
+
+		/// <summary>
+		/// Runs the procedure and returns the boolean it returns
+		/// </summary>
+		public bool GetBoolReturnValue(string storedProcName, SqlParameter[] parameters)
+		{
+			using (var connection = open_connection(_connectionType))
+			using (var command = make_command(connection, "SELECT ", storedProcName, parameters))
+			{
+				return System.Convert.ToBoolean(execute_scalar(command));
 			}
 		}
 
@@ -112,25 +168,72 @@ namespace renrelio.vbecs.Common
 			using (var connection = open_connection(_connectionType))
 			using (var command = make_command(connection, "SELECT ", storedProcName, parameters))
 			{
-				return System.Convert.ToInt32(command.ExecuteScalar());
+				return System.Convert.ToInt32(execute_scalar(command));
 			}
 		}
 
-		private static NpgsqlConnection open_connection(ConnectionType connectionType)
+		/// <summary>
+		/// Runs the command; a broken unique constraint becomes UniqueDatabaseConstraintViolatedException
+		/// </summary>
+		private static object execute_scalar(NpgsqlCommand command)
+		{
+			try
+			{
+				return command.ExecuteScalar();
+			}
+			catch (PostgresException exception) when (exception.SqlState == "23505")
+			{
+				throw new UniqueDatabaseConstraintViolatedException(exception.Message, exception);
+			}
+		}
+
+		/// <summary>
+		/// The connection of the thread's transaction, or a new one
+		/// </summary>
+		private static LeasedConnection open_connection(ConnectionType connectionType)
+		{
+			return _transactionConnection != null ? new LeasedConnection(_transactionConnection, false) : new LeasedConnection(new_connection(connectionType), true);
+		}
+
+		private static NpgsqlConnection new_connection(ConnectionType connectionType)
 		{
 			var connection = new NpgsqlConnection(ConfigurationManager.ConnectionStrings[connectionType.ToString()].ConnectionString);
 			connection.Open();
 			return connection;
 		}
 
-		private static NpgsqlCommand make_command(NpgsqlConnection connection, string select, string storedProcName, SqlParameter[] parameters)
+		/// <summary>
+		/// A connection that is closed after use unless it is the thread's transaction's
+		/// </summary>
+		private sealed class LeasedConnection : System.IDisposable
+		{
+			private readonly bool _owned;
+
+			public LeasedConnection(NpgsqlConnection connection, bool owned)
+			{
+				Connection = connection;
+				_owned = owned;
+			}
+
+			public NpgsqlConnection Connection { get; }
+
+			public void Dispose()
+			{
+				if (_owned)
+				{
+					Connection.Dispose();
+				}
+			}
+		}
+
+		private static NpgsqlCommand make_command(LeasedConnection connection, string select, string storedProcName, SqlParameter[] parameters)
 		{
 			var given = (parameters ?? new SqlParameter[0]).Where(p => p.Value != null).ToArray();
 			var name = storedProcName.StartsWith("dbo.") ? storedProcName : "dbo." + storedProcName;
-			var command = new NpgsqlCommand(select + name + "(" + string.Join(", ", given.Select(p => parameter_name(p) + " => @" + parameter_name(p))) + ")", connection);
+			var command = new NpgsqlCommand(select + name + "(" + string.Join(", ", given.Select(p => parameter_name(p) + " => @" + parameter_name(p))) + ")", connection.Connection);
 			foreach (var parameter in given)
 			{
-				var value = parameter.Value is System.Enum ? System.Convert.ToInt32(parameter.Value) : parameter.Value;
+				var value = parameter.Value is System.Enum ? enum_value(parameter) : parameter.Value;
 				var npgsqlParameter = new NpgsqlParameter(parameter_name(parameter), value);
 				if (value != System.DBNull.Value)
 				{
@@ -139,6 +242,16 @@ namespace renrelio.vbecs.Common
 				command.Parameters.Add(npgsqlParameter);
 			}
 			return command;
+		}
+
+		/// <summary>
+		/// An enumeration value is its name for a text parameter, else its number
+		/// </summary>
+		private static object enum_value(SqlParameter parameter)
+		{
+			var isText = parameter.DbType == DbType.String || parameter.DbType == DbType.AnsiString
+				|| parameter.DbType == DbType.StringFixedLength || parameter.DbType == DbType.AnsiStringFixedLength;
+			return isText ? parameter.Value.ToString() : (object)System.Convert.ToInt32(parameter.Value);
 		}
 
 		private static string parameter_name(SqlParameter parameter)

@@ -9,6 +9,7 @@ namespace renrelio.vbecs.Common
 		HL7_MESSAGE_LOG_INSERT_INBOUND_ADT = 2,
 		CLASS_HL7_CLIENT_MONITOR = 3,
 		HL7NewCPRSOrder = 4,
-		HL7AutoInstrumentInterface = 5
+		HL7AutoInstrumentInterface = 5,
+		CommitMessagePreferences = 6
 	}
 }

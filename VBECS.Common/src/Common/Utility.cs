@@ -14,6 +14,38 @@ namespace renrelio.vbecs.Common
 		}
 
 		/// <summary>
+		/// Gets the RecordStatusCode column value of an active flag
+		/// </summary>
+		public static char GetRecordStatusCodeCharFromBoolean(bool isActive)
+		{
+			return GetRecordStatusCodeCharFromEnum(isActive ? RecordStatusCode.Active : RecordStatusCode.Inactive);
+		}
+
+		/// <summary>
+		/// Gets the RecordStatusCode column value of a record status
+		/// </summary>
+		public static char GetRecordStatusCodeCharFromEnum(RecordStatusCode recordStatusCode)
+		{
+			return (char)recordStatusCode;
+		}
+
+		/// <summary>
+		/// Gets the record status of a RecordStatusCode column value
+		/// </summary>
+		public static RecordStatusCode GetRecordStatusCodeFromString(string recordStatusCode)
+		{
+			return (RecordStatusCode)recordStatusCode.Trim()[0];
+		}
+
+		/// <summary>
+		/// Whether a RecordStatusCode column value is active
+		/// </summary>
+		public static bool GetIsActiveStatusByStatusCode(object recordStatusCode)
+		{
+			return StDbNullConvert.ToChar(recordStatusCode) == (char)RecordStatusCode.Active;
+		}
+
+		/// <summary>
 		/// Gets the TaskStatusCode column value of a task status
 		/// </summary>
 		public static char GetTaskStatusCodeFromEnum(TaskStatus taskStatus)

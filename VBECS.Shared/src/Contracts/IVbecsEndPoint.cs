@@ -6,10 +6,14 @@ namespace VBECS.Shared.Contracts {
         VbecsEndPointAddressTypeEnum AddressType { get; }
     }
 
+    // The kinds of address; the other spellings the parts use are the same values
     public enum VbecsEndPointAddressTypeEnum {
         None,
         IpAddress,
         Localhost,
-        DnsName
+        DnsName,
+        IPAddress = IpAddress,
+        DnsHostName = DnsName,
+        DNSHostName = DnsName
     }
 }

@@ -5,7 +5,12 @@ namespace VBECS.Common2.ClientContext
     public enum UserRoles
     {
         user,
-        administrator
+        administrator,
+        VbecsUser = user,
+        VbecsAdministrator = administrator,
+        AppUser = user,
+        SystemManager = administrator,
+        System = administrator
     }
 
     public interface IPrincipal

@@ -1,4 +1,5 @@
-using Microsoft.Practices.Unity;
+using Unity;
+using Unity.Lifetime;
 using VBECS.Common2.ServiceContract; 
 using VBECS.Common2.ServiceContract.Migration;
 using VBECS.CQRS.Domain.LegacyStore;

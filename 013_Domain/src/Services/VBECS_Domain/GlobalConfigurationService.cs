@@ -6,7 +6,7 @@ using VBECS.Domain.AppServices;
 using VBECS.Domain.Entities;
 using VBECS.Domain.RepositoryContracts;
 using GlobalConfiguration = VBECS.Domain.Entities.GlobalConfiguration;
-using Microsoft.Practices.Unity;
+using Unity;
 
 namespace VBECS.Domain.Services
 {

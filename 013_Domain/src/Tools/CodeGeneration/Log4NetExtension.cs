@@ -1,9 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Microsoft.Practices.ObjectBuilder2;
-using Microsoft.Practices.Unity;
-using Microsoft.Practices.Unity.ObjectBuilder;
+using Unity.Builder;
+using Unity.Extension;
+using Unity.Strategies;
 
 namespace VBECS.Domain.UnityLog4NetExtension
 {
@@ -11,8 +11,8 @@ namespace VBECS.Domain.UnityLog4NetExtension
     {
         protected override void Initialize()
         {
-            Context.Strategies.AddNew<CreationStackTrackerStrategy>(UnityBuildStage.TypeMapping);
-            Context.Strategies.AddNew<Log4NetStrategy>(UnityBuildStage.TypeMapping);
+            Context.Strategies.Add(new CreationStackTrackerStrategy(), UnityBuildStage.TypeMapping);
+            Context.Strategies.Add(new Log4NetStrategy(), UnityBuildStage.TypeMapping);
         }
     }
     public class PeekableStack<T>
@@ -53,6 +53,14 @@ namespace VBECS.Domain.UnityLog4NetExtension
         }
     }
 
+    /// <summary>
+    /// The types being built, innermost last
+    /// </summary>
+    public interface ICreationStackTrackerPolicy
+    {
+        PeekableStack<Type> TypeStack { get; }
+    }
+
     public class CreationStackTrackerPolicy : ICreationStackTrackerPolicy
     {
         private readonly PeekableStack<Type> typeStack = new PeekableStack<Type>();
@@ -62,28 +70,28 @@ namespace VBECS.Domain.UnityLog4NetExtension
 
     public class CreationStackTrackerStrategy : BuilderStrategy
     {
-        public override void PostBuildUp(IBuilderContext context)
+        public override void PostBuildUp(ref BuilderContext context)
         {
-            ICreationStackTrackerPolicy creationStackTrackerPolicy = context.Policies.Get<ICreationStackTrackerPolicy>();
+            ICreationStackTrackerPolicy creationStackTrackerPolicy = (ICreationStackTrackerPolicy)context.Get(null, typeof(ICreationStackTrackerPolicy));
             if (creationStackTrackerPolicy.TypeStack.Count > 0)
             {
                 creationStackTrackerPolicy.TypeStack.Pop();
             }
 
-            base.PostBuildUp(context);
+            base.PostBuildUp(ref context);
         }
 
-        public override void PreBuildUp(IBuilderContext context)
+        public override void PreBuildUp(ref BuilderContext context)
         {
-            ICreationStackTrackerPolicy creationStackTrackerPolicy = context.Policies.Get<ICreationStackTrackerPolicy>();
+            ICreationStackTrackerPolicy creationStackTrackerPolicy = (ICreationStackTrackerPolicy)context.Get(null, typeof(ICreationStackTrackerPolicy));
             if (creationStackTrackerPolicy == null)
             {
-                context.Policies.Set<ICreationStackTrackerPolicy>(new CreationStackTrackerPolicy());
-                creationStackTrackerPolicy = context.Policies.Get<ICreationStackTrackerPolicy>();
+                context.Set(null, typeof(ICreationStackTrackerPolicy), new CreationStackTrackerPolicy());
+                creationStackTrackerPolicy = (ICreationStackTrackerPolicy)context.Get(null, typeof(ICreationStackTrackerPolicy));
             }
 
-            creationStackTrackerPolicy.TypeStack.Push(context.BuildKey.Type);
-            base.PreBuildUp(context);
+            creationStackTrackerPolicy.TypeStack.Push(context.Type);
+            base.PreBuildUp(ref context);
         }
 
         private object ReportStack(PeekableStack<Type> typeStack)

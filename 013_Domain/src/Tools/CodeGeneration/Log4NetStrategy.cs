@@ -1,4 +1,5 @@
-using Microsoft.Practices.ObjectBuilder2;
+using Unity.Builder;
+using Unity.Strategies;
 
 namespace VBECS.Domain.UnityLog4NetExtension
 {
@@ -13,9 +14,9 @@ namespace VBECS.Domain.UnityLog4NetExtension
         /// below it is the type the logger is injected into.
         /// </summary>
         /// <param name="context"></param>
-        public override void PreBuildUp(IBuilderContext context)
+        public override void PreBuildUp(ref BuilderContext context)
         {
-            ICreationStackTrackerPolicy creationStackTrackerPolicy = context.Policies.Get<ICreationStackTrackerPolicy>();
+            ICreationStackTrackerPolicy creationStackTrackerPolicy = (ICreationStackTrackerPolicy)context.Get(null, typeof(ICreationStackTrackerPolicy));
 
             // the top item must be the log4net.ILog, the one below it is the desired logger's type
             if (creationStackTrackerPolicy.TypeStack.Count >= 2 &&
@@ -23,9 +24,10 @@ namespace VBECS.Domain.UnityLog4NetExtension
             {
                 var loggerType = creationStackTrackerPolicy.TypeStack.Peek(1);
                 context.Existing = log4net.LogManager.GetLogger(loggerType);
+                context.BuildComplete = true;
             }
 
-            base.PreBuildUp(context);
+            base.PreBuildUp(ref context);
         }
     }
 }

@@ -1,6 +1,5 @@
 using System;
 using VBECS.Domain.AppServices;
-using VBECS.Domain.Helpers.Utilities;
 using VBECS.Domain.Events;
 using VBECS.Domain.Helpers.Domain;
 using VBECS.Domain.DomainModels.User;
@@ -8,7 +7,7 @@ using VBECS.CQRS.Messages;
 using VBECS.CQRS.Domain;
 using VBECS.Common2.Message;
 using VBECS.Domain.RepositoryContracts;
-using Microsoft.Practices.Unity;
+using Unity;
 using Microsoft.Practices.ObjectBuilder2;
 
 namespace VBECS.Domain.Handlings
@@ -49,14 +48,16 @@ namespace VBECS.Domain.Handlings
                     affectedUsersIds.ForEach(id =>
                     {
                         var user = domainSession.Get<DomainModels.User.User>(id);
-                        user.RemoveAccessFromUndefinedDivision(@event.Id);
+                        user.RemoveAccessFromUndefinedDivision(@event.Id, user.Version);
                     });
                 }
             }
-            finally
+            catch
             {
-                domainSession?.Commit();
+                domainSession = null;
+                throw;
             }
+            domainSession?.Commit();
         }
     }
 }

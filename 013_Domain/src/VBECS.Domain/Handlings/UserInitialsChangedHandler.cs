@@ -1,21 +1,16 @@
 using System;
 using VBECS.Domain.AppServices;
-using VBECS.Domain.Helpers.Utilities;
 using VBECS.Domain.Events;
 using VBECS.Domain.Helpers.Domain;
 using VBECS.Domain.Resources;
 using System.Linq;
-using VBECS.Common2.Dto.Division;
 using VBECS.Domain.DomainModels.User;
 using VBECS.CQRS.Messages;
 using VBECS.Common2.Dto;
 using VBECS.Common2.Message;
 using VBECS.Domain.RepositoryContracts;
-using VBECS.CQRS.Domain.Extensions;
-using VBECS.Common2.Dto.Printing;
 using VBECS.Common2.Dto.Interfacing;
 using VBECS.Common2.Dto.User;
-using VBECS.Domain.Helpers.CQRS.Extensions;
 
 namespace VBECS.Domain.Handlings
 {

@@ -12,7 +12,7 @@ using VBECS.Domain.Entities;
 using VBECS.Domain.Factories;
 using VBECS.Domain.RepositoryContracts;
 using VBECS.Common2.Message;
-using Microsoft.Practices.Unity;
+using Unity;
 
 namespace VBECS.Domain.Services
 {
@@ -38,7 +38,7 @@ namespace VBECS.Domain.Services
             {
                 new DivisionIsDefined(command.ReportPrinter, command.NationalFacilityId,
                     command.LockInactivityTimeout, command.AccessionAreaId, null, command.ObserveDst,
-                    command.TimeZoneId, command.IsFullService)
+                    command.TimeZoneId, command.IsFullService, false)
             }, command.ExpectedVersion);
 
             _domainSession.Add(division);

@@ -7,10 +7,10 @@ using VBECS.Domain.AppServices;
 using VBECS.Domain.Factories;
 using VBECS.Domain.Helpers;
 using VBECS.Domain.RepositoryContracts;
-using VBECS.Domain.RepositoryContracts.Common;
 using VBECS.Domain.TransManager;
 using VBECS.Domain.UnityLog4NetExtension;
-using Microsoft.Practices.Unity;
+using Unity;
+using Unity.Lifetime;
 using System;
 using System.Collections.Generic;
 using Repository = VBECS.CQRS.Domain.Repository;
@@ -20,6 +20,20 @@ namespace VBECS.Domain.Services
     public class InProcCommandDispatcher : ICommandDispatcher
     {
         private readonly IUnityContainer _container;
+
+        static InProcCommandDispatcher()
+        {
+            AutoMapperConfigurator.Install();
+        }
+
+        /// <summary>
+        /// A dispatcher whose services work on the store the trans factory registers
+        /// </summary>
+        public InProcCommandDispatcher(ITransFactory transFactory)
+            : this()
+        {
+            TransFactory = transFactory;
+        }
 
         public InProcCommandDispatcher()
         {
@@ -58,7 +72,7 @@ namespace VBECS.Domain.Services
 
                 // register domain objects for repository pattern
                 childContainer.RegisterType<IAggregateFactory, AggregateFactory>(new ContainerControlledLifetimeManager());
-                childContainer.RegisterType<IRepository, Repository>(new ContainerControlledLifetimeManager());
+                childContainer.RegisterType<IRepository, VBECS.CQRS.Domain.Repository>(new ContainerControlledLifetimeManager());
                 childContainer.RegisterType<CQRS.Domain.ISession, Session>(new PerResolveLifetimeManager());
 
                 // creates unit of work object

@@ -4,7 +4,7 @@ using VBECS.Common2.Dto.Divisions;
 using VBECS.Common2.ServiceContract;
 using VBECS.Domain.AppServices;
 using VBECS.Domain.RepositoryContracts;
-using Microsoft.Practices.Unity;
+using Unity;
 
 namespace VBECS.Domain.Services
 {

@@ -11,12 +11,11 @@ using VBECS.Common2.ServiceContract;
 using VBECS.Domain.AppServices;
 using VBECS.Domain.Entities;
 using VBECS.Domain.RepositoryContracts;
-using VBECS.Domain.RepositoryContracts.Common;
 using VBECS.Domain.TransManager;
 using VBECS.Shared.Contracts;
 using VBECS.Common2.ClientContext;
 using VBECS.Common2.Dto;
-using Microsoft.Practices.Unity;
+using Unity;
 
 namespace VBECS.Domain.Services
 {

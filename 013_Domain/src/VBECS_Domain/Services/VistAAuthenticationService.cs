@@ -5,7 +5,7 @@ using VBECS.Common2.ServiceContract;
 using VBECS.Domain.AppServices;
 using VBECS.Domain.Entities;
 using VBECS.Domain.RepositoryContracts;
-using Microsoft.Practices.Unity;
+using Unity;
 
 namespace VBECS.Domain.Services
 {

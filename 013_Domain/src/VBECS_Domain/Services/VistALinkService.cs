@@ -5,9 +5,8 @@ using VBECS.Common2.Message;
 using VBECS.Common2.ServiceContract;
 using VBECS.Domain.AppServices;
 using VBECS.Domain.RepositoryContracts;
-using VBECS.Domain.RepositoryContracts.Common;
 using System.Linq;
-using Microsoft.Practices.Unity;
+using Unity;
 
 
 namespace VBECS.Domain.Services

@@ -116,7 +116,7 @@ namespace VBECS.LegacyRepository.Repository
                 return u ?? g.First();
             });
 
-            return append_undefined_users_from_vista(compiledUsers.ToList(), vistaUsers).Where(x => x.VistAUserName != null || x.InactiveRecord == null);
+            return append_undefined_users_from_vista(compiledUsers.ToList(), vistaUsers).Where(x => x.VistAUserName != null || x.InactiveRecord == null).ToList();
         }
 
         public IEnumerable<UserAdministrationDto> append_undefined_users_from_vista(IList<UserAdministrationDto> vbecsUsers, IList<VistaUserDto> vistaUsers)

@@ -22,6 +22,7 @@ namespace VBECS.LegacyRepository.EventStore
     internal class DivisionEventStore : IEventStore
     {
         private readonly IVbecsEndPointRepository _vbecsEndPointRepository;
+        private readonly HashSet<Guid> _checkedDivisions = new HashSet<Guid>();
 
         public DivisionEventStore(IVbecsEndPointRepository vbecsEndPointRepository)
         {
@@ -33,6 +34,8 @@ namespace VBECS.LegacyRepository.EventStore
 
         public void Save(IEvent @event)
         {
+            check_expected_version(@event);
+
             var divisionCreatedEvent = @event as DivisionCreatedEvent;
             if (divisionCreatedEvent != null)
             {
@@ -200,6 +203,21 @@ namespace VBECS.LegacyRepository.EventStore
                     update_mapped_division(mappedDivision);
                 }
             }
+        }
+
+        /// <summary>
+        /// The first event of a VBECS division that carries a version (the one the caller read) is refused when the
+        /// division has changed since
+        /// </summary>
+        private void check_expected_version(IEvent @event)
+        {
+            if (@event.Version == null || @event.Version.Length == 0 || !_checkedDivisions.Add(@event.Id))
+                return;
+
+            var division = VbecsDivisionFinder.SingleOrDefault(@event.Id);
+            if (division != null && !division.RowVersion.SequenceEqual(@event.Version))
+                throw new BusinessException(BusinessExceptionEnum.BusinessRuleException,
+                    $"The division {division.DivisionName} was changed by another user. Refresh it and try again.");
         }
 
         private void insert_local_supplier(string divisionCode, Supplier nationalSupplier, Guid localSupplierId)

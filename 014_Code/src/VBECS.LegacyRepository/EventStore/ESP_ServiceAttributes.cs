@@ -85,7 +85,7 @@ namespace VBECS.LegacyRepository.EventStore
 				new ServiceCreatedEvent(service.Id, InterfacingTypeEnum.VBECSWebservice, DateTimeOffset.UtcNow,
 					service.DisplayName, service.WindowsServiceName, service.EndPoint,
 					ackTimeout: ((IDataTransmissionControl)service).AckTimeout,
-					retransmits: ((IDataTransmissionControl)service).RetransmitAttempts,
+					retransmitAttempts: ((IDataTransmissionControl)service).RetransmitAttempts,
 					alertsEmail: ((IAlertable)service).AlertsEmail)
 			};
 		}

@@ -21,9 +21,6 @@ namespace VBECS.Common2.Dto.Divisions
                                    IList<AdminDivisionDto> mappedDivisions,
                                    IList<DivisionUser> divisionUsers)
         {
-            if (reportPrinter == null)
-                throw new ArgumentNullException("reportPrinter");
-
             VistADivisionNameOffline = vistADivisionNameOffline;
             IsFullService = isFullService;
             NationalFacilityId = nationalFacilityId;

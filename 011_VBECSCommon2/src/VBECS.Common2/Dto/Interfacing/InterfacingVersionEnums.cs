@@ -5,6 +5,15 @@ namespace VBECS.Common2.Dto.Interfacing
     public enum InterfacingTypeEnum
     {
         Hl7,
-        VistALink
+        VistALink,
+        Hl7Service,
+        VistALinkService,
+        ExternalHl7 = Hl7,
+        ExternalVistALink = VistALink,
+        Incoming = Hl7,
+        Outgoing = VistALink,
+        Generic = Hl7,
+        VBECSWebservice = Hl7Service,
+        VistaWebService = VistALinkService
     }
 }

@@ -9,5 +9,9 @@ namespace VBECS.Common2.Dto.User
         TraditionalSupervisor,
         EnhancedSupervisor,
         AdministratorSupervisor,
+        Undefined = None,
+        Tech = Technologist,
+        Administrator = AdministratorSupervisor,
+        Supervisor = AdministratorSupervisor,
     }
 }

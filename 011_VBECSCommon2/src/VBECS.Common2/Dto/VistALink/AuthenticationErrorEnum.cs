@@ -4,6 +4,9 @@ namespace VBECS.Common2.Dto.VistALink
     {
         InvalidAccessVerify,
         ChangeAccessVerify,
-        Other
+        Other,
+        ServerResponseInvalid,
+        VerifyChangeRequired,
+        ChangeVerifyRequested = ChangeAccessVerify
     }
 }

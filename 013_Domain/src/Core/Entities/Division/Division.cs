@@ -202,6 +202,7 @@ namespace VBECS.Domain.DomainModels.Division
 
         public void Undefine(byte[] version)
         {
+            _vbecsFields?.MappedDivisionIds.ForEach(d => ApplyChange(new DivisionUndefinedEvent(d, version)));
             _vbecsFields = null;
             MappedTo = null;
 

@@ -1,4 +1,5 @@
 using System;
+using Unity;
 
 using VBECS.CQRS.Domain;
 using VBECS.CQRS.Domain.LegacyStore;
@@ -8,9 +9,19 @@ namespace VBECS.Domain.Helpers.Domain
 {
     internal class AggregateStoreLocator : IAggregateStoreLocator
     {
+        private readonly IUnityContainer _container;
+
+        public AggregateStoreLocator(IUnityContainer container)
+        {
+            _container = container;
+        }
+
+        /// <summary>
+        /// The event store the trans factory registered under the aggregate type's name
+        /// </summary>
         public IEventStore GetEventStore<T>() where T : AggregateRoot
         {
-            throw new NotImplementedException();
+            return _container.Resolve<IEventStore>(typeof(T).Name);
         }
     }
 }

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using AutoMapper;
-using Microsoft.Practices.Unity;
+using Unity;
 using VBECS.Common2.Dto.Interfacing;
 using VBECS.Common2.Dto.VbecsEndPoint;
 using VBECS.Common2.Message;
@@ -125,7 +125,7 @@ namespace VBECS.Domain.Services
 
 					// Not enough criteria
 					return false;
-				});
+				}).ToList();
 		}
 
 		public IEnumerable<InterfaceAdminDto> GetInterfaces(InterfaceRequestDto requestDto)
@@ -159,7 +159,7 @@ namespace VBECS.Domain.Services
 
 					// Not enough criteria
 					return false;
-				});
+				}).ToList();
 		}
 
 		public DtoGeneric<bool> TestEndPointConnection(VbecsEndPointDto requestDto)

@@ -1,5 +1,5 @@
 using System.Linq;
-using Microsoft.Practices.Unity;
+using Unity;
 using VBECS.Common2.ClientContext;
 using VBECS.Common2.ServiceContract;
 using VBECS.Domain.AppServices;
@@ -25,8 +25,8 @@ namespace VBECS.Domain.Services
                 return false;
 
             // Access granted if principal role is System or Full Privilege
-            if (RequestContext.UserContext.Principal.Roles.Any(
-                x => x == UserRoles.System || x == UserRoles.SystemManager))
+            if (RequestContext.UserContext.Principal?.Roles.Any(
+                x => x == UserRoles.System || x == UserRoles.SystemManager) == true)
                 return true;
 
             // Other services will have to override this method to authorize principal access

@@ -1,4 +1,4 @@
-using Microsoft.Practices.Unity;
+using Unity;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -10,6 +10,7 @@ using VBECS.Domain.Entities;
 using VBECS.Domain.ReadModels.Interfacing;
 using VBECS.Domain.RepositoryContracts;
 using VBECS.Shared.Contracts;
+using VbecsEndPoint = VBECS.Domain.Entities.VbecsEndPoint;
 
 namespace VBECS.LegacyRepository.Repository
 {

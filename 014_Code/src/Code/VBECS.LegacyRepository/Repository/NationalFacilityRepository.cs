@@ -53,6 +53,19 @@ namespace VBECS.LegacyRepository.Repository
                                 false);
         }
 
+        public void AddFacilities(IEnumerable<FacilityDto> facilities)
+        {
+            foreach (var facility in facilities)
+            {
+                new StoredProcedure().GetBoolReturnValue("dbo.spInsertFacility", new[]
+                {
+                    StoredProcedure.MakeParameter("@facilityguid", facility.Id, SqlDbType.UniqueIdentifier),
+                    StoredProcedure.MakeParameter("@fdaregistrationnumber", facility.FdaRegNumber, SqlDbType.VarChar),
+                    StoredProcedure.MakeParameter("@facilityname", facility.Name, SqlDbType.VarChar)
+                });
+            }
+        }
+
         private IEnumerable<VBECS.RepositoryDomain.Entities.NationalFacility> get_facilities()
         {
             var list = new List<VBECS.RepositoryDomain.Entities.NationalFacility>();

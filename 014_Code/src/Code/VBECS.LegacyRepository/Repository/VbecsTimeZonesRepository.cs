@@ -31,7 +31,20 @@ namespace VBECS.LegacyRepository.Repository
                 return new Common2.Dto.Divisions.TimeZoneDto(item.Id,
                                                         item.LongName,
                                                         item.StandardTimeText);
-            });
+            }).ToList();
+        }
+
+        public void AddTimeZones(IEnumerable<VBECS.Common2.Dto.Divisions.TimeZoneDto> timeZones)
+        {
+            foreach (var timeZone in timeZones)
+            {
+                new StoredProcedure().GetBoolReturnValue("dbo.spInsertTimeZone", new[]
+                {
+                    StoredProcedure.MakeParameter("@timezoneid", timeZone.Id, SqlDbType.Char),
+                    StoredProcedure.MakeParameter("@timezonename", timeZone.LongName, SqlDbType.VarChar),
+                    StoredProcedure.MakeParameter("@standardtimetext", timeZone.StandardTimeText, SqlDbType.VarChar)
+                });
+            }
         }
     }
 }

@@ -36,5 +36,21 @@ namespace VBECS.LegacyRepository.Repository
             roles.Insert(0, new Common2.Dto.User.UserRoleDto((Common2.Dto.User.UserRoleTypeEnum)0, "-- None --", 0));
             return roles;
         }
+
+        /// <summary>
+        /// Inserts the roles; "-- None --" (id 0), which GetUserRoles adds to the list, is not a role
+        /// </summary>
+        public void AddUserRoles(IList<Common2.Dto.User.UserRoleDto> userRoles)
+        {
+            foreach (var role in userRoles.Where(r => r.Id != UserRoleTypeEnum.None))
+            {
+                new StoredProcedure().GetBoolReturnValue("dbo.spInsertUserRole", new[]
+                {
+                    StoredProcedure.MakeParameter("@userroleid", (int)role.Id, SqlDbType.Int),
+                    StoredProcedure.MakeParameter("@userrolename", role.Name, SqlDbType.VarChar),
+                    StoredProcedure.MakeParameter("@sortcolumn", role.SortOrder, SqlDbType.Int)
+                });
+            }
+        }
     }
 }

@@ -12,6 +12,7 @@ using VBECS.Domain.Entities.Divisions;
 using VBECS.Domain.RepositoryContracts;
 using VBECS.LegacyRepository.Entity;
 using VBECS.RepositoryDomain.Interfaces;
+using Division = VBECS.Domain.DomainModels.Division.Division;
 namespace VBECS.LegacyRepository.Repository
 {
     /// <summary>

@@ -5,7 +5,7 @@ using System.Data.SqlClient;
 using System.Linq;
 using VBECS.Domain.Entities;
 using VBECS.Domain.RepositoryContracts;
-using veldania.med.vbecs.Common;
+using renrelio.vbecs.Common;
 namespace VBECS.LegacyRepository.Repository
 {
     /// <summary>

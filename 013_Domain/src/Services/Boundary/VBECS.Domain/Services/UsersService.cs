@@ -2,9 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Microsoft.Practices.ObjectBuilder2;
-using Microsoft.Practices.Unity;
+using Unity;
 using VBECS.Domain.AppServices;
-using VBECS.CQRS.Specifications;
 using VBECS.Domain.Service;
 using VBECS.Domain.RepositoryContracts;
 using VBECS.Common2;
@@ -126,7 +125,7 @@ namespace VBECS.Domain.Services
             ids.ForEach(id =>
             {
                 var user = _domainSession.Get<User>(id);
-                user.Undefine();
+                user.Undefine(user.Version);
             });
             return new DtoUnassigned();
         }

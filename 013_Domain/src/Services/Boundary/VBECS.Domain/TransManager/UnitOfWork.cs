@@ -19,6 +19,8 @@ namespace VBECS.Domain.TransManager
         private readonly ILog _logger;
 
         protected bool IsDisposed;
+        private const int MaxDeadlockRetries = 3;
+        private int _deadlockRetries;
 
         public UnitOfWork(IRepositorySession repositorySession, ISession domainSession, IRequestContext requestContext,
             TService service, ILog logger)
@@ -109,7 +111,7 @@ namespace VBECS.Domain.TransManager
                 if (_repositorySession is ITransactionalSession)
                     ((ITransactionalSession)_repositorySession).Rollback();
 
-                if (ex.Message.Contains("deadlock"))
+                if (ex.Message.Contains("deadlock") && ++_deadlockRetries <= MaxDeadlockRetries)
                 {
                     Thread.Sleep(new Random().Next(1, 100));
                     return do_work(work);

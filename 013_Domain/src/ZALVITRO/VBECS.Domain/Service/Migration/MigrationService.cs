@@ -1,6 +1,7 @@
 using System.Collections.Generic;
+using System.Linq;
 using Microsoft.Practices.ObjectBuilder2;
-using Microsoft.Practices.Unity;
+using Unity;
 using VBECS.Common2.Dto.VistALink;
 using VBECS.Common2.Message;
 using VBECS.Common2.ServiceContract.Migration;

@@ -1,0 +1,9 @@
+namespace VBECS.Domain.Repository
+{
+    /// <summary>
+    /// Marks the repositories of the domain
+    /// </summary>
+    public interface IRepository
+    {
+    }
+}
