@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using renrelio.vbecs.DAL.HL7.Parsers;
 
 namespace renrelio.vbecs.DAL.HL7.OpenLibrary.Messages
 {
@@ -16,9 +17,7 @@ namespace renrelio.vbecs.DAL.HL7.OpenLibrary.Messages
 		public HL7AIOruMessage(string message)
 		{
 			var delimiters = HL7Utility.ParseGetMessageDelimiters(message);
-			var fieldSeparator = delimiters[0].ToString();
-			Func<string, int, string> value = (segment, field) =>
-				HL7Utility.ConvertString(HL7Utility.ParseGetSegmentData(segment, fieldSeparator, field).Split(delimiters[1])[0]) ?? string.Empty;
+			Func<string, int, string> value = (segment, field) => new Segment(segment, delimiters).Value(field) ?? string.Empty;
 
 			var msh = HL7Utility.ParseGetRequiredMessageSegment(message, SegmentTypeNames.MSH);
 			Msh = new MshSegment { ReceivingFacility = value(msh, 5) };
