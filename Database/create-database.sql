@@ -76,8 +76,10 @@ CREATE TABLE dbo.VamcDivision (
 CREATE TRIGGER VamcDivisionRowVersion BEFORE UPDATE ON dbo.VamcDivision FOR EACH ROW EXECUTE FUNCTION dbo.SetRowVersion();
 
 CREATE FUNCTION dbo.spGetVbecsDivisionByCode(divisioncode text)
-RETURNS TABLE ("DivisionCode" varchar, "DivisionName" varchar, "PrinterName" varchar) LANGUAGE sql AS $$
-	SELECT d.DivisionCode, d.DivisionName, d.PrinterName FROM dbo.VamcDivision d WHERE d.DivisionCode = $1 $$;
+RETURNS TABLE ("DivisionCode" varchar, "DivisionName" varchar, "PrinterName" varchar, "TimeZoneId" text, "DaylightSavingsTypeId" smallint)
+LANGUAGE sql AS $$
+	SELECT d.DivisionCode, d.DivisionName, d.PrinterName, d.TimeZoneId::text, d.DaylightSavingsTypeId FROM dbo.VamcDivision d
+	WHERE d.DivisionCode = $1 $$;
 
 -- Scheduled reports: ReportParameters is the XML of the report's parameters (ReportName, DivisionCode, ...);
 -- TaskStatusCode D due, P processing, R ready
@@ -137,23 +139,32 @@ BEGIN
 END $$;
 
 -- HL7 interfaces: the messages of one come from its InterfaceApplicationId (MSH-3) to its VbecsApplicationId (MSH-5).
--- An interface is active when the Hl7Service setting Interface_<InterfaceName>_IsActive is true.
+-- An interface is active when the Hl7Service setting Interface_<InterfaceName>_IsActive is true; the facility id of the
+-- system at the other end (MSH-6 of what VBECS sends) is the setting Interface_<InterfaceName>_FacilityID.
 CREATE TABLE dbo.HL7Interface (
 	InterfaceId int PRIMARY KEY,
 	InterfaceName varchar(50) NOT NULL UNIQUE,
 	EndPointId int REFERENCES dbo.VbecsEndPoint,
 	InterfaceApplicationId varchar(50) NOT NULL,
 	VbecsApplicationId varchar(50) NOT NULL,
-	LogEventsIndicator boolean NOT NULL DEFAULT false);
+	LogEventsIndicator boolean NOT NULL DEFAULT false,
+	FieldSeparator char(1) NOT NULL DEFAULT '|',
+	EncodingCharacters varchar(4) NOT NULL DEFAULT '^~\&',
+	ProcessingId char(1) NOT NULL DEFAULT 'P',
+	VersionId varchar(10) NOT NULL DEFAULT '2.4',
+	VbecsFacilityId varchar(20));
 
 CREATE FUNCTION dbo.spHL7GetInterface(interfaceid int DEFAULT NULL)
 RETURNS TABLE ("InterfaceId" int, "InterfaceName" varchar, "EndPointId" int, "InterfaceApplicationId" varchar, "VbecsApplicationId" varchar,
-	"InterfaceActiveIndicator" boolean, "LogEventsIndicator" boolean, "EndPointAddress" varchar, "EndPointPort" int)
+	"InterfaceActiveIndicator" boolean, "LogEventsIndicator" boolean, "EndPointAddress" varchar, "EndPointPort" int, "FieldSeparator" text,
+	"EncodingCharacters" varchar, "ProcessingId" text, "VersionId" varchar, "VbecsFacilityId" varchar, "InterfaceFacilityId" varchar)
 LANGUAGE sql AS $$
 	SELECT i.InterfaceId, i.InterfaceName, i.EndPointId, i.InterfaceApplicationId, i.VbecsApplicationId,
 		COALESCE((SELECT c.ParameterValue::boolean FROM dbo.VbecsGlobalConfig c
 			WHERE c.ApplicationName = 'Hl7Service' AND c.ParameterName = 'Interface_' || i.InterfaceName || '_IsActive'), false),
-		i.LogEventsIndicator, e.EndPointAddress, e.EndPointPort
+		i.LogEventsIndicator, e.EndPointAddress, e.EndPointPort, i.FieldSeparator::text, i.EncodingCharacters, i.ProcessingId::text, i.VersionId,
+		i.VbecsFacilityId, (SELECT c.ParameterValue FROM dbo.VbecsGlobalConfig c
+			WHERE c.ApplicationName = 'Hl7Service' AND c.ParameterName = 'Interface_' || i.InterfaceName || '_FacilityID')
 	FROM dbo.HL7Interface i LEFT JOIN dbo.VbecsEndPoint e ON e.VbecsEndPointId = i.EndPointId
 	WHERE $1 IS NULL OR i.InterfaceId = $1 ORDER BY i.InterfaceId $$;
 
@@ -549,7 +560,8 @@ RETURNS int LANGUAGE sql AS $$
 	DELETE FROM dbo.VbecsLock l WHERE l.LockedRecordGuid = $1 AND l.SessionGuid = $3;
 	SELECT 0 $$;
 
--- Patients, as VistA knows them (VistaPatientId is VistA's DFN)
+-- Patients, as VistA knows them (VistaPatientId is VistA's DFN), with the ABO/Rh (A, B, AB, O; Pos, Neg) and the latest
+-- antibody screen result VBECS found
 CREATE TABLE dbo.Patient (
 	PatientGuid uuid PRIMARY KEY,
 	VistaPatientId varchar(20) UNIQUE,
@@ -565,7 +577,10 @@ CREATE TABLE dbo.Patient (
 	PatientSexCode varchar(1),
 	LastUpdateUser varchar(50),
 	LastUpdateFunctionId int,
-	RowVersion bytea NOT NULL DEFAULT dbo.NewRowVersion());
+	RowVersion bytea NOT NULL DEFAULT dbo.NewRowVersion(),
+	BloodTypeCode varchar(2),
+	RhFactorCode varchar(3),
+	AntibodyScreenResultText varchar(50));
 CREATE TRIGGER PatientRowVersion BEFORE UPDATE ON dbo.Patient FOR EACH ROW EXECUTE FUNCTION dbo.SetRowVersion();
 
 CREATE FUNCTION dbo.spHL7GetPatient(patienticn text DEFAULT NULL, vistapatientid text DEFAULT NULL)
@@ -584,7 +599,9 @@ CREATE TABLE dbo.PatientTreatment (
 	PatientLocation varchar(50),
 	PatientRoomBed varchar(20),
 	InPatientIndicator boolean NOT NULL,
-	PatientAdmittingDiagnosis varchar(100));
+	PatientAdmittingDiagnosis varchar(100),
+	PatientLocationIen varchar(20),
+	TreatingSpecialtyCode varchar(10));
 
 CREATE TABLE dbo.PatientOrder (
 	PatientOrderGuid uuid PRIMARY KEY,
@@ -597,7 +614,9 @@ CREATE TABLE dbo.PatientOrder (
 	DivisionCode varchar(5),
 	LastUpdateUser varchar(50),
 	LastUpdateFunctionId int,
-	RowVersion bytea NOT NULL DEFAULT dbo.NewRowVersion());
+	RowVersion bytea NOT NULL DEFAULT dbo.NewRowVersion(),
+	OrderingProviderMiddleInitial varchar(1),
+	LastUpdateDate timestamp NOT NULL DEFAULT localtimestamp);
 CREATE TRIGGER PatientOrderRowVersion BEFORE UPDATE ON dbo.PatientOrder FOR EACH ROW EXECUTE FUNCTION dbo.SetRowVersion();
 
 -- BloodTestPanelName: the panel of an instrument's results for the test
@@ -735,7 +754,7 @@ RETURNS int LANGUAGE sql AS $$
 		OrderingProviderLastName, OrderingProviderFirstName, DivisionCode, LastUpdateUser, LastUpdateFunctionId)
 	VALUES ($1, $2, $3, $4, $5, $6, $7, $8, $9, $10)
 	ON CONFLICT (PatientOrderGuid) DO UPDATE SET PatientTreatmentGuid = $3, OrderingProviderId = $5, OrderingProviderLastName = $6,
-		OrderingProviderFirstName = $7, LastUpdateUser = $9, LastUpdateFunctionId = $10;
+		OrderingProviderFirstName = $7, LastUpdateUser = $9, LastUpdateFunctionId = $10, LastUpdateDate = localtimestamp;
 	SELECT 0 $$;
 
 -- An ordered test or component is inserted, or its status updated when it exists
@@ -780,12 +799,18 @@ RETURNS int LANGUAGE sql AS $$
 
 -- Results of the blood-bank instruments (the auto-instrument parser): blood units, units assigned to ordered components
 -- (crossmatches), the instruments' test types and the pending tests a user reviews
--- UnitStatusCode: T transfused, D discarded, X transferred and M modified are final
+-- UnitStatusCode: A available, S assigned, C crossmatched, I issued; T transfused, D discarded, X transferred and M modified
+-- are final. BloodTypeCode and RhFactorCode as the patient's.
 CREATE TABLE dbo.BloodUnit (
 	BloodUnitGuid uuid PRIMARY KEY,
 	EyeReadableUnitId varchar(20) NOT NULL,
 	DivisionCode varchar(5) NOT NULL,
-	UnitStatusCode char(1) NOT NULL DEFAULT 'A');
+	UnitStatusCode char(1) NOT NULL DEFAULT 'A',
+	ComponentClassId int REFERENCES dbo.ComponentClass,
+	UnitProductCode varchar(10),
+	UnitExpirationDate timestamp,
+	BloodTypeCode varchar(2),
+	RhFactorCode varchar(3));
 
 CREATE FUNCTION dbo.spIsBloodUnitNotInFinalStatus(divisioncode text)
 RETURNS boolean LANGUAGE sql AS $$
@@ -795,7 +820,9 @@ CREATE TABLE dbo.OrderedUnit (
 	OrderedUnitGuid uuid PRIMARY KEY,
 	OrderedComponentGuid uuid NOT NULL REFERENCES dbo.OrderedComponent,
 	BloodUnitGuid uuid NOT NULL REFERENCES dbo.BloodUnit,
-	OrderedTestGuid uuid REFERENCES dbo.OrderedTest);
+	OrderedTestGuid uuid REFERENCES dbo.OrderedTest,
+	CrossmatchResultText varchar(50),
+	IssueToLocationName varchar(50));
 
 -- AntigenTestTypeId: the second test type a result gives (an ABO/Rh interpretation also gives the Rh interpretation)
 CREATE TABLE dbo.BloodTestType (
@@ -902,6 +929,66 @@ RETURNS int LANGUAGE sql AS $$
 	SELECT count(*)::int FROM dbo.VbecsLock l
 	WHERE l.LockedRecordGuid::text = ANY (string_to_array($1, ',')) AND (l.DivisionCode = $2 OR l.DivisionCode IS NULL) $$;
 
+-- What VBECS tells BCE COTS (BPS^O29): the units assigned, crossmatched or issued to patients, and the patient, unit, order and
+-- transfusion requirements of one
+CREATE TABLE dbo.PatientTransfusionRequirement (
+	PatientTransfusionRequirementGuid uuid PRIMARY KEY,
+	PatientGuid uuid NOT NULL REFERENCES dbo.Patient,
+	TransfusionRequirementText varchar(50) NOT NULL);
+
+CREATE FUNCTION dbo.spGetBloodUnitAndPatientGuids()
+RETURNS TABLE ("BloodUnitGuid" uuid, "PatientGuid" uuid, "OrderedComponentGuid" uuid, "IssueToLocationName" varchar, "UnitStatusCode" text)
+LANGUAGE sql AS $$
+	SELECT u.BloodUnitGuid, o.PatientGuid, ou.OrderedComponentGuid, ou.IssueToLocationName, u.UnitStatusCode::text
+	FROM dbo.OrderedUnit ou
+	JOIN dbo.BloodUnit u ON u.BloodUnitGuid = ou.BloodUnitGuid
+	JOIN dbo.OrderedComponent c ON c.OrderedComponentGuid = ou.OrderedComponentGuid
+	JOIN dbo.PatientOrder o ON o.PatientOrderGuid = c.PatientOrderGuid $$;
+
+CREATE FUNCTION dbo.spGetBloodUnitAndPatientData(patientguid uuid, bloodunitguid uuid, orderedcomponentguid uuid)
+RETURNS SETOF refcursor LANGUAGE plpgsql AS $$
+DECLARE
+	patient refcursor;
+	unit refcursor;
+	ordered refcursor;
+	requirements refcursor;
+BEGIN
+	OPEN patient FOR SELECT p.PatientSsn AS "PatientSsn", p.VistaPatientId AS "VistaPatientId", p.PatientIcn AS "PatientIcn",
+		p.PatientLastName AS "PatientLastName", p.PatientFirstName AS "PatientFirstName", p.PatientMiddleName AS "PatientMiddleName",
+		p.PatientNameSuffix AS "PatientNameSuffix", p.PatientDob AS "PatientDob", p.PatientSexCode AS "PatientSexCode",
+		p.BloodTypeCode AS "PatientABO", p.RhFactorCode AS "PatientRh", p.AntibodyScreenResultText AS "TestResultText"
+	FROM dbo.Patient p WHERE p.PatientGuid = $1;
+	RETURN NEXT patient;
+	OPEN unit FOR SELECT u.DivisionCode AS "DivisionCode", u.EyeReadableUnitId AS "EyeReadableUnitId", u.ComponentClassId AS "ComponentClassId",
+		k.ComponentClassName AS "ComponentClassName", u.UnitProductCode AS "UnitProductCode", u.UnitExpirationDate AS "UnitExpirationDate",
+		concat_ws(' ', u.BloodTypeCode, u.RhFactorCode) AS "UnitAboRh"
+	FROM dbo.BloodUnit u LEFT JOIN dbo.ComponentClass k ON k.ComponentClassId = u.ComponentClassId WHERE u.BloodUnitGuid = $2;
+	RETURN NEXT unit;
+	OPEN ordered FOR SELECT t.TreatingSpecialtyCode AS "TreatingSpecialtyCode", c.RequiredUnitQuantity AS "RequiredUnitQuantity",
+		c.CprsOrderNumber AS "CprsOrderNumber", o.OrderingProviderId AS "OrderingProviderId",
+		o.OrderingProviderLastName AS "OrderingProviderLastName", o.OrderingProviderFirstName AS "OrderingProviderFirstName",
+		o.OrderingProviderMiddleInitial AS "OrderingProviderMiddleInitial", ou.CrossmatchResultText AS "CrossmatchResultText"
+	FROM dbo.OrderedComponent c
+	JOIN dbo.PatientOrder o ON o.PatientOrderGuid = c.PatientOrderGuid
+	LEFT JOIN dbo.PatientTreatment t ON t.PatientTreatmentGuid = o.PatientTreatmentGuid
+	LEFT JOIN dbo.OrderedUnit ou ON ou.OrderedComponentGuid = c.OrderedComponentGuid AND ou.BloodUnitGuid = $2
+	WHERE c.OrderedComponentGuid = $3;
+	RETURN NEXT ordered;
+	OPEN requirements FOR SELECT r.TransfusionRequirementText AS "PatientTransfusionRequirement"
+	FROM dbo.PatientTransfusionRequirement r WHERE r.PatientGuid = $1;
+	RETURN NEXT requirements;
+END $$;
+
+-- The location of the patient's latest order
+CREATE FUNCTION dbo.spGetCurrentPatientLocation(patientguid uuid)
+RETURNS TABLE ("PatientLocation" varchar, "PatientRoomBed" varchar, "PatientLocationIen" varchar, "InPatientIndicator" boolean,
+	"DivisionCode" varchar, "DivisionName" varchar) LANGUAGE sql AS $$
+	SELECT t.PatientLocation, t.PatientRoomBed, t.PatientLocationIen, t.InPatientIndicator, t.PatientTreatingFacility, d.DivisionName
+	FROM dbo.PatientOrder o
+	JOIN dbo.PatientTreatment t ON t.PatientTreatmentGuid = o.PatientTreatmentGuid
+	LEFT JOIN dbo.VamcDivision d ON d.DivisionCode = t.PatientTreatingFacility
+	WHERE o.PatientGuid = $1 ORDER BY o.LastUpdateDate DESC LIMIT 1 $$;
+
 -- The last order number VBECS gave
 CREATE TABLE dbo.VbecsOrderNumber (
 	VbecsOrderNumber int NOT NULL,
@@ -926,7 +1013,9 @@ INSERT INTO dbo.VbecsGlobalConfig (ApplicationName, ParameterName, ParameterValu
 	('Hl7Service', 'Interface_BCE_COTS_IsActive', 'true'),
 	('Hl7Service', 'Interface_Auto_Instrument_IsActive', 'true'),
 	('Hl7Service', 'Interface_Patient_Update_IsActive', 'true'),
-	('Hl7Service', 'Interface_Patient_Merge_IsActive', 'true');
+	('Hl7Service', 'Interface_Patient_Merge_IsActive', 'true'),
+	('Hl7Service', 'Interface_CPRS_FacilityID', '589'),
+	('Hl7Service', 'Interface_BCE_COTS_FacilityID', '589');
 -- 1 CPRS and 2 BCE COTS receive what the HL7 Dispatcher sends; 3 is the HL7 Listener's (Hl7Service VBECS_EndPoint)
 INSERT INTO dbo.VbecsEndPoint VALUES
 	(1, 'IpAddress', '127.0.0.1', 5101),

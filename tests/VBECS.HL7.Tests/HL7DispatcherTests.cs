@@ -21,13 +21,26 @@ namespace VBECS.Tests
 	/// <summary>
 	/// The HL7 Dispatcher: the pending messages of the message log sent to their interface's end point (CPRS's here)
 	/// </summary>
-	public class HL7DispatcherTests
+	[Collection("Listener")]
+	public class HL7DispatcherTests : IDisposable
 	{
 		private const string MailDirectory = "/var/spool/vbecs/mail";
+
+		private readonly int _cprsPort = CprsPort();
 
 		public HL7DispatcherTests()
 		{
 			Database.Scalar("DELETE FROM dbo.HL7MessageLog");
+		}
+
+		public void Dispose()
+		{
+			PointCprsAt(_cprsPort);
+		}
+
+		internal static int CprsPort()
+		{
+			return (int)Database.Scalar("SELECT EndPointPort FROM dbo.VbecsEndPoint WHERE VbecsEndPointId = (SELECT EndPointId FROM dbo.HL7Interface WHERE InterfaceName = 'CPRS')");
 		}
 
 		[Fact]
@@ -141,7 +154,7 @@ namespace VBECS.Tests
 			return (string)Database.Scalar("SELECT MessageStatusCode::text FROM dbo.HL7MessageLog WHERE MessageControlId = @p0", controlId);
 		}
 
-		private static void PointCprsAt(int port)
+		internal static void PointCprsAt(int port)
 		{
 			Database.Scalar("UPDATE dbo.VbecsEndPoint SET EndPointAddress = '127.0.0.1', EndPointPort = @p0 "
 				+ "WHERE VbecsEndPointId = (SELECT EndPointId FROM dbo.HL7Interface WHERE InterfaceName = 'CPRS')", port);
@@ -151,7 +164,7 @@ namespace VBECS.Tests
 		/// An interface on 127.0.0.1 that CPRS's end point names: it takes one MLLP message and answers it with an ACK,
 		/// or closes without one; or, Down, a port where nothing listens
 		/// </summary>
-		private class Peer
+		internal class Peer
 		{
 			public Peer(bool acknowledges)
 			{

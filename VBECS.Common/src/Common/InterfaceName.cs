@@ -6,6 +6,7 @@ namespace renrelio.vbecs.Common
 	public enum InterfaceName
 	{
 		CPRS,
+		BCE_COTS,
 		Auto_Instrument,
 		Patient_Update,
 		Patient_Merge,

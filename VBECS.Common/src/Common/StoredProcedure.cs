@@ -1,4 +1,5 @@
 using System.Collections;
+using System.Collections.Generic;
 using System.Configuration;
 using System.Data;
 using System.Data.SqlClient;
@@ -77,13 +78,53 @@ namespace renrelio.vbecs.Common
 		}
 
 		/// <summary>
-		/// Runs the procedure and returns its rows in the first table of a data set
+		/// Runs the procedure and returns its rows in the first table of a data set; a procedure of several tables
+		/// returns a cursor for each, and each cursor's rows become a table
 		/// </summary>
-		public static DataSet GetData(string storedProcName, SqlParameter[] parameters)
+		public static DataSet GetData(string storedProcName, params SqlParameter[] parameters)
 		{
-			var dataSet = new DataSet();
-			dataSet.Tables.Add(GetDataTable(storedProcName, parameters));
-			return dataSet;
+			using (var connection = open_connection(ConnectionType.VbecsSQLServerDB))
+			using (var transaction = _transaction == null ? connection.Connection.BeginTransaction() : null)
+			using (var command = make_command(connection, "SELECT * FROM ", storedProcName, parameters))
+			{
+				var dataSet = new DataSet();
+				var cursors = new List<string>();
+				using (var reader = command.ExecuteReader())
+				{
+					if (reader.FieldCount == 1 && reader.GetDataTypeName(0) == "refcursor")
+					{
+						while (reader.Read())
+						{
+							cursors.Add(reader.GetString(0));
+						}
+					}
+					else
+					{
+						ReaderAdapter.FillFrom(dataSet.Tables.Add(storedProcName), reader);
+					}
+				}
+				foreach (var cursor in cursors)
+				{
+					using (var fetch = new NpgsqlCommand("FETCH ALL IN \"" + cursor + "\"", connection.Connection))
+					using (var reader = fetch.ExecuteReader())
+					{
+						ReaderAdapter.FillFrom(dataSet.Tables.Add(), reader);
+					}
+				}
+				transaction?.Commit();
+				return dataSet;
+			}
+		}
+
+		/// <summary>
+		/// Fills a table from a reader as a data adapter fills it
+		/// </summary>
+		private sealed class ReaderAdapter : System.Data.Common.DataAdapter
+		{
+			public static void FillFrom(DataTable table, IDataReader reader)
+			{
+				new ReaderAdapter().Fill(table, reader);
+			}
 		}
 
 		/// <summary>

@@ -10,6 +10,7 @@ namespace renrelio.vbecs.Common
 		CLASS_HL7_CLIENT_MONITOR = 3,
 		HL7NewCPRSOrder = 4,
 		HL7AutoInstrumentInterface = 5,
-		CommitMessagePreferences = 6
+		CommitMessagePreferences = 6,
+		ConstructAndSendBPS = 7
 	}
 }

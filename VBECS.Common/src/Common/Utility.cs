@@ -62,5 +62,22 @@ namespace renrelio.vbecs.Common
 					return 'A';
 			}
 		}
+
+		/// <summary>
+		/// Gets the BPX-2 code of a blood product dispense status (HL7 table 0510): RS reserved for the patient, DS
+		/// dispensed to the patient's location
+		/// </summary>
+		public static string GetHL7BPDispenseStatusStringFromEnum(HL7BPDispenseStatus dispenseStatus)
+		{
+			switch (dispenseStatus)
+			{
+				case HL7BPDispenseStatus.Updated:
+					return "RS";
+				case HL7BPDispenseStatus.Dispensed:
+					return "DS";
+				default:
+					return string.Empty;
+			}
+		}
 	}
 }

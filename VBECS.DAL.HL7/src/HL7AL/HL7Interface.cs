@@ -20,6 +20,20 @@ namespace renrelio.vbecs.DAL.HL7AL
 			LogEvents = Convert.ToBoolean(row["LogEventsIndicator"]);
 			InterfaceEndPointAddress = StDbNullConvert.ToString(row["EndPointAddress"]);
 			InterfacePortNumber = row.IsNull("EndPointPort") ? 0 : Convert.ToInt32(row["EndPointPort"]);
+			FieldSeparator = StDbNullConvert.ToString(row["FieldSeparator"]);
+			EncodingCharacters = StDbNullConvert.ToCharArray(row["EncodingCharacters"]);
+			ProcessingId = StDbNullConvert.ToChar(row["ProcessingId"]);
+			VersionId = StDbNullConvert.ToString(row["VersionId"]);
+			VbecsFacilityId = row.IsNull("VbecsFacilityId") ? null : row["VbecsFacilityId"].ToString();
+			InterfaceFacilityId = row.IsNull("InterfaceFacilityId") ? null : row["InterfaceFacilityId"].ToString();
+		}
+
+		/// <summary>
+		/// The interface of the name
+		/// </summary>
+		public HL7Interface(string interfaceName)
+			: this(StoredProcedure.GetDataTable("dbo.spHL7GetInterface").Rows.Cast<DataRow>().First(row => StDbNullConvert.ToString(row["InterfaceName"]) == interfaceName))
+		{
 		}
 
 		/// <summary>
@@ -71,6 +85,28 @@ namespace renrelio.vbecs.DAL.HL7AL
 		public string InterfaceEndPointAddress { get; }
 
 		public int InterfacePortNumber { get; }
+
+		/// <summary>
+		/// MSH-1 and MSH-2 of the messages VBECS sends on the interface
+		/// </summary>
+		public string FieldSeparator { get; }
+
+		public char[] EncodingCharacters { get; }
+
+		/// <summary>
+		/// MSH-4 (VBECS) and MSH-6 (the system at the other end, the Hl7Service setting Interface_[name]_FacilityID);
+		/// null when not set
+		/// </summary>
+		public string VbecsFacilityId { get; }
+
+		public string InterfaceFacilityId { get; }
+
+		/// <summary>
+		/// MSH-11 and MSH-12
+		/// </summary>
+		public char ProcessingId { get; }
+
+		public string VersionId { get; }
 
 		/// <summary>
 		/// Describes the interface for alerts, one setting per line (HTML line breaks when asked)

@@ -86,7 +86,7 @@ namespace renrelio.vbecs.DAL.HL7AL
             segment.Append(intParms.FieldSeparator);
             segment.Append(MESSAGE_TYPE);
             segment.Append(intParms.FieldSeparator);
-            segment.Append("VBECS" + DateTime.Now.ToString("yMMddhhssffff"));
+            segment.Append("VBECS" + DateTime.Now.ToString("yMMddHHmmssffff"));
             segment.Append(intParms.FieldSeparator);
             segment.Append(intParms.ProcessingId);
             segment.Append(intParms.FieldSeparator);
@@ -202,7 +202,7 @@ namespace renrelio.vbecs.DAL.HL7AL
                     break;
             }
 
-            if (OrderUpdate.Rows[0]["CannedCommentText"] == null)
+            if (OrderUpdate.Rows[0]["CannedCommentText"] == DBNull.Value)
             {
                 segment.Append(CARRIAGE_RETURN);						//Diagram Line 1: Do nothing the order is NEW
                 return segment.ToString();

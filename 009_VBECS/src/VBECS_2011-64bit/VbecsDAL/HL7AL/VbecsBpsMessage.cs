@@ -15,7 +15,7 @@ namespace renrelio.vbecs.DAL.HL7AL
         #region Constants
 
         private const string CARRIAGE_RETURN = "\r";
-        private const string MESSAGE_TYPE = "BPS~O29";
+        private const string MESSAGE_TYPE = "BPS^O29";
         private const string ERROR_SAVING_HL7 = "ERROR ENCOUNTERED PROCESSING REQUEST\n\n\n The code location and error description are as follows: HL7AL.VbecsBpsMessage.ConstructAndSendMessage(): Unable to save new HL7 message in the MessageLog table.";
         private const string ERROR_RETRIEVING_VBECS_DATA = "ERROR ENCOUNTERED PROCESSING REQUEST\n\n\n The code location and error description are as follows: HL7AL.VbecsBpsMessage.ConstructAndSendMessage(): Unable to retrieve blood unit and patient data from the database.";
 
@@ -42,7 +42,7 @@ namespace renrelio.vbecs.DAL.HL7AL
                     int rowCount = eligibleUnits.Tables[0].Rows.Count;
                     ArrayList spNames = new ArrayList(rowCount);
                     ArrayList parameterArrays = new ArrayList(rowCount);
-                    HL7Interface bceInterface = new HL7Interface(veldania.med.vbecs.Common.InterfaceName.BCE.ToString());
+                    HL7Interface bceInterface = new HL7Interface(InterfaceName.BCE_COTS.ToString());
                     for (int index = 0; index < rowCount; index++)
                     {
                         DataRow row = eligibleUnits.Tables[0].Rows[index];
@@ -105,7 +105,7 @@ namespace renrelio.vbecs.DAL.HL7AL
 			if (errorMessage != string.Empty)
 				throw new ArgumentException(errorMessage);
 
-            HL7Interface bceInterface = new HL7Interface(veldania.med.vbecs.Common.InterfaceName.BCE.ToString());
+            HL7Interface bceInterface = new HL7Interface(InterfaceName.BCE_COTS.ToString());
 
             if (bceInterface.InterfaceActiveIndicator == true)
             {
@@ -146,7 +146,7 @@ namespace renrelio.vbecs.DAL.HL7AL
             if (errorMessage != string.Empty)
                 throw new ArgumentException(errorMessage);
 
-            HL7Interface bceInterface = new HL7Interface(veldania.med.vbecs.Common.InterfaceName.BCE.ToString());
+            HL7Interface bceInterface = new HL7Interface(InterfaceName.BCE_COTS.ToString());
 
             if (bceInterface.InterfaceActiveIndicator == true)
             {
@@ -226,7 +226,7 @@ namespace renrelio.vbecs.DAL.HL7AL
 
             DateTime now = DateTime.Now;
             messageTime = now.ToString("yyyyMMddHHmmsszzz").Replace(":", "");
-            messageControlId = now.ToString("yMMddHHssffff");
+            messageControlId = now.ToString("yMMddHHmmssffff");
 
             StringBuilder message = new StringBuilder();
             message.Append(BuildMshSegment(bceInterface, messageControlId, messageTime));
@@ -322,7 +322,7 @@ namespace renrelio.vbecs.DAL.HL7AL
                 vbecsBpsMessageData.UnitProductCode = dsOrderData.Tables[1].Rows[0]["UnitProductCode"].ToString().Trim();
 
                 DateTime unitExpirationDate = (DateTime)dsOrderData.Tables[1].Rows[0]["UnitExpirationDate"];
-                vbecsBpsMessageData.UnitExpirationDate = VbecsDateTime.AddDivisionTimeZoneForHL7Messages(unitExpirationDate, vbecsBpsMessageData.DivisionCode);
+                vbecsBpsMessageData.UnitExpirationDate = VBECSDateTime.AddDivisionTimeZoneForHL7Messages(unitExpirationDate, vbecsBpsMessageData.DivisionCode);
 
                 vbecsBpsMessageData.UnitAboRh = dsOrderData.Tables[1].Rows[0]["UnitAboRh"].ToString().Trim();
 
