@@ -439,11 +439,15 @@ CREATE TABLE dbo.VbecsUser (
 	UserEmail varchar(100),
 	RecordStatusCode char(1) NOT NULL DEFAULT 'A',
 	VbecsUserGuid uuid NOT NULL DEFAULT gen_random_uuid() UNIQUE,
-	UserDUZ varchar(20) CONSTRAINT UCK_VbecsUser_UserDuz UNIQUE,
-	UserInitials varchar(5) CONSTRAINT UCK_VbecsUser_UserInitials UNIQUE,
-	VistaUserName varchar(50) CONSTRAINT UCK_VbecsUser_VistaUserName UNIQUE,
+	UserDUZ varchar(20) NOT NULL,
+	UserInitials varchar(5),
+	VistaUserName varchar(50),
 	LastUpdateUser varchar(50), LastUpdateFunctionId int, LastUpdateDate timestamp,
 	RowVersion bytea NOT NULL DEFAULT dbo.NewRowVersion());
+-- A VistA user's DUZ, name and initials belong to one active user; an undefined or remapped user's record keeps them
+CREATE UNIQUE INDEX UCK_VbecsUser_UserDuz ON dbo.VbecsUser (UserDUZ) WHERE RecordStatusCode = 'A';
+CREATE UNIQUE INDEX UCK_VbecsUser_UserInitials ON dbo.VbecsUser (UserInitials) WHERE RecordStatusCode = 'A';
+CREATE UNIQUE INDEX UCK_VbecsUser_VistaUserName ON dbo.VbecsUser (VistaUserName) WHERE RecordStatusCode = 'A';
 CREATE TRIGGER VbecsUserRowVersion BEFORE UPDATE ON dbo.VbecsUser FOR EACH ROW EXECUTE FUNCTION dbo.SetRowVersion();
 
 CREATE FUNCTION dbo.spGetAllVbecsUsers()
@@ -463,6 +467,30 @@ RETURNS TABLE ("VbecsUserGuid" uuid, "VbecsUserId" varchar, "UserDUZ" varchar, "
 	"VistaUserName" varchar, "UserEmail" varchar, "RecordStatusCode" text, "RowVersion" bytea) LANGUAGE sql AS $$
 	SELECT * FROM dbo.spGetAllVbecsUsers() u WHERE u."VbecsUserGuid" = $1 $$;
 
+-- A user's row is found by its guid; its login may change (the roles follow it)
+CREATE FUNCTION dbo.spInsertVbecsUser(vistausername text, recordstatuscode text, userduz text, userinitials text, username text, vbecsuserid text,
+	vbecsuserguid uuid, useremail text DEFAULT NULL, lastupdatefunctionid int DEFAULT NULL, lastupdateuser text DEFAULT NULL,
+	lastupdatedate timestamp DEFAULT NULL)
+RETURNS boolean LANGUAGE sql AS $$
+	INSERT INTO dbo.VbecsUser (VistaUserName, RecordStatusCode, UserDUZ, UserInitials, UserName, VbecsUserId, VbecsUserGuid, UserEmail,
+		LastUpdateFunctionId, LastUpdateUser, LastUpdateDate)
+	VALUES ($1, $2, $3, $4, $5, $6, $7, $8, $9, $10, $11);
+	SELECT true $$;
+
+CREATE FUNCTION dbo.spUpdateVbecsUser(vistausername text, recordstatuscode text, userduz text, userinitials text, username text, vbecsuserid text,
+	vbecsuserguid uuid, rowversion bytea, useremail text DEFAULT NULL, lastupdatefunctionid int DEFAULT NULL, lastupdateuser text DEFAULT NULL,
+	lastupdatedate timestamp DEFAULT NULL)
+RETURNS boolean LANGUAGE plpgsql AS $$
+BEGIN
+	UPDATE dbo.VbecsUser u SET VistaUserName = $1, RecordStatusCode = $2, UserDUZ = $3, UserInitials = $4, UserName = $5, VbecsUserId = $6,
+		UserEmail = $9, LastUpdateFunctionId = $10, LastUpdateUser = $11, LastUpdateDate = $12
+	WHERE u.VbecsUserGuid = $7 AND u.RowVersion = $8;
+	IF NOT FOUND THEN
+		RAISE EXCEPTION 'The user % was changed by another user', $6;
+	END IF;
+	RETURN true;
+END $$;
+
 -- The roles; UserRoleId is UserRoleTypeEnum's value
 CREATE TABLE dbo.UserRole (
 	UserRoleId int PRIMARY KEY,
@@ -479,7 +507,7 @@ RETURNS boolean LANGUAGE sql AS $$
 	SELECT true $$;
 
 CREATE TABLE dbo.VbecsUserDivisionRole (
-	VbecsUserId varchar(30) NOT NULL REFERENCES dbo.VbecsUser,
+	VbecsUserId varchar(30) NOT NULL REFERENCES dbo.VbecsUser ON UPDATE CASCADE,
 	DivisionCode varchar(5) NOT NULL,
 	UserRoleId int NOT NULL REFERENCES dbo.UserRole,
 	RecordStatusCode char(1) NOT NULL,
@@ -1075,7 +1103,10 @@ INSERT INTO dbo.BloodTestType VALUES
 	(32, 'CrossMatch', 'AHG', 9, NULL),
 	(33, 'CrossMatch', 'XMInterp', 9, NULL);
 INSERT INTO dbo.VbecsGlobalConfig (ApplicationName, ParameterName, ParameterValue) VALUES
-	('Vbecs', 'VbecsEnvironmentType', 'T');
+	('Vbecs', 'VbecsEnvironmentType', 'T'),
+	('Vbecs', 'Domain', 'VBECS'),
+	('Vbecs', 'VbecsAdminDomainGroupName', 'VBECS Administrators'),
+	('Vbecs', 'VbecsUsersDomainGroupName', 'VBECS Users');
 INSERT INTO dbo.TimeZone VALUES
 	('E', 'Eastern', 'EST'),
 	('C', 'Central', 'CST'),

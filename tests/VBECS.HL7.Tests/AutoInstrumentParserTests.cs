@@ -27,7 +27,7 @@ namespace VBECS.Tests
 		private static string AddOrderedSpecimen(string techId)
 		{
 			var specimenUid = "S" + CprsParserTests.NewId();
-			Database.Scalar("INSERT INTO dbo.VbecsUser VALUES (@p0, 'Tech', @p1, 'A') ON CONFLICT DO NOTHING", techId, techId + "@example.org");
+			Database.Scalar("INSERT INTO dbo.VbecsUser (VbecsUserId, UserName, UserEmail, UserDUZ) VALUES (@p0, 'Tech', @p1, @p0) ON CONFLICT DO NOTHING", techId, techId + "@example.org");
 			Database.Scalar("WITH p AS (INSERT INTO dbo.Patient (PatientGuid, VistaPatientId, PatientLastName) VALUES (gen_random_uuid(), @p0, 'DOE') RETURNING PatientGuid), "
 				+ "s AS (INSERT INTO dbo.PatientSpecimen SELECT gen_random_uuid(), PatientGuid, @p0, '589' FROM p RETURNING PatientSpecimenGuid, PatientGuid), "
 				+ "o AS (INSERT INTO dbo.PatientOrder (PatientOrderGuid, PatientGuid, OrderGroupNumber, DivisionCode) SELECT gen_random_uuid(), PatientGuid, @p0, '589' FROM s RETURNING PatientOrderGuid) "
@@ -54,7 +54,7 @@ namespace VBECS.Tests
 		{
 			var unitId = "W" + CprsParserTests.NewId();
 			Database.Scalar("INSERT INTO dbo.BloodUnit VALUES (gen_random_uuid(), @p0, '589')", unitId);
-			Database.Scalar("INSERT INTO dbo.VbecsUser VALUES ('TECH01', 'Tech', 'TECH01@example.org', 'A') ON CONFLICT DO NOTHING");
+			Database.Scalar("INSERT INTO dbo.VbecsUser (VbecsUserId, UserName, UserEmail, UserDUZ) VALUES ('TECH01', 'Tech', 'TECH01@example.org', 'TECH01') ON CONFLICT DO NOTHING");
 
 			var ack = Listener.Send(Results("UnitAboRh", unitId, "TECH01", "AntiA", "0", "AntiB", "4", "ABORhInterp", "B Neg"));
 

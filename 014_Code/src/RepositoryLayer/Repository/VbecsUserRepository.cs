@@ -139,7 +139,7 @@ namespace VBECS.LegacyRepository.Repository
             var userDomainGroupName = settings.Single(x => x.Id.Key == CONFIG_KEY_USER_DOMAIN_GROUP_NAME).Value;
             var adDomain = settings.Single(x => x.Id.Key == CONFIG_KEY_DOMAIN).Value;
 
-            var users = get_ad_users(adminDomainGroupName, adminDomainGroupName, userDomainGroupName, adDomain);
+            var users = GetUsersPrincipals();
 
             var user = users.SingleOrDefault(u => string.Equals(u.LogonName, logonName, StringComparison.InvariantCultureIgnoreCase));
             if (user == null)

@@ -280,7 +280,7 @@ namespace VBECS.LegacyRepository.EventStore
 				if (ret is UniqueDatabaseConstraintViolatedException
 				    && ((UniqueDatabaseConstraintViolatedException)ret).ConflictingDbColumnName == "UserInitials")
 				{
-					return;
+					throw new Common2.Message.BusinessException(Common2.Message.BusinessExceptionEnum.DataMessage, "These initials are already taken by another user", ret);
 				}
 
 				throw ret;
@@ -359,7 +359,7 @@ namespace VBECS.LegacyRepository.EventStore
 				if (ret is UniqueDatabaseConstraintViolatedException
 				    && ((UniqueDatabaseConstraintViolatedException)ret).ConflictingDbColumnName == "UserInitials")
 				{
-					return;
+					throw new Common2.Message.BusinessException(Common2.Message.BusinessExceptionEnum.DataMessage, "These initials are already taken by another user", ret);
 				}
 
 				throw ret;
