@@ -152,19 +152,24 @@ CREATE TABLE dbo.HL7Interface (
 	EncodingCharacters varchar(4) NOT NULL DEFAULT '^~\&',
 	ProcessingId char(1) NOT NULL DEFAULT 'P',
 	VersionId varchar(10) NOT NULL DEFAULT '2.4',
-	VbecsFacilityId varchar(20));
+	VbecsFacilityId varchar(20),
+	ApplicationAckType varchar(2) NOT NULL DEFAULT 'AL',
+	PurgeSuccessfulMessage smallint NOT NULL DEFAULT 7,
+	PurgeUnSuccessfulMessage smallint NOT NULL DEFAULT 30);
 
 CREATE FUNCTION dbo.spHL7GetInterface(interfaceid int DEFAULT NULL)
 RETURNS TABLE ("InterfaceId" int, "InterfaceName" varchar, "EndPointId" int, "InterfaceApplicationId" varchar, "VbecsApplicationId" varchar,
 	"InterfaceActiveIndicator" boolean, "LogEventsIndicator" boolean, "EndPointAddress" varchar, "EndPointPort" int, "FieldSeparator" text,
-	"EncodingCharacters" varchar, "ProcessingId" text, "VersionId" varchar, "VbecsFacilityId" varchar, "InterfaceFacilityId" varchar)
+	"EncodingCharacters" varchar, "ProcessingId" text, "VersionId" varchar, "VbecsFacilityId" varchar, "InterfaceFacilityId" varchar,
+	"ApplicationAckType" varchar, "PurgeSuccessfulMessage" smallint, "PurgeUnSuccessfulMessage" smallint)
 LANGUAGE sql AS $$
 	SELECT i.InterfaceId, i.InterfaceName, i.EndPointId, i.InterfaceApplicationId, i.VbecsApplicationId,
 		COALESCE((SELECT c.ParameterValue::boolean FROM dbo.VbecsGlobalConfig c
 			WHERE c.ApplicationName = 'Hl7Service' AND c.ParameterName = 'Interface_' || i.InterfaceName || '_IsActive'), false),
 		i.LogEventsIndicator, e.EndPointAddress, e.EndPointPort, i.FieldSeparator::text, i.EncodingCharacters, i.ProcessingId::text, i.VersionId,
 		i.VbecsFacilityId, (SELECT c.ParameterValue FROM dbo.VbecsGlobalConfig c
-			WHERE c.ApplicationName = 'Hl7Service' AND c.ParameterName = 'Interface_' || i.InterfaceName || '_FacilityID')
+			WHERE c.ApplicationName = 'Hl7Service' AND c.ParameterName = 'Interface_' || i.InterfaceName || '_FacilityID'),
+		i.ApplicationAckType, i.PurgeSuccessfulMessage, i.PurgeUnSuccessfulMessage
 	FROM dbo.HL7Interface i LEFT JOIN dbo.VbecsEndPoint e ON e.VbecsEndPointId = i.EndPointId
 	WHERE $1 IS NULL OR i.InterfaceId = $1 ORDER BY i.InterfaceId $$;
 
@@ -1044,11 +1049,16 @@ INSERT INTO dbo.VbecsGlobalConfig (ApplicationName, ParameterName, ParameterValu
 	('Hl7Service', 'Interface_Patient_Merge_IsActive', 'true'),
 	('Hl7Service', 'Interface_CPRS_FacilityID', '589'),
 	('Hl7Service', 'Interface_BCE_COTS_FacilityID', '589');
--- 1 CPRS and 2 BCE COTS receive what the HL7 Dispatcher sends; 3 is the HL7 Listener's (Hl7Service VBECS_EndPoint)
+-- 1 CPRS and 2 BCE COTS receive what the HL7 Dispatcher sends; 3 is the HL7 Listener's (Hl7Service VBECS_EndPoint);
+-- 4 and 5 are VistA's VistALink and RPC broker listeners (Vbecs Interface_Vista_EndPoint, Interface_Vista_BrokerEndPoint);
+-- 6 is the VistALink Listener's (VistALinkService VBECS_EndPoint)
 INSERT INTO dbo.VbecsEndPoint VALUES
 	(1, 'IpAddress', '127.0.0.1', 5101),
 	(2, 'IpAddress', '127.0.0.1', 5102),
-	(3, 'IpAddress', '127.0.0.1', 5100);
+	(3, 'IpAddress', '127.0.0.1', 5100),
+	(4, 'IpAddress', '127.0.0.1', 8000),
+	(5, 'IpAddress', '127.0.0.1', 9200),
+	(6, 'IpAddress', '127.0.0.1', 5120);
 INSERT INTO dbo.HL7Interface VALUES
 	(1, 'CPRS', 1, 'OERR', 'VBECS', true),
 	(2, 'BCE_COTS', 2, 'BCE', 'VBECS', true),
@@ -1106,7 +1116,10 @@ INSERT INTO dbo.VbecsGlobalConfig (ApplicationName, ParameterName, ParameterValu
 	('Vbecs', 'VbecsEnvironmentType', 'T'),
 	('Vbecs', 'Domain', 'VBECS'),
 	('Vbecs', 'VbecsAdminDomainGroupName', 'VBECS Administrators'),
-	('Vbecs', 'VbecsUsersDomainGroupName', 'VBECS Users');
+	('Vbecs', 'VbecsUsersDomainGroupName', 'VBECS Users'),
+	('Vbecs', 'Interface_Vista_EndPoint', '4'),
+	('Vbecs', 'Interface_Vista_BrokerEndPoint', '5'),
+	('VistALinkService', 'VBECS_EndPoint', '6');
 INSERT INTO dbo.TimeZone VALUES
 	('E', 'Eastern', 'EST'),
 	('C', 'Central', 'CST'),

@@ -52,7 +52,7 @@ namespace VBECS.Tests
 			public IVistAUserIdentity VistAUserIdentity => null;
 			public string CurrentDivisionCode { get; set; }
 			public IPrincipal Principal => _roles == null ? null : this;
-			public IVbecsEnvironment VbecsEnvironment => null;
+			public IVbecsEnvironment VbecsEnvironment { get; } = new VbecsEnvironment("VBECS Users", false, null, null, null, "T", null, null, null, null, null, "VBECS Users", null);
 			public string LogonUserName => Environment.UserName;
 			public string DisplayName => "Test Administrator";
 			public UserRoles[] Roles => _roles;

@@ -23,7 +23,6 @@ namespace VBECS.Domain.Helpers
                 cfg.CreateMap<VistALinkService, ServiceAdminDto>()
                     .ForMember(dest => dest.Type, opt => opt.MapFrom(src => InterfacingTypeEnum.VistALinkService))
                     .ForMember(dest => dest.PortNumber, opt => opt.MapFrom(src => src.EndPoint.PortNumber))
-                    .ForMember(dest => dest.Type, opt => opt.Ignore())
                     .ForMember(dest => dest.DataTransmissionControls, opt => opt.Ignore())
                     .ForMember(dest => dest.AlertsEmail, opt => opt.Ignore());
 

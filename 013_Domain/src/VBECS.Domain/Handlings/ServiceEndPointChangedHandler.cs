@@ -22,7 +22,8 @@ namespace VBECS.Domain.Handlings
 
         private bool is_port_busy(int port)
         {
-            return IPGlobalProperties.GetIPGlobalProperties().GetActiveTcpConnections().Any(x => x.LocalEndPoint.Port == port);
+            return IPGlobalProperties.GetIPGlobalProperties().GetActiveTcpConnections().Any(x => x.LocalEndPoint.Port == port)
+                || IPGlobalProperties.GetIPGlobalProperties().GetActiveTcpListeners().Any(x => x.Port == port);
         }
 
         public bool CanHandle<T>(T message) where T : IMessage

@@ -101,13 +101,13 @@ namespace VBECS.Domain.Entities
                     }
                     var success = result.AsyncWaitHandle.WaitOne(TimeSpan.FromSeconds(5));
 
-                    tcpClient.GetStream().Close();
-                    tcpClient.Close();
-
                     if (!success)
                     {
                         throw new Exception("Timeout");
                     }
+
+                    tcpClient.GetStream().Close();
+                    tcpClient.Close();
                 }
             }
             catch (IOException ex)
