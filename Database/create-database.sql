@@ -1117,6 +1117,8 @@ INSERT INTO dbo.VbecsGlobalConfig (ApplicationName, ParameterName, ParameterValu
 	('Vbecs', 'Domain', 'VBECS'),
 	('Vbecs', 'VbecsAdminDomainGroupName', 'VBECS Administrators'),
 	('Vbecs', 'VbecsUsersDomainGroupName', 'VBECS Users'),
+	('Vbecs', 'VbecsVersion', '2.3.0'),
+	('Vbecs', 'VbecsDatabaseRevision', '1'),
 	('Vbecs', 'Interface_Vista_EndPoint', '4'),
 	('Vbecs', 'Interface_Vista_BrokerEndPoint', '5'),
 	('VistALinkService', 'VBECS_EndPoint', '6');

@@ -5,6 +5,7 @@ using VBECS.Common2.Message;
 using VBECS.Common2.ServiceContract;
 using VBECS.Domain.Services;
 using VBECS.LegacyRepository.Session;
+using VBECS.VistALinkRepository.Session;
 using VBECS.Shared.Contracts.VistALink;
 
 namespace VBECS.Tests
@@ -15,7 +16,7 @@ namespace VBECS.Tests
 	/// </summary>
 	internal static class Administration
 	{
-		private static readonly ICommandDispatcher Dispatcher = new InProcCommandDispatcher(new TransManagerFactoryLegacy());
+		private static readonly ICommandDispatcher Dispatcher = new InProcCommandDispatcher(new TransManagerFactoryVistALink(), new TransManagerFactoryLegacy());
 
 		public static IServiceAdapter<TService> Service<TService>(params UserRoles[] roles) where TService : class, IContract
 		{
@@ -25,6 +26,14 @@ namespace VBECS.Tests
 		public static IServiceAdapter<TService> ServiceWithoutPrincipal<TService>() where TService : class, IContract
 		{
 			return new ServiceAdapter<TService>(Dispatcher, new Caller(null));
+		}
+
+		/// <summary>
+		/// An administrator signed on to VistA with the identity
+		/// </summary>
+		public static IServiceAdapter<TService> Service<TService>(IVistAUserIdentity vistAUserIdentity) where TService : class, IContract
+		{
+			return new ServiceAdapter<TService>(Dispatcher, new Caller(new[] { UserRoles.administrator }) { VistAUserIdentity = vistAUserIdentity });
 		}
 
 		/// <summary>
@@ -49,7 +58,7 @@ namespace VBECS.Tests
 			}
 
 			public IOSIdentity OSIdentity => this;
-			public IVistAUserIdentity VistAUserIdentity => null;
+			public IVistAUserIdentity VistAUserIdentity { get; set; }
 			public string CurrentDivisionCode { get; set; }
 			public IPrincipal Principal => _roles == null ? null : this;
 			public IVbecsEnvironment VbecsEnvironment { get; } = new VbecsEnvironment("VBECS Users", false, null, null, null, "T", null, null, null, null, null, "VBECS Users", null);

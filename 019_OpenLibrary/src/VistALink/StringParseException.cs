@@ -1,6 +1,6 @@
 using System;
 
-namespace veldania.med.vbecs.DAL.VistALink.OpenLibrary
+namespace renrelio.vbecs.DAL.VistALink.OpenLibrary
 {
     /// <summary>
     /// This class represents an exception that occurs when a string cannot be parsed.

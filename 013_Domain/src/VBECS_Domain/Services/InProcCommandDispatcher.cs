@@ -27,12 +27,16 @@ namespace VBECS.Domain.Services
         }
 
         /// <summary>
-        /// A dispatcher whose services work on the store the trans factory registers
+        /// A dispatcher whose services work on the stores the trans factories register, in one container (where two
+        /// register the same contract, the later one's stands)
         /// </summary>
-        public InProcCommandDispatcher(ITransFactory transFactory)
+        public InProcCommandDispatcher(params ITransFactory[] transFactories)
             : this()
         {
-            TransFactory = transFactory;
+            foreach (var transFactory in transFactories)
+            {
+                TransFactory = transFactory;
+            }
         }
 
         public InProcCommandDispatcher()

@@ -46,7 +46,7 @@ namespace VBECS.Domain.Services
             var samlUrl = rcontext.SingleOrDefault(x => x.Id.Key == "SAML_URL")?.Value;
             var helpUrl = rcontext.SingleOrDefault(x => x.Id.Key == "VbecsAdminHelpFileUrl")?.Value;
 
-            var fileInfo = new FileInfo(Assembly.GetEntryAssembly().CodeBase.Replace("file:///", ""));
+            var fileInfo = new FileInfo(new Uri(Assembly.GetEntryAssembly().CodeBase).LocalPath);
 
             var dbInfo = _transFactory.GetEnvironmentInfo().Split('|');
             Debug.Assert(dbInfo.Length == 3, "incorrect response for database information");

@@ -12,6 +12,7 @@ namespace VBECS.VistALinkRepository.Exceptions
         /// Initializes a new instance of the <see cref="ChangeAccessVerifyException"/> class.
         /// </summary>
         public ChangeAccessVerifyException()
+            : base("VistA asks for the verify code to be changed")
         {
         }
     }

@@ -75,6 +75,10 @@ namespace VBECS.VistALinkRepository.RepositoryConcrete
 
 			DataSet ds = LoadXmlStringIntoDataSet(xmlString);
 
+			if (ds.Tables.Count == 0)
+			{
+				return new DataTable();
+			}
 			if (ds.Tables.Count != 1)
 			{
 				throw new VistALinkException("Invalid data received from VistA.");

@@ -29,6 +29,9 @@ namespace VBECS.VistALinkRepository.Repository {
             }
 
             var dataSet = LoadXmlStringIntoDataSet(xmlString);
+            if (dataSet.Tables.Count == 0) {
+                return new DataTable();
+            }
             if (dataSet.Tables.Count != 1) {
                 throw new VistALinkException("Invalid data received from VistA.");
             }

@@ -41,7 +41,7 @@ namespace renrelio.vbecs.DAL.VistALink.OpenLibrary
                     // In more than one application we have VBECSAdmin app present
                     // Within the VBECSAdmin the we need to get configuration from Vbecs
                     _defaultRpcRequestTimeout = GlobalContext.Instance().AppSettingsReader.AppName == ApplicationNames.VBECSAdmin
-                                                    ? new Timeout(GlobalContext.Instance().AppSettingsReader.GetValue<int>(ApplicationNames.Vbecs, "VistAClientTimeout", (Action<byte[]>)null) * 1000)
+                                                    ? new Timeout(GlobalContext.Instance().AppSettingsReader.GetValue<int>(ApplicationNames.Vbecs, "VistAClientTimeout") * 1000)
                                                     : new Timeout(GlobalContext.Instance().AppSettingsReader.GetValue<int>("VistAClientTimeout") * 1000);
                     _logger.Debug(string.Format("VistAClientTimeout configuration is {1} seconds for application {0}", GlobalContext.Instance().AppSettingsReader.AppName, _defaultRpcRequestTimeout.ToInt32Seconds()));
                 }

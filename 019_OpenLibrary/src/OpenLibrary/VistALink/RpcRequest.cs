@@ -1,12 +1,12 @@
 using System;
 using System.Xml;
 
-namespace veldania.med.vbecs.DAL.VistALink.OpenLibrary
+namespace renrelio.vbecs.DAL.VistALink.OpenLibrary
 {
     /// <summary>
     /// This class represents a RPC request that has all necessary information to be sent using a <b>VistALink</b> mechanism.
     /// </summary>
-    public class RpcRequest : VBECS.Shared.Contracts.VistALink.IRpcRequest
+    public class RpcRequest : global::VBECS.Shared.Contracts.VistALink.IRpcRequest
     {
         #region Fields
 

@@ -1,7 +1,7 @@
 using System;
 using System.Xml;
 
-namespace veldania.med.vbecs.DAL.VistALink.OpenLibrary
+namespace renrelio.vbecs.DAL.VistALink.OpenLibrary
 {
     /// <summary>
     /// Encapsulates an RPC string parameter.

@@ -1,7 +1,7 @@
 using System.Reflection;
 using System.Resources;
 
-namespace veldania.med.vbecs.DAL.VistALink.OpenLibrary
+namespace renrelio.vbecs.DAL.VistALink.OpenLibrary
 {
     /// <summary>
     /// This is a localizable resource strings accessor class

@@ -1,12 +1,12 @@
 using System;
 using System.Net;
 
-namespace veldania.med.vbecs.DAL.VistALink.OpenLibrary
+namespace renrelio.vbecs.DAL.VistALink.OpenLibrary
 {
     /// <summary>
     /// Server connection Info
     /// </summary>
-    public class ServerConnectionInfo : VBECS.Shared.Contracts.IVbecsEndPoint
+    public class ServerConnectionInfo : global::VBECS.Shared.Contracts.IVbecsEndPoint
     {
         #region Constructor
         /// <summary>
@@ -59,7 +59,7 @@ namespace veldania.med.vbecs.DAL.VistALink.OpenLibrary
         /// <summary>
         /// Address type of the end point
         /// </summary>
-        public VBECS.Shared.Contracts.VbecsEndPointAddressTypeEnum AddressType => VBECS.Shared.Contracts.VbecsEndPointAddressTypeEnum.IpAddress;
+        public global::VBECS.Shared.Contracts.VbecsEndPointAddressTypeEnum AddressType => global::VBECS.Shared.Contracts.VbecsEndPointAddressTypeEnum.IpAddress;
 
         /// <summary>
         /// Connection end point

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Specialized;
 
-namespace veldania.med.vbecs.DAL.VistALink.OpenLibrary
+namespace renrelio.vbecs.DAL.VistALink.OpenLibrary
 {
     /// <summary>
     /// Represents a collection of server connection information.

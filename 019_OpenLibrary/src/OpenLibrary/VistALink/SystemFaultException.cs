@@ -1,4 +1,4 @@
-namespace veldania.med.vbecs.DAL.VistALink.OpenLibrary
+namespace renrelio.vbecs.DAL.VistALink.OpenLibrary
 {
     /// <summary>
     /// Represents exception that occurs when <b>VistALink</b> system related exception was encountered.

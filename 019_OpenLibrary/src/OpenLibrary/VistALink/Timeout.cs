@@ -1,7 +1,7 @@
 using System;
 using System.Text.RegularExpressions;
 
-namespace veldania.med.vbecs.DAL.VistALink.OpenLibrary
+namespace renrelio.vbecs.DAL.VistALink.OpenLibrary
 {
     /// <summary>
     /// RPC request timeout.

@@ -1,6 +1,6 @@
 using System;
 
-namespace veldania.med.vbecs.DAL.VistALink.OpenLibrary
+namespace renrelio.vbecs.DAL.VistALink.OpenLibrary
 {
     /// <summary>
     /// Represents an exception that occurs when <b>VistALink</b> library cannot parse an xml string due to the configuration

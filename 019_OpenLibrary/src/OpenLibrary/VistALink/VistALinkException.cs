@@ -1,6 +1,6 @@
 using System;
 
-namespace veldania.med.vbecs.DAL.VistALink.OpenLibrary
+namespace renrelio.vbecs.DAL.VistALink.OpenLibrary
 {
     /// <summary>
     /// Represents an exception when <b>VistALink</b> internal critical failure occured.

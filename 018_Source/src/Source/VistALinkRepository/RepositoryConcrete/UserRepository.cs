@@ -28,6 +28,9 @@ namespace VBECS.VistALinkRepository.RepositoryConcrete {
             var dt =
                 LoadXmlStringIntoDataSet(ExecuteRpc(_context.EndPoint, UsersLookupRpcName))
                     .Tables[UsersSectionName];
+            if (dt == null) {
+                yield break;
+            }
 
             foreach (DataRow dtRow in dt.Rows) {
                 yield return load(dtRow);

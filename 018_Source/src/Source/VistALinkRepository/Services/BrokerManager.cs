@@ -126,7 +126,6 @@ namespace VBECS.VistALinkRepository.Services {
                         return Token;
                     }
                 } catch(Exception) {
-                    SetToken(null);
                     throw;
                 }
             }

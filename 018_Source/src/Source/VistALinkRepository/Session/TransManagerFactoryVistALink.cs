@@ -1,8 +1,9 @@
 using System;
-using Microsoft.Practices.Unity;
-using VBECS.CQRS.Bus;
+using Unity;
+using Unity.Lifetime;
 using VBECS.CQRS.Events;
 using VBECS.Domain.AppServices;
+using VBECS.Domain.Helpers.Domain;
 using VBECS.Domain.RepositoryContracts;
 using VBECS.Domain.TransManager;
 using VBECS.VistALinkRepository.RepositoryConcrete;
@@ -10,9 +11,9 @@ using VBECS.VistALinkRepository.Services;
 
 
 namespace VBECS.VistALinkRepository.Session {
-    class TransManagerFactoryVistALink : ITransFactory {
+    public class TransManagerFactoryVistALink : ITransFactory {
         public IRepositorySession CreateManager(IRequestContext requestContext, IUnityContainer container) {
-            return null;
+            return new VistALinkRepositorySession(requestContext);
         }
 
         public void ConfigureContainer(IUnityContainer container) {
@@ -30,8 +31,10 @@ namespace VBECS.VistALinkRepository.Session {
                      .RegisterType<IEventPublisher, InProcessBus>(new PerResolveLifetimeManager());
         }
 
+        // The VistALink library and its version
         public string GetEnvironmentInfo() {
-            throw new NotImplementedException();
+            var library = typeof(renrelio.vbecs.DAL.VistALink.Client.RpcBrokerAccessVerify).Assembly.GetName();
+            return String.Join("|", library.Name, library.Version, String.Empty);
         }
     }
 }

@@ -1,0 +1,89 @@
+// Stand-in for the VistA server's VistALink listener: VistA.exe [DATAFILE] [PORT] serves VistA.xml (beside the exe) on 127.0.0.1:8000 by default.
+using System;
+using System.IO;
+using System.Runtime.InteropServices;
+using System.Text;
+using System.Threading;
+
+namespace VBECS.Stubs.VistA
+{
+    /// <summary>
+    /// Runs the VistA stand-in until Ctrl-C or until standard input closes
+    /// </summary>
+    internal static class Program
+    {
+        /// <summary>
+        /// VistA.exe [DATAFILE] [PORT]
+        /// </summary>
+        private static int Main(string[] args)
+        {
+            var dataFile = args.Length > 0 ? args[0] : Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "VistA.xml");
+            var port = 8000;
+            if (args.Length > 2 || (args.Length == 2 && !int.TryParse(args[1], out port)))
+            {
+                Console.Error.WriteLine("Usage: VistA.exe [DATAFILE] [PORT]");
+                return 2;
+            }
+
+            VistAServer server;
+            try
+            {
+                server = new VistAServer(dataFile) { Log = Console.Out };
+                server.Start(port);
+            }
+            catch (Exception exception)
+            {
+                Console.Error.WriteLine("VistA stand-in: " + exception.Message);
+                return 1;
+            }
+
+            using (server)
+            {
+                Console.WriteLine("VistA stand-in listening on 127.0.0.1:" + server.Port);
+                var stop = new ManualResetEvent(false);
+                Console.CancelKeyPress += (sender, e) =>
+                {
+                    e.Cancel = true;
+                    stop.Set();
+                };
+                if (!is_stdin_null_device())
+                {
+                    new Thread(() =>
+                    {
+                        while (Console.In.ReadLine() != null)
+                        {
+                        }
+                        stop.Set();
+                    }) { IsBackground = true }.Start();
+                }
+                stop.WaitOne();
+            }
+            return 0;
+        }
+
+        /// <summary>
+        /// Whether standard input is /dev/null (as for a program started with &amp; from a script): its end then
+        /// comes at once and must not stop the server
+        /// </summary>
+        private static bool is_stdin_null_device()
+        {
+            if (Environment.OSVersion.Platform != PlatformID.Unix)
+            {
+                return false;
+            }
+            try
+            {
+                var target = new byte[256];
+                var length = readlink("/proc/self/fd/0", target, target.Length);
+                return length > 0 && Encoding.ASCII.GetString(target, 0, length) == "/dev/null";
+            }
+            catch (Exception)
+            {
+                return false; // no readlink here
+            }
+        }
+
+        [DllImport("libc", SetLastError = true)]
+        private static extern int readlink(string path, byte[] buffer, int size);
+    }
+}
