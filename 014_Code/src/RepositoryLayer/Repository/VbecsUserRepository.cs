@@ -9,6 +9,8 @@ using VBECS.Domain.RepositoryContracts;
 using VBECS.Shared.Contracts;
 using System;
 using System.Collections.Generic;
+using System.Data;
+using renrelio.vbecs.Common;
 using System.DirectoryServices.AccountManagement;
 using System.Linq;
 using Microsoft.Practices.ObjectBuilder2;
@@ -129,7 +131,32 @@ namespace VBECS.LegacyRepository.Repository
 
         public void AddUsers(IList<UserEditDto> items)
         {
-            throw new NotImplementedException();
+            foreach (var user in items)
+            {
+                new StoredProcedure().GetBoolReturnValue("dbo.spInsertVbecsUser", new[]
+                {
+                    StoredProcedure.MakeParameter("@vistausername", user.VistAUserName, SqlDbType.VarChar),
+                    StoredProcedure.MakeParameter("@recordstatuscode", Utility.GetRecordStatusCodeCharFromBoolean(user.IsActive), SqlDbType.VarChar),
+                    StoredProcedure.MakeParameter("@userduz", user.Duz, SqlDbType.VarChar),
+                    StoredProcedure.MakeParameter("@userinitials", user.Initials, SqlDbType.VarChar),
+                    StoredProcedure.MakeParameter("@username", user.Name, SqlDbType.VarChar),
+                    StoredProcedure.MakeParameter("@vbecsuserid", user.UserNTLoginID, SqlDbType.VarChar),
+                    StoredProcedure.MakeParameter("@vbecsuserguid", user.Id, SqlDbType.UniqueIdentifier),
+                    StoredProcedure.MakeParameter("@useremail", user.Email, SqlDbType.VarChar),
+                    StoredProcedure.MakeParameter("@lastupdateuser", Environment.UserName, SqlDbType.VarChar)
+                });
+                foreach (var role in user.DivisionRoles ?? new List<UserDivisionRole>())
+                {
+                    new StoredProcedure().GetBoolReturnValue("dbo.spInsertVbecsUserDivisionRole", new[]
+                    {
+                        StoredProcedure.MakeParameter("@divisioncode", role.DivisionCode, SqlDbType.VarChar),
+                        StoredProcedure.MakeParameter("@userroleid", (int)role.RoleId, SqlDbType.Int),
+                        StoredProcedure.MakeParameter("@vbecsuserid", user.UserNTLoginID, SqlDbType.VarChar),
+                        StoredProcedure.MakeParameter("@recordstatuscode", Utility.GetRecordStatusCodeCharFromBoolean(true), SqlDbType.Char),
+                        StoredProcedure.MakeParameter("@lastupdateuser", Environment.UserName, SqlDbType.VarChar)
+                    });
+                }
+            }
         }
 
         public PrincipalDto GetUserPrincipal(string logonName, UserRoles role)
