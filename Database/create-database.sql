@@ -1118,6 +1118,8 @@ INSERT INTO dbo.VbecsGlobalConfig (ApplicationName, ParameterName, ParameterValu
 	('Vbecs', 'VbecsAdminDomainGroupName', 'VBECS Administrators'),
 	('Vbecs', 'VbecsUsersDomainGroupName', 'VBECS Users'),
 	('Vbecs', 'VbecsVersion', '2.3.0'),
+	('Vbecs', 'SAML_URL', 'https://127.0.0.1:9443/sts/SAML2'),
+	('Vbecs', 'TokenFilter', 'CN=VBECS Test CA'),
 	('Vbecs', 'VbecsDatabaseRevision', '1'),
 	('Vbecs', 'Interface_Vista_EndPoint', '4'),
 	('Vbecs', 'Interface_Vista_BrokerEndPoint', '5'),

@@ -1,4 +1,4 @@
-// Stand-in for the VistA server's VistALink listener: the data it answers from, read from its data file (VistA.xml).
+// Stand-in for the VistA server's VistALink and RPC broker listeners: the data it answers from, read from its data file (VistA.xml).
 using System;
 using System.Collections.Generic;
 using System.Xml;
@@ -16,6 +16,7 @@ namespace VBECS.Stubs.VistA
         public string Device;
         public string NumberOfAttempts;
         public string IntroText;
+        public bool BrokerSignOn;
         public readonly List<string> PostSignInLines = new List<string>();
         public readonly List<KeyValuePair<string, string>> Divisions = new List<KeyValuePair<string, string>>();
         public readonly List<KeyValuePair<string, string>> AccessionAreas = new List<KeyValuePair<string, string>>();
@@ -41,6 +42,7 @@ namespace VBECS.Stubs.VistA
                 Uci = root.GetAttribute("uci"),
                 Device = root.GetAttribute("device"),
                 NumberOfAttempts = root.HasAttribute("numberOfAttempts") ? root.GetAttribute("numberOfAttempts") : "3",
+                BrokerSignOn = root.GetAttribute("brokerSignOn") != "false",
                 IntroText = root["IntroText"] != null ? root["IntroText"].InnerText.Trim() : string.Empty
             };
             foreach (XmlElement line in root.SelectNodes("PostSignInText/Line"))

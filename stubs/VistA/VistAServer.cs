@@ -1,4 +1,4 @@
-// Stand-in for the VistA server's VistALink listener: accepts the connections and answers each request.
+// Stand-in for the VistA server's VistALink and RPC broker listeners: accepts the connections and answers each request.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -18,17 +18,21 @@ namespace VBECS.Stubs.VistA
     /// <c>RpcBrokerAccessVerify</c> for the wire format): the setup and intro text, sign-on by access and verify codes
     /// or by application handle, the change of an expired verify code, and the RPCs VBECS calls, all from the data file.
     /// Each connection is served on its own thread and keeps its own sign-on.
+    /// Also, once <see cref="StartBroker"/> is called, listens for RPC broker (XWB) connections and answers the sign-on
+    /// <c>XwbRpcBroker</c> does: TCPConnect, XUS SIGNON SETUP, XUS ESSO VALIDATE and XUS GET TOKEN.
     /// </summary>
     public sealed class VistAServer : IDisposable
     {
         private const byte Eot = 0x04;
         private const string RpcContext = "VBECS VISTALINK CONTEXT";
+        private const string NotAuthenticated = "NOT AUTHENTICATED";
 
         private readonly VistAData _data;
         private readonly object _lock = new object();
         private readonly Dictionary<string, VistAUser> _tokens = new Dictionary<string, VistAUser>();
         private readonly List<TcpClient> _clients = new List<TcpClient>();
         private TcpListener _listener;
+        private TcpListener _brokerListener;
 
         /// <summary>
         /// Reads the data file (see VistA.xml); the server does not listen until <see cref="Start"/>
@@ -42,6 +46,11 @@ namespace VBECS.Stubs.VistA
         /// The port listened on (0 until started)
         /// </summary>
         public int Port { get; private set; }
+
+        /// <summary>
+        /// The port the RPC broker listens on (0 until started)
+        /// </summary>
+        public int BrokerPort { get; private set; }
 
         /// <summary>
         /// Where to write one line per request received (null: nowhere)
@@ -59,27 +68,46 @@ namespace VBECS.Stubs.VistA
                 {
                     throw new InvalidOperationException("The VistA stand-in is already started");
                 }
-                _listener = new TcpListener(IPAddress.Loopback, port);
-                _listener.Start();
+                _listener = listen(port, answer, "VistA stand-in listener");
                 Port = ((IPEndPoint)_listener.LocalEndpoint).Port;
-                var listener = _listener;
-                new Thread(() => accept(listener)) { IsBackground = true, Name = "VistA stand-in listener" }.Start();
             }
         }
 
         /// <summary>
-        /// Stops listening and closes the open connections
+        /// Starts the RPC broker listening on 127.0.0.1 at the port (0: any free port, see <see cref="BrokerPort"/>)
+        /// </summary>
+        public void StartBroker(int port)
+        {
+            lock (_clients)
+            {
+                if (_brokerListener != null)
+                {
+                    throw new InvalidOperationException("The VistA stand-in's RPC broker is already started");
+                }
+                _brokerListener = listen(port, answer_broker, "VistA stand-in RPC broker listener");
+                BrokerPort = ((IPEndPoint)_brokerListener.LocalEndpoint).Port;
+            }
+        }
+
+        private TcpListener listen(int port, Func<string, Connection, string> answerRequest, string name)
+        {
+            var listener = new TcpListener(IPAddress.Loopback, port);
+            listener.Start();
+            new Thread(() => accept(listener, answerRequest)) { IsBackground = true, Name = name }.Start();
+            return listener;
+        }
+
+        /// <summary>
+        /// Stops listening (both listeners) and closes the open connections
         /// </summary>
         public void Stop()
         {
             lock (_clients)
             {
-                if (_listener == null)
-                {
-                    return;
-                }
-                _listener.Stop();
+                _listener?.Stop();
                 _listener = null;
+                _brokerListener?.Stop();
+                _brokerListener = null;
                 foreach (var client in _clients)
                 {
                     client.Close();
@@ -96,7 +124,7 @@ namespace VBECS.Stubs.VistA
             Stop();
         }
 
-        private void accept(TcpListener listener)
+        private void accept(TcpListener listener, Func<string, Connection, string> answerRequest)
         {
             while (true)
             {
@@ -111,21 +139,21 @@ namespace VBECS.Stubs.VistA
                 }
                 lock (_clients)
                 {
-                    if (_listener != listener)
+                    if (_listener != listener && _brokerListener != listener)
                     {
                         client.Close();
                         return;
                     }
                     _clients.Add(client);
                 }
-                new Thread(() => serve(client)) { IsBackground = true, Name = "VistA stand-in connection" }.Start();
+                new Thread(() => serve(client, answerRequest)) { IsBackground = true, Name = "VistA stand-in connection" }.Start();
             }
         }
 
         /// <summary>
-        /// Answers the requests of one connection until the client closes it
+        /// Answers the requests of one connection until the client closes it (or until a request is answered with null)
         /// </summary>
-        private void serve(TcpClient client)
+        private void serve(TcpClient client, Func<string, Connection, string> answerRequest)
         {
             var connection = new Connection();
             try
@@ -133,9 +161,10 @@ namespace VBECS.Stubs.VistA
                 var stream = client.GetStream();
                 var received = new List<byte>();
                 string request;
-                while ((request = read_message(stream, received)) != null)
+                string reply;
+                while ((request = read_message(stream, received)) != null && (reply = answerRequest(request, connection)) != null)
                 {
-                    var response = Encoding.ASCII.GetBytes(answer(request, connection));
+                    var response = Encoding.ASCII.GetBytes(reply);
                     stream.Write(response, 0, response.Length);
                     stream.WriteByte(Eot);
                 }
@@ -386,6 +415,80 @@ namespace VBECS.Stubs.VistA
                     throw new InvalidOperationException("Remote procedure '" + rpcName + "' doesn't exist on the server.");
             }
             return response("Rpc", null, false, writer => XmlUtility.GenWriteElementWithCData(writer, "Response", result));
+        }
+
+        /// <summary>
+        /// The reply to one RPC broker request: the empty security and application segments, then the data; null (to
+        /// close the connection) for a request that cannot be parsed or a command other than TCPConnect
+        /// </summary>
+        private string answer_broker(string text, Connection connection)
+        {
+            var request = BrokerRequest.Parse(text);
+            if (request == null || (!request.IsRpc && request.Name != "TCPConnect"))
+            {
+                log("Received a broker request that cannot be answered -> connection closed");
+                return null;
+            }
+            log("Received broker " + (request.IsRpc ? "RPC " : string.Empty) + request.Name);
+
+            string data;
+            if (!request.IsRpc)
+            {
+                data = "accept";
+            }
+            else if (request.Name == "XUS SIGNON SETUP")
+            {
+                data = _data.BrokerSignOn
+                    ? string.Join("\r\n", _data.ServerName, _data.Volume, _data.Uci, _data.Device, _data.NumberOfAttempts, "0")
+                    : NotAuthenticated;
+            }
+            else if (request.Name == "XUS ESSO VALIDATE")
+            {
+                connection.User = request.Parameters.Count == 1 ? saml_user(request.Parameters[0]) : null;
+                data = connection.User != null ? "1" : "0";
+            }
+            else if (connection.User == null)
+            {
+                data = NotAuthenticated;
+            }
+            else
+            {
+                data = request.Name == "XUS GET TOKEN"
+                    ? new_token(connection.User)
+                    : "Remote procedure '" + request.Name + "' doesn't exist on the server.";
+            }
+            return "\0\0" + data;
+        }
+
+        /// <summary>
+        /// The user a SAML response from the token service signs on, or null. No token service stands here, so the
+        /// response is not validated: it is taken when it is XML with a <c>Code</c> element whose text ends with
+        /// <c>status/valid</c>; the user is the one whose DUZ is the text of the <c>NameID</c> element, or without
+        /// one the first user.
+        /// </summary>
+        private VistAUser saml_user(string saml)
+        {
+            var document = new XmlDocument { XmlResolver = null };
+            try
+            {
+                document.LoadXml(saml ?? string.Empty);
+            }
+            catch (XmlException)
+            {
+                return null;
+            }
+            if (!document.SelectNodes("//*[local-name()='Code']").Cast<XmlNode>()
+                    .Any(code => code.InnerText.Trim().EndsWith("status/valid", StringComparison.Ordinal)))
+            {
+                return null;
+            }
+            var nameId = document.SelectSingleNode("//*[local-name()='NameID']");
+            lock (_lock)
+            {
+                return nameId == null
+                    ? _data.Users.FirstOrDefault()
+                    : _data.Users.FirstOrDefault(u => u.Duz == nameId.InnerText.Trim());
+            }
         }
 
         private string new_token(VistAUser user)

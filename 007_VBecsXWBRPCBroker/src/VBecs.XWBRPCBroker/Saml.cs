@@ -3,7 +3,7 @@ using System.IO;
 using System.Xml;
 using System.Xml.XPath;
 
-namespace veldania.med.VBECS.XWBRPCBroker
+namespace renrelio.VBECS.XWBRPCBroker
 {
     internal class Saml
     {

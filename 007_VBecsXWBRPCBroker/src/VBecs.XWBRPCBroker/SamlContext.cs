@@ -1,6 +1,6 @@
 using VBECS.Shared.AppServices;
 
-namespace veldania.med.VBECS.XWBRPCBroker
+namespace renrelio.VBECS.XWBRPCBroker
 {
     /// <summary>
     /// Singleton access to the <see cref="SamlTokenProvider"/>.

@@ -7,7 +7,7 @@ using System.Threading.Tasks;
 using VBECS.Shared.AppServices;
 using VBECS.Shared.Contracts;
 
-namespace veldania.med.VBECS.XWBRPCBroker
+namespace renrelio.VBECS.XWBRPCBroker
 {
     public class SamlProviderHttpClient
     {
@@ -128,7 +128,7 @@ namespace veldania.med.VBECS.XWBRPCBroker
                     }
 
                     responseMessage.StatusCode = System.Net.HttpStatusCode.InternalServerError;
-                    responseMessage.ReasonPhrase = $"RestHttpClient.SendRequest failed: {ex}";
+                    responseMessage.ReasonPhrase = $"RestHttpClient.SendRequest failed: {ex.Message}";
                 }
 
                 return responseMessage;

@@ -2,7 +2,7 @@ using System;
 using VBECS.Shared.AppServices;
 using VBECS.Shared.Contracts;
 
-namespace veldania.med.VBECS.XWBRPCBroker
+namespace renrelio.VBECS.XWBRPCBroker
 {
     public class SamlTokenProvider
     {

@@ -1,6 +1,6 @@
 using System;
 
-namespace veldania.med.VBECS.XWBRPCBroker
+namespace renrelio.VBECS.XWBRPCBroker
 {
     public class XWBRPCException : Exception
     {

@@ -1,4 +1,4 @@
-namespace veldania.med.VBECS.XWBRPCBroker
+namespace renrelio.VBECS.XWBRPCBroker
 {
     internal class XubRpcParatemer : XubRpcParatemerBase
     {

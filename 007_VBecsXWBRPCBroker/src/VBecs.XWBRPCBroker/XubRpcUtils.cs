@@ -1,7 +1,7 @@
 using System;
 using System.Text;
 
-namespace veldania.med.VBECS.XWBRPCBroker
+namespace renrelio.VBECS.XWBRPCBroker
 {
     internal class XubRpcUtils
     {

@@ -1,7 +1,7 @@
 using System;
-using veldania.med.VBECS.Communication.Common;
+using renrelio.VBECS.Communication.Common;
 
-namespace veldania.med.VBECS.XWBRPCBroker
+namespace renrelio.VBECS.XWBRPCBroker
 {
     public class XwbBrokerMessageFactory : IMessageFactory
     {

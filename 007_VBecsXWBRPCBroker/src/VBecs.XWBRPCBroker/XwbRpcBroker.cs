@@ -1,17 +1,17 @@
 using System;
 using System.Net.Sockets;
 using System.Reflection;
-using veldania.med.VBECS.Communication.Channels;
-using veldania.med.VBECS.Communication.Clients;
-using veldania.med.VBECS.Communication.Common;
-using veldania.med.VBECS.Communication.Protocols;
-using veldania.med.VBECS.XWBRPCBroker.Messages;
+using renrelio.VBECS.Communication.Channels;
+using renrelio.VBECS.Communication.Clients;
+using renrelio.VBECS.Communication.Common;
+using renrelio.VBECS.Communication.Protocols;
+using renrelio.VBECS.XWBRPCBroker.Messages;
 using VBECS.Shared.AppServices;
 using VBECS.Shared.Contracts;
 using VBECS.Shared.Contracts.VistALink;
 using VBECS.Shared.Extensions;
 
-namespace veldania.med.VBECS.XWBRPCBroker
+namespace renrelio.VBECS.XWBRPCBroker
 {
     public class XwbRpcBroker : IDisposable, IBroker
     {

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-namespace veldania.med.VBECS.XWBRPCBroker.Extensions
+namespace renrelio.VBECS.XWBRPCBroker.Extensions
 {
     //Support methods for a IEnumerable
     internal static class XubRpcExtensions

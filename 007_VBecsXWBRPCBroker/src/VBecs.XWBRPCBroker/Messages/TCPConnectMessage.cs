@@ -1,9 +1,9 @@
 using System;
 using System.Net;
 using System.Net.Sockets;
-using veldania.med.VBECS.Communication.Common;
+using renrelio.VBECS.Communication.Common;
 
-namespace veldania.med.VBECS.XWBRPCBroker.Messages
+namespace renrelio.VBECS.XWBRPCBroker.Messages
 {
     public class TCPConnectMessage : BaseMessage
     {

@@ -1,8 +1,8 @@
 using System.Collections.Generic;
-using veldania.med.VBECS.Communication.Common;
-using veldania.med.VBECS.XWBRPCBroker.Extensions;
+using renrelio.VBECS.Communication.Common;
+using renrelio.VBECS.XWBRPCBroker.Extensions;
 
-namespace veldania.med.VBECS.XWBRPCBroker.Messages
+namespace renrelio.VBECS.XWBRPCBroker.Messages
 {
     public class XusEssoValidate : BaseMessage
     {

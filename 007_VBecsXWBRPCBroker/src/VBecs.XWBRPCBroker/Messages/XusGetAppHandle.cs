@@ -1,6 +1,6 @@
-using veldania.med.VBECS.Communication.Common;
+using renrelio.VBECS.Communication.Common;
 
-namespace veldania.med.VBECS.XWBRPCBroker.Messages
+namespace renrelio.VBECS.XWBRPCBroker.Messages
 {
     public class XusGetAppHandle : BaseMessage
     {
