@@ -43,11 +43,5 @@ namespace VBECS.ClientDomain.Validators
             var rg = new Regex(@"\b(?:(?:25[0-5]|2[0-4][0-9]|[01]?[0-9][0-9]?)\.){3}(?:25[0-5]|2[0-4][0-9]|[01]?[0-9][0-9]?)\b");
             return rg.IsMatch(address);
         }
-
-        public static int GetComparisonResult(IComparable value, IComparable valueToCompare)
-        {
-            if (FluentValidation.Internal.Comparer.TryCompare(value, valueToCompare, out var result)) return result;
-            return value.CompareTo(valueToCompare);
-        }
     }
 }

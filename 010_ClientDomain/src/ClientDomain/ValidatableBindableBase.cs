@@ -47,7 +47,7 @@ namespace VBECS.ClientDomain
                 throw new ArgumentException("Invalid property name", propertyName);
             }
 
-            var context = new ValidationContext(this, null, null) { MemberName = propertyName };
+            var context = new FluentValidation.ValidationContext<object>(this, new FluentValidation.Internal.PropertyChain(), new FluentValidation.Internal.MemberNameValidatorSelector(new[] { propertyName }));
             ICollection<string> errors;
             lock (_propertyErrors)
             {
@@ -72,7 +72,7 @@ namespace VBECS.ClientDomain
         {
             lock (_propertyErrors)
             {
-                var result = _validator.Validate(this);
+                var result = _validator.Validate(new FluentValidation.ValidationContext<object>(this));
                 _propertyErrors.Clear();
                 _propertyErrors = result.Errors
                     .GroupBy(error => error.PropertyName)

@@ -118,7 +118,7 @@ namespace VBECS.Module.ConfigureDivisions.ViewModels
             get
             {
                 if (_vistaDivisionName == null)
-                    return DivisionStateEnum.Undefined;
+                    return DivisionStateEnum.Invalid;
 
                 if (MappedTo != null)
                 {
@@ -128,10 +128,10 @@ namespace VBECS.Module.ConfigureDivisions.ViewModels
                         // if the selected division does not exist, or is undefined, then we should show
                         // this as having an error (orange).
                         if (_divisionsPresenter.GetDivisions().All(x => x.VbecsId != MappedTo))
-                            return DivisionStateEnum.Undefined;
+                            return DivisionStateEnum.Invalid;
 
-                        if (_divisionsPresenter.GetDivisions().Single(x => x.VbecsId == MappedTo).State == DivisionStateEnum.Undefined)
-                            return DivisionStateEnum.Undefined;
+                        if (_divisionsPresenter.GetDivisions().Single(x => x.VbecsId == MappedTo).State == DivisionStateEnum.Invalid)
+                            return DivisionStateEnum.Invalid;
                     }
 
                     // otherwise, good state!
@@ -175,7 +175,7 @@ namespace VBECS.Module.ConfigureDivisions.ViewModels
                     {
                         if (_divisionsPresenter.GetDivisions().All(x => x.VbecsId != MappedTo))
                             return $"Orders are mapped to division that does not exist in VBECS{Environment.NewLine}{Messages.ClickOnInvalidRecordActionText}";
-                        if (_divisionsPresenter.GetDivisions().Single(x => x.VbecsId == MappedTo).State == DivisionStateEnum.Undefined)
+                        if (_divisionsPresenter.GetDivisions().Single(x => x.VbecsId == MappedTo).State == DivisionStateEnum.Invalid)
                             return $"Orders are mapped to division that does not exist in VistA {_divisionsPresenter?.GetDivisions().Single(x => x.VbecsId == MappedTo).DisplayName}{Environment.NewLine}{Messages.ClickOnInvalidRecordActionText}";
                     }
                 }

@@ -13,7 +13,6 @@ using VBECS.Contract.Events;
 using VBECS.Contract.Interfaces;
 using VBECS.Contract.Models;
 using VBECS.Contract.Models.ToastMessage;
-using VBECS.Contract.Models.ToastMessage.Base;
 
 namespace VBECS.Module.Connect.ViewModels
 {
@@ -154,7 +153,9 @@ namespace VBECS.Module.Connect.ViewModels
 
         public void OnNavigatedTo( NavigationContext navigationContext )
         {
-            string viewId = navigationContext.Parameters[ "ViewId" ].ToString();
+            string viewId = navigationContext.Parameters[ "ViewId" ]?.ToString();
+            if ( viewId == null )
+                return;
             try
             {
                 _navigationBarPresenter.SelectButton( viewId );

@@ -25,7 +25,7 @@ namespace VBECS.Module.Connect.ViewModels
             Environment = userContext.VbecsEnvironment.RepositoryEnvironment;
             IamUrl = userContext.VbecsEnvironment.IamUrl;
             UsersActiveDirectoryGroupName = userContext.VbecsEnvironment.UsersActiveDirectoryGroupName;
-            Version = userContext.VbecsEnvironment.RepositoryVbecsVersion.Substring(0, userContext.VbecsEnvironment.RepositoryVbecsVersion.Length - 2);
+            Version = userContext.VbecsEnvironment.RepositoryVbecsVersion?.Length > 2 ? userContext.VbecsEnvironment.RepositoryVbecsVersion.Substring(0, userContext.VbecsEnvironment.RepositoryVbecsVersion.Length - 2) : userContext.VbecsEnvironment.RepositoryVbecsVersion;
             Build = userContext.VbecsEnvironment.BuildNumber;
             Revision = userContext.VbecsEnvironment.RepositoryRevision;
             FdaUdi = userContext.VbecsEnvironment.FdaUdi;

@@ -31,7 +31,7 @@ namespace VBECS.Module.Connect.ViewModels
             InnerViewModels = new ObservableCollection<UpdateControlViewModel>
             {
                 new UpdateSwitchFieldViewModel( IsExclusive, "Controls Update Mode", b => b ? "Make Blocking" : "Make non-Blocking", vm => true,
-                    appSettingsPresenter: appSettingsPresenter)
+                    confirmChange: null, appSettingsPresenter: appSettingsPresenter)
             };
         }
 

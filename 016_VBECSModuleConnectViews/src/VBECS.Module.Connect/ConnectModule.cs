@@ -1,5 +1,6 @@
 using System;
-using Microsoft.Practices.Unity;
+using Unity;
+using Unity.Lifetime;
 using Prism.Logging;
 using Prism.Modularity;
 using Prism.Regions;
@@ -40,7 +41,7 @@ namespace VBECS.Module.Connect
             _container.RegisterType<object, HelpAboutView>( "HelpAbout" );
 
             _container.Resolve<INavigationBarPresenter>().AddButton( "About", "Information about the VBECS Administrator application", "HelpButtonImage",
-                new[] {new Uri( "HelpAbout", UriKind.RelativeOrAbsolute )}, associatedPrivileges: 3 );
+                new[] {new Uri( "HelpAbout", UriKind.RelativeOrAbsolute )}, false, false, true, 1 );
 
             _regionManager.RequestNavigate( "VbecsAdmin.WorkspaceRegion", new Uri( "HomeView", UriKind.Relative ), nr =>
             {

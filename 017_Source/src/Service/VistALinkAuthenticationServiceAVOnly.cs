@@ -1,4 +1,4 @@
-using Microsoft.Practices.Unity;
+using Unity;
 using Prism.Events;
 using Prism.Logging;
 using VBECS.Common2.ClientContext;

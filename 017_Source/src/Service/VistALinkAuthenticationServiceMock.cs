@@ -1,6 +1,6 @@
 using System.Windows;
 using renrelio.vbecs.Control.DialogService;
-using Microsoft.Practices.Unity;
+using Unity;
 using Prism.Events;
 using Prism.Logging;
 using VBECS.Common2.ClientContext;

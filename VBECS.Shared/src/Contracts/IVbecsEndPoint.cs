@@ -14,6 +14,11 @@ namespace VBECS.Shared.Contracts {
         DnsName,
         IPAddress = IpAddress,
         DnsHostName = DnsName,
-        DNSHostName = DnsName
+        DNSHostName = DnsName,
+        LocalMachineName = Localhost,
+        Ipaddress = IpAddress,
+        IpV4 = IpAddress,
+        HostName = DnsName,
+        NetworkName = DnsName
     }
 }

@@ -64,7 +64,6 @@ namespace VBECS.ClientDomain.ViewModels
 
         private void on_window_closing(CancelEventArgs args)
         {
-            args.Cancel = false;
             if (this.IsDirty)
             {
                 var OK = DialogService.Instance.ShowMessageBox(

@@ -63,6 +63,16 @@ namespace VBECS.ClientDomain.ViewModels
             set { SetProperty(ref _selectedField, value); }
         }
 
+        /// <summary>
+        /// Marks the editor dirty while the selection differs from the saved one
+        /// </summary>
+        /// <param name="propertyName"></param>
+        protected override void OnPropertyChanged(string propertyName = null)
+        {
+            base.OnPropertyChanged(propertyName);
+            if (propertyName == nameof(SelectedField)) IsDirty = !Equals(SelectedField, _selectedFieldOriginal);
+        }
+
         public IList<T> Fields
         {
             get { return _fields; }

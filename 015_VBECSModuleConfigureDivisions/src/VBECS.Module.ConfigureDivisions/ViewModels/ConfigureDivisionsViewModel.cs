@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
@@ -12,6 +13,7 @@ using Prism.Events;
 using Prism.Logging;
 using Prism.Mvvm;
 using Prism.Regions;
+using VBECS.ClientDomain.Extensions;
 using VBECS.ClientDomain.ViewModels;
 using VBECS.Common2.Message;
 using VBECS.Common2.ServiceContract;
@@ -63,7 +65,7 @@ namespace VBECS.Module.ConfigureDivisions.ViewModels
             {
                 if (filter.Equals(ListFilterEnum.Invalid))
                 {
-                    var toast = new InformToastMessage(invalidItemsNotificationId, "Information", Messages.ReviewInvalidDivisionsMessage);
+                    var toast = new InformToastMessage(invalidItemsNotificationId, "Information", ListFilterEnum.Invalid.DescriptionAttr());
                     toast.Actions = new List<ToastMessageAction>() { new ToastMessageAction("Click here to Clear all invalid divisions", cs) };
                     _eventAggregator.GetEvent<AddToastMessageEvent>().Publish(new AddToastMessageEventPayload(toast));
                 }
@@ -95,7 +97,7 @@ namespace VBECS.Module.ConfigureDivisions.ViewModels
                 {
                     IsBusy = true;
 
-                    var itemResponse = _divisionsService.ExecuteAsync(s => s.Handle(new Common2.Dto.Divisions.UndefineInvalidDivisionCommand(ListItemViewModelSelected.VbecsId.Value, new byte[0])), false).Result.Response;
+                    var itemResponse = _divisionsService.Execute(s => s.Handle(new Common2.Dto.Divisions.UndefineInvalidDivisionCommand(ListItemViewModelSelected.VbecsId.Value, new byte[0])), false).Response;
                     if (!itemResponse.HasException)
                     {
                         _eventAggregator.GetEvent<AddToastMessageEvent>()
@@ -111,7 +113,7 @@ namespace VBECS.Module.ConfigureDivisions.ViewModels
                                      if (d.State == DivisionStateEnum.Invalid)
                                      {
                                          Divisions.Remove(d);
-                                         _divisionsPresenter.GetDivisions().Remove(ListItemViewModelSelected);
+                                         _divisionsPresenter.GetDivisions().Remove(d);
                                      }
                                  });
 
@@ -274,7 +276,7 @@ namespace VBECS.Module.ConfigureDivisions.ViewModels
             _itemsView = CollectionViewSource.GetDefaultView(_divisions);
             _itemsView.SortDescriptions.Clear();
             _itemsView.SortDescriptions.Add(new System.ComponentModel.SortDescription("DisplayName", System.ComponentModel.ListSortDirection.Ascending));
-            _itemsView.Filter += item_list_filters;
+            _itemsView.Filter = item_list_filters;
             ListItemViewModelSelected = get_first_element_from_view();
         }
 

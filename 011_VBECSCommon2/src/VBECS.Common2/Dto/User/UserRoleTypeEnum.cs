@@ -13,5 +13,6 @@ namespace VBECS.Common2.Dto.User
         Tech = Technologist,
         Administrator = AdministratorSupervisor,
         Supervisor = AdministratorSupervisor,
+        Commander = TraditionalSupervisor,
     }
 }

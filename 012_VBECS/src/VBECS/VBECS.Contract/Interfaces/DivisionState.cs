@@ -17,6 +17,11 @@ namespace VBECS.Contract.Interfaces
         [ActionNotes("Click here to Un-map orders")]
         [Description("VistA division is Mapped in VBECS")]
         Mapped = 3,
+        // The names the modules use for the same states
+        OrdersMapping = Mapped,
+        Unmapped = Undefined,
+        TransfusionOnly = Undefined,
+        DefinedInDatabase = Defined,
         [Description("Invalid division in VBECS (no match in VistA)")]
         Invalid = 4
     }

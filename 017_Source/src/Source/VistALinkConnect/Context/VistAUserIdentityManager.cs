@@ -1,5 +1,6 @@
 using System;
-using Microsoft.Practices.Unity;
+using Unity;
+using Unity.Resolution;
 using Prism.Events;
 using VBECS.Common2.ClientContext;
 using VBECS.Common2.Dto.ClientContext;

@@ -40,7 +40,7 @@ namespace VBECS.Contract.Models.ToastMessage
             Exception = exception;
         }
 
-        public ErrorToastMessage(Guid id, string title, string message, double? displayInterval, bool hideOnClose) : this(title, message, displayInterval)
+        public ErrorToastMessage(Guid id, string title, string message, double? displayInterval = null, bool hideOnClose = false) : this(title, message, displayInterval)
         {
             Id = id;
             HideOnClose = hideOnClose;

@@ -97,6 +97,21 @@ namespace VBECS.Contract.Models.ToastMessage
             }
         }
 
+        /// <summary>
+        /// The display interval in milliseconds under the name the modules set: the same value as <see cref="DisplayInterval"/>
+        /// </summary>
+        public double? MillisecondDisplayDuration
+        {
+            get
+            {
+                return DisplayInterval;
+            }
+            set
+            {
+                DisplayInterval = value;
+            }
+        }
+
         public bool HideOnClose
         {
             get
@@ -117,7 +132,7 @@ namespace VBECS.Contract.Models.ToastMessage
             }
             set
             {
-                if(_isHidden)
+                if(value)
                 {
                     StopDisplayTimer();
                 }
@@ -159,6 +174,7 @@ namespace VBECS.Contract.Models.ToastMessage
 
                     _displayTimer.Tick += (sender, e) => {
                         toastMessageList?.RemoveAll(x => x.Id == Id);
+                        StopDisplayTimer();
                     };
                 }
             }

@@ -23,7 +23,7 @@ namespace VBECS.Contract.Models.ToastMessage
             Message = message;
         }
 
-        public WarningToastMessage(Guid id, string title, string message, double? displayInterval, bool hideOnClose) : this(title, message, displayInterval)
+        public WarningToastMessage(Guid id, string title, string message, double? displayInterval = null, bool hideOnClose = false) : this(title, message, displayInterval)
         {
             Id = id;
             HideOnClose = hideOnClose;

@@ -31,9 +31,9 @@ namespace VBECS.Module.ConfigureDivisions.ViewModels
             SelectAccessionArea = new ValidatableSelectSimpleFieldViewModel(accessionAreas.Select(x => new StringField<object>(x.Name, x.Id)).ToList(), null, field => false, "Accession Area:", null, new ValidatableSelectFieldViewModelValidator(Messages.SelectAccessionArea), appSettingsPresenter);
 
             var timeouts = Enumerable.Range(5, 10).Select(x => new StringField<object>(x.ToString(), x)).ToList();
-            SelectLockTimeout = new SelectSimpleFieldViewModel(timeouts, timeouts.SingleOrDefault(x => (int) x.Data == 5), field => false, "Lock Timeout:");
+            SelectLockTimeout = new SelectSimpleFieldViewModel(timeouts, timeouts.SingleOrDefault(x => (int) x.Data == 5), field => false, "Lock Timeout:", null, appSettingsPresenter);
 
-            IsFullFacility = new UpdateBooleanFieldViewModel(true, "Full Service Division:", string.Empty, vm => false); 
+            IsFullFacility = new UpdateBooleanFieldViewModel(true, "Full Service Division:", string.Empty, vm => false, vm => true, appSettingsPresenter); 
             SelectTimeZoneViewModel = new ValidatableUpdateTimeZoneViewModel(timeZonesModel, null, field => false, "Time Zone:", null, false, appSettingsPresenter); 
             SelectPrinter = new ValidatableSelectSimpleFieldViewModel(printers.Select(x => new StringField<object>(x, x)).ToList(), null, field => false, "Report Printer:", null, new ValidatableSelectFieldViewModelValidator(Messages.SelectReportPrinter), appSettingsPresenter);
 

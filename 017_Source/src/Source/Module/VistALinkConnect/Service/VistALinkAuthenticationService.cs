@@ -1,6 +1,7 @@
 using renrelio.vbecs.Control.DialogService;
 using renrelio.VBECS.XWBRPCBroker;
-using Microsoft.Practices.Unity;
+using Unity;
+using Unity.Resolution;
 using Prism.Events;
 using Prism.Logging;
 using System;
@@ -145,6 +146,8 @@ namespace VBECS.Module.VistALinkConnect.Service
         private bool on_connect_command()
         {
             var vistInterfacesEnvelop = _interfaceService.Execute<InterfaceAdminDto>(s => s.GetInterfaces(new InterfaceRequestDto(InterfacingTypeEnum.VistALink)));
+            if (vistInterfacesEnvelop.Response.HasException)
+                return false;
             var vistaInterface = vistInterfacesEnvelop.Result.Single();
 
             //get server info
@@ -224,6 +227,8 @@ namespace VBECS.Module.VistALinkConnect.Service
                                 return false;
 
                             authAVResponce = _authService.Execute<AuthenticationResponceDto>(s => s.Authenticate(new AVAuthenticationRequestDto2(vm.Access, changeAvVm.CurrentVerify, changeAvVm.NewVerify, vistaInterface.ExternalVistALinkAttributes.EndPoint)));
+                            if (authAVResponce.Response.HasException)
+                                return false;
 
                             if (authAVResponce.Result.Error == null)
                                 break;
@@ -232,7 +237,7 @@ namespace VBECS.Module.VistALinkConnect.Service
                         }
                     }
 
-                    if (authAVResponce.Result.Error?.Type == AuthenticationErrorEnum.VerifyChangeRequired)
+                    if (authAVResponce.Result.Error != null)
                     {
                         _eventAggregator.GetEvent<AddToastMessageEvent>().Publish(new AddToastMessageEventPayload(new WarningToastMessage(Guid.NewGuid(), "VistALink Connect", authAVResponce.Result.Error.Message)));
                         return false;

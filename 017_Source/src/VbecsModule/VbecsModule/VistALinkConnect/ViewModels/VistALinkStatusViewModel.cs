@@ -1,4 +1,4 @@
-using Microsoft.Practices.Unity;
+using Unity;
 using Prism.Commands;
 using Prism.Mvvm;
 using System;
@@ -67,6 +67,7 @@ namespace VBECS.Module.VistALinkConnect.ViewModels
                 {
                     DialogService.Instance.ShowDialog(vm);
                 })));
+                return;
             }
 
             var authService = _container.Resolve<IVistALinkAuthenticationService>();

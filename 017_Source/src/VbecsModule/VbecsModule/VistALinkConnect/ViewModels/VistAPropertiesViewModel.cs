@@ -1,6 +1,7 @@
 using Prism.Commands;
 using Prism.Mvvm;
 using VBECS.Common2.ClientContext;
+using VBECS.Contract.Interfaces;
 using VBECS.Shared.Contracts.VistALink;
 
 namespace VBECS.Module.VistALinkConnect.ViewModels
@@ -9,8 +10,11 @@ namespace VBECS.Module.VistALinkConnect.ViewModels
     {
         #region Initialize
 
-        public VistAPropertiesViewModel(IUserContext userContext)
+        private readonly IVistAUserIdentityManager _identityManager;
+
+        public VistAPropertiesViewModel(IUserContext userContext, IVistAUserIdentityManager identityManager)
         {
+            _identityManager = identityManager;
             UserName = userContext.VistAUserIdentity.Name;
             Address = userContext.VistAUserIdentity.EndPoint.Address;
             PortNumber = userContext.VistAUserIdentity.EndPoint.PortNumber;
@@ -28,8 +32,12 @@ namespace VBECS.Module.VistALinkConnect.ViewModels
 
         #region DelegateCommands
 
+        /// <summary>
+        /// Drops the VistA identity's token: the identity manager then tells the module that the VistA connection is lost
+        /// </summary>
         private void on_drop_vista_connection()
         {
+            _identityManager.UpdateCurrentToken(null);
         }
 
         public DelegateCommand DropVistAConnectionCommand { get; }

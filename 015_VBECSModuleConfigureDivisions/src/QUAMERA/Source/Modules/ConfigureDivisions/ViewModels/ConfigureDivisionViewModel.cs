@@ -15,7 +15,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Input;
 using VBECS.ClientDomain;
-using VBECS.ClientDomain.Events;
 using VBECS.ClientDomain.Interfaces;
 using VBECS.ClientDomain.Models;
 using VBECS.ClientDomain.ViewModels;
@@ -163,7 +162,7 @@ namespace VBECS.Module.ConfigureDivisions.ViewModels {
                 _vbecsId = (division.State != DivisionStateEnum.Defined && division.State != DivisionStateEnum.OrdersMapping) ? (Guid?)null : division.VbecsId;
                 MappedTo = division.MappedTo;
 
-                MappedToName = MappedTo != null ? _divisions.Single(x => x.VbecsId == MappedTo).DisplayName : null;
+                MappedToName = MappedTo != null ? _divisions.SingleOrDefault(x => x.VbecsId == MappedTo)?.DisplayName : null;
 
                 RefreshModel();
             } catch (ServiceException) {
@@ -203,7 +202,7 @@ namespace VBECS.Module.ConfigureDivisions.ViewModels {
         private void RefreshViewModels() {
             if (State == DivisionStateEnum.Unmapped
                 || State == DivisionStateEnum.OrdersMapping
-                || State == DivisionStateEnum.Undefined) {
+                || State == DivisionStateEnum.Invalid) {
                 IsRefreshing = false;
                 return;
             }
@@ -241,8 +240,9 @@ namespace VBECS.Module.ConfigureDivisions.ViewModels {
                         "Full Service Division",
                         b => b ? "Mark as Full Service" : "Mark as Transfusion Only",
                         (vm) => {
-                            var response = _divisionsService.Execute(s => s.Handle(new AssignDivisionServiceTypeCommand(vbecsId, vm.Data)));
+                            var response = _divisionsService.Execute(s => s.Handle(new AssignDivisionServiceTypeCommand(vbecsId, vm.Data, _model.DivisionAtributes.Version)));
                             if (!response.Response.HasException) {
+                                reload_model(vbecsId);
                                 _divisions.Single(x => x.VbecsId == vbecsId).IsFullService = vm.Data;
                                 var state = vm.Data ? "Full Service" : "Transfusion Only";
 
@@ -262,8 +262,9 @@ namespace VBECS.Module.ConfigureDivisions.ViewModels {
             facilitiesStrings,
             facilitiesStrings.SingleOrDefault(x => x.FacilityId == _model.DivisionAtributes.VbecsDivisionFields.NationalFacilityId),
             (field) => {
-                var response = _divisionsService.Execute(s => s.Handle(new AssignNewDivisionFacilityCommand(vbecsId, field.FacilityId)));
+                var response = _divisionsService.Execute(s => s.Handle(new AssignNewDivisionFacilityCommand(vbecsId, field.FacilityId, _model.DivisionAtributes.Version)));
                 if (!response.Response.HasException) {
+                    reload_model(vbecsId);
                     _divisions.Single(x => x.VbecsId == vbecsId).NationalFacilityName = field.FacilityName;
                     
                     EventAggregator.GetEvent<AddToastMessageEvent>()
@@ -279,7 +280,7 @@ namespace VBECS.Module.ConfigureDivisions.ViewModels {
             _appSettingsPresenter));
 
             var mappedDivisions = _divisions
-                .Where(x => x.State != DivisionStateEnum.Undefined
+                .Where(x => x.State != DivisionStateEnum.Invalid
                 && (x.MappedTo == vbecsId || x.State == DivisionStateEnum.Unmapped))
                 .Select(x => new MappedDivisionViewModel(x.Id, x.VbecsId, x.DivisionName, x.DivisionCode))
                 .ToList();
@@ -296,8 +297,10 @@ namespace VBECS.Module.ConfigureDivisions.ViewModels {
                 var response = _divisionsService.Execute(s => s.Handle(new AssignOrdersMappingCommand(
                     vbecsId,
                     mappedDivsDtos.Where(d => d.commandObject != null).Select(x => x.commandObject).ToList(),
-                    mappedDivsDtos.Where(d => d.commandObject == null).Select(x => x.clientObject.DivisionId.Value).ToList())));
+                    mappedDivsDtos.Where(d => d.commandObject == null).Select(x => x.clientObject.DivisionId.Value).ToList(),
+                    _model.DivisionAtributes.Version)));
                 if (!response.Response.HasException) {
+                    reload_model(vbecsId);
                     EventAggregator.GetEvent<AddToastMessageEvent>()
                      .Publish(new AddToastMessageEventPayload(
                    new SuccessToastMessage(Guid.NewGuid(), "Command", Messages.OrdersMappingSuccessfullyAssigned) { MillisecondDisplayDuration = 5000 }));
@@ -326,8 +329,9 @@ namespace VBECS.Module.ConfigureDivisions.ViewModels {
                 accessionAreasStrings,
                 accessionAreasStrings.SingleOrDefault(x => ((AccessionAreaDto)x.Data).Id == _model.DivisionAtributes.VbecsDivisionFields.AccessionAreaId),
                 (field) => {
-                    var response = _divisionsService.Execute(s => s.Handle(new AssignAccessionAreaCommand(vbecsId, ((AccessionAreaDto)field.Data).Id)));
+                    var response = _divisionsService.Execute(s => s.Handle(new AssignAccessionAreaCommand(vbecsId, ((AccessionAreaDto)field.Data).Id, _model.DivisionAtributes.Version)));
                     if (!response.Response.HasException) {
+                        reload_model(vbecsId);
                         
                         EventAggregator.GetEvent<AddToastMessageEvent>()
                                     .Publish(new AddToastMessageEventPayload(new SuccessToastMessage(Guid.NewGuid(), "Command", Messages.AccessionAreaSuccessfullyAssigned) { MillisecondDisplayDuration = 5000 }));
@@ -344,8 +348,9 @@ namespace VBECS.Module.ConfigureDivisions.ViewModels {
                 acceptableTimeoutStrings,
                 acceptableTimeoutStrings.SingleOrDefault(x => (int)x.Data == _model.DivisionAtributes.VbecsDivisionFields.LockInactivityTimeout),
                 (field) => {
-                    var response = _divisionsService.Execute(s => s.Handle(new AssignNewLockTimeoutCommand(vbecsId, (int)field.Data)));
+                    var response = _divisionsService.Execute(s => s.Handle(new AssignNewLockTimeoutCommand(vbecsId, (int)field.Data, _model.DivisionAtributes.Version)));
                     if (!response.Response.HasException) {
+                        reload_model(vbecsId);
                         
                         EventAggregator.GetEvent<AddToastMessageEvent>()
                                     .Publish(new AddToastMessageEventPayload(new SuccessToastMessage(Guid.NewGuid(), "Command", Messages.LockInactivityTimeoutFacilityHasSuccessfullyAssigned) { MillisecondDisplayDuration = 5000 }));
@@ -363,8 +368,9 @@ namespace VBECS.Module.ConfigureDivisions.ViewModels {
                 "Label Printing",
                 "Assign new label printing",
                 (dto) => {
-                    var response = _divisionsService.Execute(s => s.Handle(new ChangeLabelPrinterEndPointCommand(vbecsId, dto)));
+                    var response = _divisionsService.Execute(s => s.Handle(new ChangeLabelPrinterEndPointCommand(vbecsId, dto, _model.DivisionAtributes.Version)));
                     if (!response.Response.HasException) {
+                        reload_model(vbecsId);
                         
                         EventAggregator.GetEvent<AddToastMessageEvent>()
                                     .Publish(new AddToastMessageEventPayload(new SuccessToastMessage(Guid.NewGuid(), "Command", Messages.LabelPrintingSuccessfullyAssigned) { MillisecondDisplayDuration = 5000 }));
@@ -384,8 +390,9 @@ namespace VBECS.Module.ConfigureDivisions.ViewModels {
                 printerStrings,
                 selectedPrinter,
                 (field) => {
-                    var response = _divisionsService.Execute(s => s.Handle(new AssignReportPrinterCommand(vbecsId, (string)field.Data)));
+                    var response = _divisionsService.Execute(s => s.Handle(new AssignReportPrinterCommand(vbecsId, (string)field.Data, _model.DivisionAtributes.Version)));
                     if (!response.Response.HasException) {
+                        reload_model(vbecsId);
                         
                         EventAggregator.GetEvent<AddToastMessageEvent>()
                                     .Publish(new AddToastMessageEventPayload(new SuccessToastMessage(Guid.NewGuid(), "Command", Messages.ReportPrinterHasSuccessfullyAssigned) { MillisecondDisplayDuration = 5000 }));
@@ -402,8 +409,9 @@ namespace VBECS.Module.ConfigureDivisions.ViewModels {
                 _timeZonesModel,
                 _timeZonesModel.SingleOrDefault(x => x.Id == _model.DivisionAtributes.VbecsDivisionFields.TimeZoneId),
                 vm => {
-                    var response = _divisionsService.Execute(s => s.Handle(new AssignTimeSettingsCommand(vbecsId, vm.UsStandardDST, vm.SelectedField.Id)));
+                    var response = _divisionsService.Execute(s => s.Handle(new AssignTimeSettingsCommand(vbecsId, vm.UsStandardDST, vm.SelectedField.Id, _model.DivisionAtributes.Version)));
                     if (!response.Response.HasException) {
+                        reload_model(vbecsId);
                         
                         EventAggregator.GetEvent<AddToastMessageEvent>()
                                     .Publish(new AddToastMessageEventPayload(new SuccessToastMessage(Guid.NewGuid(), "Command", Messages.TimeSettingsSuccessfullyAssigned) { MillisecondDisplayDuration = 5000 }));
@@ -462,7 +470,7 @@ namespace VBECS.Module.ConfigureDivisions.ViewModels {
                         if (newDivisionId == null) {
                             return false;
                         }
-                        var response = _divisionsService.Execute(s => s.Handle(new AssignOrdersMappingCommand(_id, new List<MappedDivision> { new MappedDivision(newDivisionId.Value, division.DivisionCode, division.DivisionName, selectedParent.VbecsId.Value) }, null)));
+                        var response = _divisionsService.Execute(s => s.Handle(new AssignOrdersMappingCommand(selectedParent.VbecsId.Value, new List<MappedDivision> { new MappedDivision(newDivisionId.Value, division.DivisionCode, division.DivisionName, selectedParent.VbecsId.Value) }, null, null)));
                         if (!response.Response.HasException) {
                             
                             EventAggregator.GetEvent<AddToastMessageEvent>()
@@ -517,7 +525,8 @@ namespace VBECS.Module.ConfigureDivisions.ViewModels {
                             vm.SelectTimeZoneViewModel.UsStandardDST,
                             (int)vm.SelectLockTimeout.SelectedField.Data,
                             (string)vm.SelectPrinter.SelectedField.Data,
-                            vm.IsFullFacility.Data)));
+                            vm.IsFullFacility.Data,
+                            null)));
                         if (!response.Response.HasException) {
                             
                             EventAggregator.GetEvent<AddToastMessageEvent>()
@@ -559,13 +568,13 @@ namespace VBECS.Module.ConfigureDivisions.ViewModels {
                 var warningMessage = MappedTo != null ?
                     string.Format(Messages.ThisOperationWillRemoveOrdersMapping, _model.DivisionName) :
                     _model.DivisionAtributes.VbecsDivisionFields.DivisionUsers.Count > 0 ?
-                        string.Format(Messages.UndefineDivisionWarningMesasage, _model.DivisionAtributes.VbecsDivisionFields.DivisionUsers.Select(x => $"{x.VistAUserName?.Replace(',', ' ')} ({x.UserRoleName})").JoinStrings(Environment.NewLine)) :
-                        Messages.ThisOperationWillUnassociateVistADivisionFromVBECS;
+                        Messages.AllRolesForAllUsersWithinWillBeRemoved + Environment.NewLine + (_model.DivisionAtributes.VbecsDivisionFields.DivisionUsers.Select(x => $"{x.VistAUserName?.Replace(',', ' ')} ({x.UserRoleName})").JoinStrings(Environment.NewLine)) :
+                        string.Format(Messages.ThisOperationWillUnassociateVistADivisionFromVBECS, _model.DivisionName);
 
                 if (DialogService.Instance.ShowMessageBox(warningMessage, MappedTo != null ? Messages.AreYouSureYouWouldLikeUnmapOrders : Messages.AreYouSureYouWouldLikeUndefineCurrentDivision, MessageBoxButton.OKCancel, MessageBoxImage.Warning, MessageBoxResult.Cancel) == MessageBoxResult.OK) {
                     var division = _divisions.Single(d => d.Id == _id);
 
-                    var response = _divisionsService.Execute(s => s.Handle(new UndefineDivisionCommand(_vbecsId.Value)));
+                    var response = _divisionsService.Execute(s => s.Handle(new UndefineDivisionCommand(_vbecsId.Value, _model.DivisionAtributes.Version)));
                     if (!response.Response.HasException) {
                         
                         EventAggregator.GetEvent<AddToastMessageEvent>()
@@ -585,6 +594,16 @@ namespace VBECS.Module.ConfigureDivisions.ViewModels {
                         }
                     }
                 }
+            }
+        }
+
+        /// <summary>
+        /// Reads the division again after one of its editors changed it, so that the next command carries its new version.
+        /// </summary>
+        private void reload_model(Guid vbecsId) {
+            var dto = _divisionsService.Execute(s => s.GetDivisionForAdministration(vbecsId, _vistaDivisions), true);
+            if (!dto.Response.HasException) {
+                _model = dto.Result;
             }
         }
 
@@ -608,7 +627,7 @@ namespace VBECS.Module.ConfigureDivisions.ViewModels {
                         EventAggregator.GetEvent<AddToastMessageEvent>()
                             .Publish(new AddToastMessageEventPayload(
                                 new ErrorToastMessage(Guid.NewGuid(), "Error", Messages.DivisionIsNotFound)));
-                        State = DivisionStateEnum.Undefined;
+                        State = DivisionStateEnum.Invalid;
                         _vbecsId = null;
                         MappedTo = null;
                         MappedToName = null;
@@ -620,15 +639,15 @@ namespace VBECS.Module.ConfigureDivisions.ViewModels {
                     _accessionAreasModel = await _divisionsPresenter.GetAccessionAreas();
                     _timeZonesModel = await _divisionsPresenter.GetTimeZones();
 
-                    _vistaDivisions = await _divisionsPresenter.GetVistaDivisions();
-                    _divisions = divisions.Cast<DivisionListItemViewModel>().ToList();
+                    _printers = await _divisionsPresenter.GetPrinters();
+                    _facilitiesModel = await _divisionsPresenter.GetFacilities();
 
                     Name = division.DivisionName;
                     Code = division.DivisionCode;
                     State = division.State;
                     _vbecsId = (division.State != DivisionStateEnum.Defined && division.State != DivisionStateEnum.OrdersMapping) ? (Guid?)null : division.VbecsId;
                     MappedTo = division.MappedTo;
-                    MappedToName = MappedTo != null ? _divisions.Single(x => x.VbecsId == MappedTo).DisplayName : null;
+                    MappedToName = MappedTo != null ? _divisions.SingleOrDefault(x => x.VbecsId == MappedTo)?.DisplayName : null;
                     _id = division.Id;
 
                     RefreshModel();

@@ -60,6 +60,7 @@ namespace VBECS.Module.ConfigureDivisions.Presenters
             _timeZones = null;
             _facilities = null;
             _divisions = null;
+            _printers = null;
         }
 
         public async Task<IList<FacilityDto>> GetFacilities()
@@ -99,7 +100,7 @@ namespace VBECS.Module.ConfigureDivisions.Presenters
                 var response = await _vistALinkService.ExecuteAsync(s => s.GetAccessionAreas());
                 if (response.Response.HasException)
                 {
-                    throw new ApplicationException(response.Response.BusinessException.Message);
+                    throw new ServiceException(response.Response.BusinessException.Message);
                 }
                 _accessionAreas = response.Result.ToList();
             }
