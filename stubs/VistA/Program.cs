@@ -1,14 +1,12 @@
 // Stand-in for the VistA server's VistALink and RPC broker listeners: VistA.exe [DATAFILE] [PORT] [BROKERPORT] serves VistA.xml (beside the exe) on 127.0.0.1:8000 and 9200 by default.
 using System;
 using System.IO;
-using System.Runtime.InteropServices;
-using System.Text;
 using System.Threading;
 
 namespace VBECS.Stubs.VistA
 {
     /// <summary>
-    /// Runs the VistA stand-in until Ctrl-C or until standard input closes
+    /// Runs the VistA stand-in until Ctrl-C
     /// </summary>
     internal static class Program
     {
@@ -51,44 +49,9 @@ namespace VBECS.Stubs.VistA
                     e.Cancel = true;
                     stop.Set();
                 };
-                if (!is_stdin_null_device())
-                {
-                    new Thread(() =>
-                    {
-                        while (Console.In.ReadLine() != null)
-                        {
-                        }
-                        stop.Set();
-                    }) { IsBackground = true }.Start();
-                }
                 stop.WaitOne();
             }
             return 0;
         }
-
-        /// <summary>
-        /// Whether standard input is /dev/null (as for a program started with &amp; from a script): its end then
-        /// comes at once and must not stop the server
-        /// </summary>
-        private static bool is_stdin_null_device()
-        {
-            if (Environment.OSVersion.Platform != PlatformID.Unix)
-            {
-                return false;
-            }
-            try
-            {
-                var target = new byte[256];
-                var length = readlink("/proc/self/fd/0", target, target.Length);
-                return length > 0 && Encoding.ASCII.GetString(target, 0, length) == "/dev/null";
-            }
-            catch (Exception)
-            {
-                return false; // no readlink here
-            }
-        }
-
-        [DllImport("libc", SetLastError = true)]
-        private static extern int readlink(string path, byte[] buffer, int size);
     }
 }

@@ -66,7 +66,7 @@ namespace renrelio.vbecs.DAL.VistALink.Client
 
                 var serverInfo = new ServerSetupAndIntroInfo(send("SetupAndIntroText", null));
                 var response = AppHandle != null
-                    ? send("Logon", writer => write_cdata_element(writer, "AppHandle", AppHandle, null))
+                    ? send("Logon", writer => XmlUtility.GenWriteElementWithCData(writer, "AppHandle", AppHandle))
                     : logon_with_codes(serverInfo, serverConnectionInfo);
                 if (response == null)
                 {
@@ -147,8 +147,13 @@ namespace renrelio.vbecs.DAL.VistALink.Client
                     return null;
                 }
 
-                var response = send("Logon", writer => write_cdata_element(writer, "AccessVerify",
-                    VistAObfuscator.Obfuscate(codes.AccessCode + ";" + codes.VerifyCode), codes.RequestVerifyCodeChangeFlag ? "true" : "false"));
+                var response = send("Logon", writer =>
+                {
+                    writer.WriteStartElement("AccessVerify");
+                    writer.WriteAttributeString("requestCvc", codes.RequestVerifyCodeChangeFlag ? "true" : "false");
+                    writer.WriteCData(VistAObfuscator.Obfuscate(codes.AccessCode + ";" + codes.VerifyCode));
+                    writer.WriteEndElement();
+                });
                 if (response.GetAttribute("result") == "changeVerify")
                 {
                     var change = change_access_verify_codes(serverInfo, serverConnectionInfo);
@@ -156,8 +161,8 @@ namespace renrelio.vbecs.DAL.VistALink.Client
                     {
                         throw new SecurityFaultException(new FaultInfo(FaultCode.Client, message_of(response), null, null, null, null));
                     }
-                    response = send("ChangeVerify", writer => write_cdata_element(writer, "ChangeVerify",
-                        VistAObfuscator.Obfuscate(change.OldVerifyCode + ";" + change.VerifyCode + ";" + change.VerifyCodeCheck), null));
+                    response = send("ChangeVerify", writer => XmlUtility.GenWriteElementWithCData(writer, "ChangeVerify",
+                        VistAObfuscator.Obfuscate(change.OldVerifyCode + ";" + change.VerifyCode + ";" + change.VerifyCodeCheck)));
                 }
                 if (response.GetAttribute("result") == "success" || attempt >= serverInfo.NumberOfAttempts)
                 {
@@ -170,17 +175,6 @@ namespace renrelio.vbecs.DAL.VistALink.Client
         private static string message_of(XmlElement response)
         {
             return XmlUtility.ParseGetRequiredElementByUniqueTagName(response, "Message").InnerText;
-        }
-
-        private static void write_cdata_element(XmlWriter writer, string name, string value, string requestCvc)
-        {
-            writer.WriteStartElement(name);
-            if (requestCvc != null)
-            {
-                writer.WriteAttributeString("requestCvc", requestCvc);
-            }
-            writer.WriteCData(value);
-            writer.WriteEndElement();
         }
 
         /// <summary>

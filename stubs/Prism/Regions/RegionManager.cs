@@ -4,10 +4,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using System.Windows;
-using System.Windows.Markup;
 using Unity;
-
-[assembly: XmlnsDefinition("http://prismlibrary.com/", "Prism.Regions")]
 
 namespace Prism.Regions
 {
