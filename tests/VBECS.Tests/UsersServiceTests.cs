@@ -129,6 +129,18 @@ namespace VBECS.Tests
 		}
 
 		[Fact]
+		public void AChangeCarryingAnOldRowVersionIsRefused()
+		{
+			var id = NewUser();
+			var version = Get(id).RowVersion;
+			var first = "F" + Guid.NewGuid().ToString("N").Substring(0, 4).ToUpper();
+			Administration.Result(_users.Execute(s => s.Handle(new AssignNewUserInitialsCommand(id, version, first))));
+
+			Assert.Contains("changed by another user", Message(_users.Execute(s => s.Handle(new AssignNewUserInitialsCommand(id, version, "S" + first.Substring(1))))));
+			Assert.Equal(first, Get(id).Initials);
+		}
+
+		[Fact]
 		public void RolesAreGrantedChangedAndRemovedPerDivision()
 		{
 			var north = NewDivision();

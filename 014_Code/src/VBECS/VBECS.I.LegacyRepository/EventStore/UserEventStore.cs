@@ -15,6 +15,7 @@ namespace VBECS.LegacyRepository.EventStore
 	internal class UserEventStore : IEventStore
 	{
 		private readonly Guid _lockSessionGuid;
+		private readonly HashSet<Guid> _checkedUsers = new HashSet<Guid>();
 
 		public UserEventStore()
 		{
@@ -23,6 +24,12 @@ namespace VBECS.LegacyRepository.EventStore
 
 		public void Save(IEvent @event)
 		{
+			if (@event is UsersEmailChangedEvent || @event is UsersNameChangedEvent || @event is VistAUserNameChanged || @event is UsersInitialsChangedEvent
+			    || @event is UsersReActivatedEvent || @event is UserMapedToWindowsUser || @event is UsersUndefinedEvent)
+			{
+				check_expected_version(@event);
+			}
+
 			if (@event is UsersEmailChangedEvent)
 			{
 				var newAddress = ((UsersEmailChangedEvent)@event).NewUserEmail;
@@ -329,6 +336,17 @@ namespace VBECS.LegacyRepository.EventStore
 			var userDivisions = UserDivisionRole.Find(user.UserNTLoginID).Where(x => x.IsActive).Select(x => new VBECS.Domain.DomainModels.User.UserDivisionRole(x.RoleId, x.DivisionId, x.DivisionCode)).ToList();
 
 			return new List<IEvent> { new UserCreatedEvent(user.Id, DateTimeOffset.UtcNow, user.VistAUserName, user.Duz, user.Initials, user.UserNTLoginID, user.Name, user.Email, userDivisions, user.RowVersion) };
+		}
+
+		private void check_expected_version(IEvent @event)
+		{
+			if (@event.Version == null || @event.Version.Length == 0 || !_checkedUsers.Add(@event.Id))
+				return;
+
+			var user = VbecsUserFinder.SingleOrDefault(@event.Id);
+			if (user != null && !user.RowVersion.SequenceEqual(@event.Version))
+				throw new Common2.Message.BusinessException(Common2.Message.BusinessExceptionEnum.BusinessRuleException,
+					string.Format("The user {0} was changed by another user. Refresh it and try again.", user.Name));
 		}
 
 		private static void update_user_core_data(VbecsUser user)
