@@ -27,6 +27,8 @@ namespace VBECS.Admin
     /// </summary>
     public class Bootstrapper : UnityBootstrapper
     {
+        private bool _isSignedOn;
+
         protected override void ConfigureContainer()
         {
             base.ConfigureContainer();
@@ -36,7 +38,8 @@ namespace VBECS.Admin
             Container.RegisterType(typeof(IServiceAdapter<>), typeof(ClientServiceAdapter<>));
             Container.RegisterType<WindowClosingCompositeCommand>(new ContainerControlledLifetimeManager());
             Container.RegisterType<IAppSettingsPresenter, AppSettingsPresenter>(new ContainerControlledLifetimeManager());
-            Container.RegisterType<IToastMessagePresenter, ToastMessagePresenter>(new ContainerControlledLifetimeManager());
+            Container.RegisterType<ToastMessagePresenter>(new ContainerControlledLifetimeManager());
+            Container.RegisterType<IToastMessagePresenter, ToastMessagePresenter>();
         }
 
         protected override void ConfigureModuleCatalog()
@@ -54,15 +57,30 @@ namespace VBECS.Admin
         protected override void InitializeShell()
         {
             Application.Current.MainWindow = (Window)Shell;
-            sign_on();
-            Application.Current.MainWindow.Show();
+            _isSignedOn = sign_on();
+            if (_isSignedOn)
+            {
+                Application.Current.MainWindow.Show();
+            }
+        }
+
+        /// <summary>
+        /// Starts the modules once the user is signed on to VBECS
+        /// </summary>
+        protected override void InitializeModules()
+        {
+            if (_isSignedOn)
+            {
+                base.InitializeModules();
+            }
         }
 
         /// <summary>
         /// Signs the Windows user on to VBECS: a member of the directory's VBECS groups, with the environment for the
         /// user context; the client closes when the directory refuses the user
         /// </summary>
-        private void sign_on()
+        /// <returns>Whether the user is signed on</returns>
+        private bool sign_on()
         {
             var userContext = Container.Resolve<UserContext>();
             var response = Container.Resolve<IServiceAdapter<IVbecsAuthenticationService>>()
@@ -71,11 +89,12 @@ namespace VBECS.Admin
             {
                 MessageBox.Show(response.Response.BusinessException.Message, "VBECS Administrator", MessageBoxButton.OK, MessageBoxImage.Error);
                 Application.Current.Shutdown();
-                return;
+                return false;
             }
             userContext.VbecsEnvironment = response.Result.VbecsEnvironment;
             Container.Resolve<IEventAggregator>().GetEvent<VbecsLoginEvent>().Publish(
                 new VbecsLoginEventPayload(response.Result.Principal, response.Result.VbecsEnvironment.IsProduction));
+            return true;
         }
     }
 }

@@ -9,7 +9,8 @@ using VBECS.Contract.Models.ToastMessage;
 namespace VBECS.Admin
 {
     /// <summary>
-    /// The toast messages the shell shows: added and closed through their events, each closing itself after its interval
+    /// The toast messages the shell shows: added and closed through their events, each closing itself after its interval;
+    /// the shell's buttons run a toast's actions and close it
     /// </summary>
     public class ToastMessagePresenter : IToastMessagePresenter
     {
@@ -46,6 +47,29 @@ namespace VBECS.Admin
             var message = ToastMessageList.FirstOrDefault(m => m.Id == toastMessageId);
             message?.StopDisplayTimer();
             ToastMessageList.Remove(message);
+        }
+
+        /// <summary>
+        /// Runs one of the toast's actions, given the toast
+        /// </summary>
+        public void RunAction(ToastMessageBase toastMessage, ToastMessageAction action)
+        {
+            action.Action(toastMessage);
+        }
+
+        /// <summary>
+        /// Closes the toast as the user asked: hidden when it hides on close, else removed
+        /// </summary>
+        public void Close(ToastMessageBase toastMessage)
+        {
+            if (toastMessage.HideOnClose)
+            {
+                toastMessage.IsHidden = true;
+            }
+            else
+            {
+                CloseMessage(toastMessage.Id);
+            }
         }
     }
 }

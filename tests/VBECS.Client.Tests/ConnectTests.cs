@@ -34,5 +34,21 @@ namespace VBECS.Tests
 			presenter.SelectButton(null);
 			Assert.DoesNotContain(presenter.NavigationButtons, button => button.IsActive);
 		}
+
+		[Fact]
+		public void AButtonThatNeedsVistAIsUsableOnlyWhileLoggedOnToVistA()
+		{
+			var events = new EventAggregator();
+			var presenter = new NavigationBarPresenter(events);
+			presenter.AddButton("About", "Information about the VBECS Administrator application", "HelpButtonImage", new[] { new Uri("HelpAbout", UriKind.RelativeOrAbsolute) }, false, false, true, 1);
+			presenter.AddButton("Edit Divisions", "Edit blood bank division details", "EditDivisionsButtonImage", new[] { new Uri("ConfigureDivisionsView", UriKind.RelativeOrAbsolute) }, false, true, true, 2);
+			Assert.Equal(new[] { true, false }, presenter.NavigationButtons.Select(button => button.CanExecute));
+
+			events.GetEvent<VistALinkLoginEvent>().Publish(new VistALinkLoginEventPayload(null));
+			Assert.Equal(new[] { true, true }, presenter.NavigationButtons.Select(button => button.CanExecute));
+
+			events.GetEvent<VistALinkConnectionLostEvent>().Publish(new VistALinkConnectionLostEventPayload());
+			Assert.Equal(new[] { true, false }, presenter.NavigationButtons.Select(button => button.CanExecute));
+		}
 	}
 }

@@ -10,11 +10,13 @@ using VBECS.Contract.Models;
 namespace VBECS.Module.Connect.Presenters
 {
     /// <summary>
-    /// Keeps the navigation buttons the modules add, in their sort order, and which one of them is active
+    /// Keeps the navigation buttons the modules add, in their sort order, and which one of them is active; a button whose
+    /// views need VistA can be used only while the user is logged on to VistA
     /// </summary>
     public class NavigationBarPresenter : INavigationBarPresenter
     {
         private readonly IEventAggregator _eventAggregator;
+        private bool _isVistALoggedOn;
 
         /// <summary>
         /// Creates the presenter without buttons
@@ -24,6 +26,15 @@ namespace VBECS.Module.Connect.Presenters
         {
             _eventAggregator = eventAggregator;
             NavigationButtons = new ObservableCollection<NavigationButton>();
+            eventAggregator.GetEvent<VistALinkLoginEvent>().Subscribe( payload => on_vista_connection_changed( true ) );
+            eventAggregator.GetEvent<VistALinkConnectionLostEvent>().Subscribe( payload => on_vista_connection_changed( false ) );
+        }
+
+        private void on_vista_connection_changed( bool isVistALoggedOn )
+        {
+            _isVistALoggedOn = isVistALoggedOn;
+            foreach ( var button in NavigationButtons.Where( x => x.RequiresVistA ) )
+                button.CanExecute = isVistALoggedOn;
         }
 
         /// <summary>
@@ -44,7 +55,7 @@ namespace VBECS.Module.Connect.Presenters
         /// <param name="sortOrder">The button's place among the others</param>
         public void AddButton( string caption, string description, string icon, IList<Uri> viewUri, bool isActive, bool requiresVistA, bool vbecsExclusive, int sortOrder )
         {
-            var button = new NavigationButton( caption, description, icon, "VbecsAdmin.ConfigurationSectionRegion", viewUri, isActive, requiresVistA, true, vbecsExclusive, sortOrder );
+            var button = new NavigationButton( caption, description, icon, "VbecsAdmin.ConfigurationSectionRegion", viewUri, isActive, requiresVistA, !requiresVistA || _isVistALoggedOn, vbecsExclusive, sortOrder );
             NavigationButtons.Insert( NavigationButtons.Count( x => x.SortOrder <= sortOrder ), button );
         }
 

@@ -109,7 +109,10 @@ namespace Prism.Unity
         {
         }
 
-        private void InitializeModules()
+        /// <summary>
+        /// Initializes the catalog's modules that are not loaded on demand.
+        /// </summary>
+        protected virtual void InitializeModules()
         {
             foreach (var moduleType in ModuleCatalog.ModuleTypes)
             {
