@@ -14,6 +14,7 @@ using VBECS.Contract.Interfaces;
 using VBECS.Domain.Services;
 using VBECS.LegacyRepository.Session;
 using VBECS.Module.ConfigureDivisions;
+using VBECS.Module.ConfigureUsers;
 using VBECS.Module.Connect;
 using VBECS.Module.VistALinkConnect;
 using VBECS.VistALinkRepository.Session;
@@ -46,6 +47,7 @@ namespace VBECS.Admin
         {
             ModuleCatalog.AddModule(typeof(ConnectModule));
             ModuleCatalog.AddModule(typeof(ConfigureDivisionsModule));
+            ModuleCatalog.AddModule(typeof(ConfigureUsersModule));
             ModuleCatalog.AddModule(typeof(VistALinkConnectModule));
         }
 

@@ -20,8 +20,8 @@ namespace VBECS.Tests
 		{
 			var id = CprsParserTests.NewId().Substring(0, 5);
 			var keys = (Unit: Guid.NewGuid(), Patient: Guid.NewGuid(), Component: Guid.NewGuid(), UnitId: "W" + id);
-			Database.Scalar("INSERT INTO dbo.VamcDivision (DivisionGuid, DivisionCode, DivisionName, TimeZoneId, DaylightSavingsTypeId) "
-				+ "VALUES (gen_random_uuid(), @p0, 'Heartland', 'C', 2) ON CONFLICT DO NOTHING", id);
+			Database.Scalar("INSERT INTO dbo.VamcDivision (DivisionGuid, DivisionCode, DivisionName, TimeZoneId, DaylightSavingsTypeId, FacilityGuid) "
+				+ "VALUES (gen_random_uuid(), @p0, 'Heartland', 'C', 2, '5c2e4b8a-1d3f-4a6b-9c7d-8e0f1a2b3c01') ON CONFLICT DO NOTHING", id);
 			Database.Scalar("WITH p AS (INSERT INTO dbo.Patient (PatientGuid, VistaPatientId, PatientIcn, PatientLastName, PatientFirstName, PatientDob, "
 				+ "PatientSsn, PatientSexCode, BloodTypeCode, RhFactorCode, AntibodyScreenResultText) "
 				+ "VALUES (@p1, @p0, 'ICN' || @p0, 'DOE', 'JANE', '1950-03-04', '123456789', 'F', 'O', 'Pos', 'Negative')), "

@@ -31,7 +31,8 @@ namespace VBECS.Tests
 		public static string AddDivision(string printerName)
 		{
 			var code = new Random().Next(10000, 99999).ToString();
-			Scalar("INSERT INTO dbo.VamcDivision VALUES (@p0, @p1, 'Test Division', @p2)", Guid.NewGuid(), code, printerName);
+			Scalar("INSERT INTO dbo.VamcDivision (DivisionGuid, DivisionCode, DivisionName, PrinterName, FacilityGuid) VALUES (@p0, @p1, 'Test Division', @p2, @p3)",
+				Guid.NewGuid(), code, printerName, Guid.Parse("5c2e4b8a-1d3f-4a6b-9c7d-8e0f1a2b3c01"));
 			return code;
 		}
 
