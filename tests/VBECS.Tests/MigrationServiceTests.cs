@@ -1,9 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using VBECS.Common2.ClientContext;
 using VBECS.Common2.Dto.Divisions;
 using VBECS.Common2.Dto.User;
 using VBECS.Common2.Dto.VistALink;
+using VBECS.Common2.Message;
 using VBECS.Common2.ServiceContract;
 using VBECS.Common2.ServiceContract.Migration;
 using Xunit;
@@ -45,6 +47,8 @@ namespace VBECS.Tests
 			Assert.Contains(Administration.Result(Administration.Service<IUsersService>().Execute(s => s.GetUsersRoles())), role => role.Name == "Migrated Role");
 			Assert.Contains(Administration.Result(Administration.Service<INationalFacilityService>().Execute(s => s.GetNationalFacilities())), f => f.Id == facility.Id && f.Name == "Migrated Facility");
 			Assert.True(_migration.Execute(s => s.InsertTimeZones(new[] { new TimeZoneDto('X', "Atlantic", "AST") })).Response.HasException);
+			Assert.Equal(BusinessExceptionEnum.Authorization, Administration.Service<IMigrationService>(UserRoles.user)
+				.Execute(s => s.InsertTimeZones(new[] { new TimeZoneDto('Z', "Chamorro", "ChST") })).Response.BusinessException.Type);
 		}
 
 		[Fact]

@@ -167,7 +167,7 @@ namespace VBECS.Domain.Services.Migration
 
         public override bool CheckAccessCore()
         {
-            return true;
+            return base.CheckAccessCore();
         }
 
         public DtoUnassigned InsertTimeZones(IEnumerable<Common2.Dto.Divisions.TimeZoneDto> items)
