@@ -12,27 +12,27 @@ namespace VBECS.Common2.ServiceContract
     {
         [OperationContract]
         DtoUnassigned Handle(DefineDivisionCommand command);
-        [OperationContract]
+        [OperationContract(Name = "HandleUndefineDivisionCommand")]
         DtoUnassigned Handle(UndefineDivisionCommand command);
-        [OperationContract]
+        [OperationContract(Name = "HandleUndefineInvalidDivisionCommand")]
         DtoUnassigned Handle(UndefineInvalidDivisionCommand command);
-        [OperationContract]
+        [OperationContract(Name = "HandleAssignNewDivisionFacilityCommand")]
         DtoUnassigned Handle(AssignNewDivisionFacilityCommand command);
-        [OperationContract]
+        [OperationContract(Name = "HandleAssignDivisionServiceTypeCommand")]
         DtoUnassigned Handle(AssignDivisionServiceTypeCommand command);
-        [OperationContract]
+        [OperationContract(Name = "HandleAssignNewLockTimeoutCommand")]
         DtoUnassigned Handle(AssignNewLockTimeoutCommand command);
-        [OperationContract]
+        [OperationContract(Name = "HandleChangeLabelPrinterEndPointCommand")]
         DtoUnassigned Handle(ChangeLabelPrinterEndPointCommand command);
-        [OperationContract]
+        [OperationContract(Name = "HandleAssignTimeSettingsCommand")]
         DtoUnassigned Handle(AssignTimeSettingsCommand command);
-        [OperationContract]
+        [OperationContract(Name = "HandleAssignAccessionAreaCommand")]
         DtoUnassigned Handle(AssignAccessionAreaCommand command);
-        [OperationContract]
+        [OperationContract(Name = "HandleAssignReportPrinterCommand")]
         DtoUnassigned Handle(AssignReportPrinterCommand command);
-        [OperationContract]
+        [OperationContract(Name = "HandleAssignOrdersMappingCommand")]
         DtoUnassigned Handle(AssignOrdersMappingCommand command);
-        [OperationContract]
+        [OperationContract(Name = "HandleSyncDivisionWithVistADataCommand")]
         DtoUnassigned Handle(SyncDivisionWithVistADataCommand command);
         [OperationContract]
         AdminDivisionDto GetDivisionForAdministration(Guid id, IList<VistaDivisionDto> vistaDivisions = null);

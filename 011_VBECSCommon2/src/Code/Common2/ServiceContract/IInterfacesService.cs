@@ -11,17 +11,17 @@ namespace VBECS.Common2.ServiceContract
     {
         [OperationContract]
         DtoUnassigned Handle(ChangeServicePortNumberCommand command);
-        [OperationContract]
+        [OperationContract(Name = "HandleChangeInterfaceActiveStatusCommand")]
         DtoUnassigned Handle(ChangeInterfaceActiveStatusCommand command);
-        [OperationContract]
+        [OperationContract(Name = "HandleChangeInterfacesExternalFacilityCommand")]
         DtoUnassigned Handle(ChangeInterfacesExternalFacilityCommand command);
-        [OperationContract]
+        [OperationContract(Name = "HandleChangeInterfaceEndPointCommand")]
         DtoUnassigned Handle(ChangeInterfaceEndPointCommand command);
-        [OperationContract]
+        [OperationContract(Name = "HandleChangeVistaBrokerEndPointCommand")]
         DtoUnassigned Handle(ChangeVistaBrokerEndPointCommand command);
-        [OperationContract]
+        [OperationContract(Name = "HandleChangeServiceAlertsEmailCommand")]
         DtoUnassigned Handle(ChangeServiceAlertsEmailCommand command);
-        [OperationContract]
+        [OperationContract(Name = "HandleChangeServiceDTCCommand")]
         DtoUnassigned Handle(ChangeServiceDTCCommand command);
 
         [OperationContract]

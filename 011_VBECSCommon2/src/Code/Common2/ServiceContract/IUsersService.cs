@@ -14,21 +14,21 @@ namespace VBECS.Common2.ServiceContract
     {
         [OperationContract]
         DtoUnassigned Handle(SyncVistAUserNameCommand command);
-        [OperationContract]
+        [OperationContract(Name = "HandleSyncWithAdRecordCommand")]
         DtoUnassigned Handle(SyncWithAdRecordCommand command);
-        [OperationContract]
+        [OperationContract(Name = "HandleAssignNewUserInitialsCommand")]
         DtoUnassigned Handle(AssignNewUserInitialsCommand command);
-        [OperationContract]
+        [OperationContract(Name = "HandleSyncUserWithVistADataCommand")]
         DtoUnassigned Handle(SyncUserWithVistADataCommand command);
-        [OperationContract]
+        [OperationContract(Name = "HandleChangeUserDivisionalAccessCommand")]
         DtoUnassigned Handle(ChangeUserDivisionalAccessCommand command);
-        [OperationContract]
+        [OperationContract(Name = "HandleAssingUserWindowsMappingCommand")]
         DtoUnassigned Handle(AssingUserWindowsMappingCommand command);
-        [OperationContract]
+        [OperationContract(Name = "HandleUndefineUserCommand")]
         DtoUnassigned Handle(UndefineUserCommand command);
-        [OperationContract]
+        [OperationContract(Name = "HandleUndefineInvalidUserCommand")]
         DtoUnassigned Handle(UndefineInvalidUserCommand command);
-        [OperationContract]
+        [OperationContract(Name = "HandleDefineVbecsUserCommand")]
         DtoUnassigned Handle(DefineVbecsUserCommand command);
         [OperationContract]
         DtoUnassigned UndefineUsers(Guid[] ids);

@@ -9,9 +9,9 @@ namespace VBECS.Common2.ServiceContract
     {
         [OperationContract]
         AuthenticationResponceDto Authenticate(AVAuthenticationRequestDto request);
-        [OperationContract]
+        [OperationContract(Name = "AuthenticateChangeVerify")]
         AuthenticationResponceDto Authenticate(AVAuthenticationRequestDto2 request);
-        [OperationContract]
+        [OperationContract(Name = "AuthenticateToken")]
         AuthenticationResponceDto Authenticate(TokenAuthenticationRequestDto request);
         [OperationContract]
         VistAServerInfoDto GetServerInfo(VbecsEndPointDto vistAEndPoint);
