@@ -153,5 +153,27 @@ namespace VBECS.Tests
 			Assert.Equal(BusinessExceptionEnum.Authorization, Administration.ServiceWithoutPrincipal<IDivisionsService>().Execute(s => s.GetTimeZones()).Response.BusinessException.Type);
 			Assert.Equal(BusinessExceptionEnum.Authorization, Administration.Service<IDivisionsService>(UserRoles.user).Execute(s => s.GetTimeZones()).Response.BusinessException.Type);
 		}
+
+		[Fact]
+		public void ADivisionIsReadWithItsMappedDivisionWhateverTheCaseOfTheParentsCode()
+		{
+			var code = NewCode().Substring(1) + "A";
+			var id = Define(code);
+			var mappedCode = NewCode();
+			Database.Scalar("INSERT INTO dbo.AssociatedInstitution (AssociatedInstitutionGuid, InstitutionDivisionCode, DivisionCode, RecordStatusCode) VALUES (gen_random_uuid(), @p0, @p1, 'A')",
+				mappedCode, code.ToLowerInvariant());
+
+			var mapped = Get(id).DivisionAtributes.VbecsDivisionFields.MappedDivisions.Single();
+			Assert.Equal(new object[] { mappedCode, id }, new object[] { mapped.DivisionCode, mapped.DivisionAtributes.MappedTo });
+		}
+
+		[Fact]
+		public void EachServiceContractNamesItsOperationsApart()
+		{
+			foreach (var contract in new[] { typeof(IDivisionsService), typeof(IUsersService), typeof(IInterfacesService), typeof(IVistAAuthenticationService) })
+			{
+				Assert.Equal(contract.GetMethods().Length, System.ServiceModel.Description.ContractDescription.GetContract(contract).Operations.Count);
+			}
+		}
 	}
 }

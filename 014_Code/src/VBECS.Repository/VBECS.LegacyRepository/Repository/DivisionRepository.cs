@@ -86,7 +86,7 @@ namespace VBECS.LegacyRepository.Repository
                             y => new AdminDivisionDto(
                                 y.DivisionCode,
                                 loockup_divisoin_name_from_vista(y.DivisionCode, vistaDivisions),
-                                new AdminDivisionAtributes(y.Id, vbecsDivisions.Single(z => z.DivisionCode == y.MappedTo).Id, null, null)))
+                                new AdminDivisionAtributes(y.Id, vbecsDivisions.Single(z => string.Equals(z.DivisionCode, y.MappedTo, StringComparison.InvariantCultureIgnoreCase)).Id, null, null)))
                         .ToList<AdminDivisionDto>(),
 
                     users.Select(user => new DivisionUser(id, user.Key.Id, user.Key.Name, user.Value.Name, (UserRoleTypeEnum)user.Value.Id, user.Key.VistAUserName, user.Key.Duz))
