@@ -42,17 +42,21 @@ namespace VBECS.VistALinkRepository.RepositoryConcrete {
         }
 
         public AuthenticationResponceDto GetUserByToken(string token, VbecsEndPoint vistAEndPoint) {
-            var userInfo = BrokerManager.Instance().Authenticate(token, vistAEndPoint);
+            // The broker manager is shared: its token is read under its lock, before another sign-on replaces it
+            lock (BrokerManager.ManagerLock) {
+                var userInfo = BrokerManager.Instance().Authenticate(token, vistAEndPoint);
 
-            return new AuthenticationResponceDto(new AuthenticationData(new AuthenticationTokenDto(BrokerManager.Instance().Token), userInfo.Duz, userInfo.FirstName + " " + userInfo.LastName), null);
+                return new AuthenticationResponceDto(new AuthenticationData(new AuthenticationTokenDto(BrokerManager.Instance().Token), userInfo.Duz, userInfo.FirstName + " " + userInfo.LastName), null);
+            }
         }
 
         public AuthenticationResponceDto GetUserByAV(string access, string verify, string newVerify, VbecsEndPoint vistAEndPoint) {
             try {
-                var userInfo = BrokerManager.Instance().Authenticate(access, verify, newVerify, vistAEndPoint);
+                lock (BrokerManager.ManagerLock) {
+                    var userInfo = BrokerManager.Instance().Authenticate(access, verify, newVerify, vistAEndPoint);
 
-                return new AuthenticationResponceDto(new AuthenticationData(new AuthenticationTokenDto(BrokerManager.Instance().Token), userInfo.Duz, userInfo.FirstName + " " + userInfo.LastName), null);
-
+                    return new AuthenticationResponceDto(new AuthenticationData(new AuthenticationTokenDto(BrokerManager.Instance().Token), userInfo.Duz, userInfo.FirstName + " " + userInfo.LastName), null);
+                }
             } catch(InvalidAccessVerifyException ex) {
                 return new AuthenticationResponceDto(null, new AuthenticationError(AuthenticationErrorEnum.InvalidAccessVerify, ex.Message));
             }
@@ -60,10 +64,11 @@ namespace VBECS.VistALinkRepository.RepositoryConcrete {
 
         public AuthenticationResponceDto GetUserByAV(string access, string verify, bool requestVerifyChange, VbecsEndPoint vistAEndPoint) {
             try {
-                var userInfo = BrokerManager.Instance().Authenticate(access, verify, requestVerifyChange, vistAEndPoint);
+                lock (BrokerManager.ManagerLock) {
+                    var userInfo = BrokerManager.Instance().Authenticate(access, verify, requestVerifyChange, vistAEndPoint);
 
-                return new AuthenticationResponceDto(new AuthenticationData(new AuthenticationTokenDto(BrokerManager.Instance().Token), userInfo.Duz, userInfo.FirstName + " " + userInfo.LastName), null);
-
+                    return new AuthenticationResponceDto(new AuthenticationData(new AuthenticationTokenDto(BrokerManager.Instance().Token), userInfo.Duz, userInfo.FirstName + " " + userInfo.LastName), null);
+                }
             } catch(InvalidAccessVerifyException ex) {
                 return new AuthenticationResponceDto(null, new AuthenticationError(AuthenticationErrorEnum.InvalidAccessVerify, ex.Message));
             } catch(Exceptions.ChangeAccessVerifyException ex) {

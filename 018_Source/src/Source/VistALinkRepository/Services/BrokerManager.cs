@@ -8,7 +8,7 @@ using VBECS.VistALinkRepository.Exceptions;
 
 namespace VBECS.VistALinkRepository.Services {
     public class BrokerManager {
-        private static readonly object ManagerLock = new object();
+        internal static readonly object ManagerLock = new object();
         private static BrokerManager _internalInstance;
         private const string GetTokenRpcName = "XUS GET TOKEN";
 
