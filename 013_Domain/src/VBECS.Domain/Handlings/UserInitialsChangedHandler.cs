@@ -48,7 +48,7 @@ namespace VBECS.Domain.Handlings
                 newInitials = ((UserCreatedEvent)@event).Initials;
             }
 
-            var existingUser = _vbecsUserRepository.GetUsersForAdministration().ToList().SingleOrDefault(x=>x.UserAttributes?.Id != @event.Id &&
+            var existingUser = _vbecsUserRepository.GetUsersForAdministration().ToList().SingleOrDefault(x=>newInitials != null && x.UserAttributes?.Id != @event.Id &&
            string.Equals(x.UserAttributes?.Initials, newInitials, StringComparison.InvariantCultureIgnoreCase));
             if (existingUser != null)
             {

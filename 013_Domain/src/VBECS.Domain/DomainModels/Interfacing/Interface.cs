@@ -231,8 +231,8 @@ namespace VBECS.Domain.DomainModels.Interfacing
                 return;
             }
 
+            vistaBrokerEndPoint.TestConnection();
             VistaBrokerEndPoint = vistaBrokerEndPoint;
-            VistaBrokerEndPoint.TestConnection();
             ApplyChange(new InterfaceVistaBrokerEndPointChangedEvent(Id, VistaBrokerEndPoint, version));
         }
 
@@ -255,8 +255,8 @@ namespace VBECS.Domain.DomainModels.Interfacing
                 return;
             }
 
+            externalEndPoint.TestConnection();
             ExternalEndPoint = externalEndPoint;
-            ExternalEndPoint.TestConnection();
             ApplyChange(new InterfaceExternalEndPointChangedEvent(Id, externalEndPoint, version));
         }
 

@@ -185,7 +185,7 @@ namespace VBECS.Domain.Services
 			var ridService = services?.SingleOrDefault(s => s.Id == serviceId);
 			var windowsServiceName = ridService?.WindowsServiceName;
 
-			return new DtoGeneric<bool>(restart_service(windowsServiceName));
+			return new DtoGeneric<bool>(windowsServiceName != null && restart_service(windowsServiceName));
 		}
 
 		private static bool restart_service(string windowsServiceName)
