@@ -20,9 +20,9 @@ namespace renrelio.vbecs.DAL.VistALink.OpenLibrary
             {
                 throw new ArgumentNullException("ip");
             }
-            if ((portNumber < 0) || (portNumber > 65535))
+            if ((portNumber < MinPort) || (portNumber > MaxPort))
             {
-                throw new ArgumentOutOfRangeException("portNumber", SR.Exceptions.ServerConnectionInfoPortNumberIsOutOfRange(0, 65535));
+                throw new ArgumentOutOfRangeException("portNumber", SR.Exceptions.ServerConnectionInfoPortNumberIsOutOfRange(MinPort, MaxPort));
             }
 
             IPAddress = ip;

@@ -89,7 +89,7 @@ namespace renrelio.vbecs.DAL.VistALink.OpenLibrary
         {
             if (obj == null)
             {
-                return (0);
+                return (1);
             }
             if (!(obj is VersionNumber))
             {
