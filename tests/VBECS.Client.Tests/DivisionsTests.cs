@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Prism.Events;
+using VBECS.ClientDomain.ViewModels;
 using VBECS.ClientDomain.Models;
 using VBECS.Common2.Dto.ClientContext;
 using VBECS.Common2.Dto.Divisions;
@@ -73,9 +74,22 @@ namespace VBECS.Tests
 			var editor = new ValidatableSelectFacilityViewModel(fields, null, field => true, "Associated FDA Registered Facility", "Associate new facility");
 
 			Assert.Equal(new[] { "Please select your FDA facility." }, editor.GetErrorsCollection("SelectedField"));
+			Assert.Equal("Please select your FDA facility.", editor.ValidateProperty("SelectedField", null));
+			Assert.True(editor.HasErrors);
 			editor.SelectedField = fields[0];
 			Assert.False(editor.HasErrors);
 			Assert.True(editor.IsDirtyAndValid);
+		}
+
+		[Fact]
+		public void AnEditorStartsCleanWithItsValueWithoutAskingToChangeIt()
+		{
+			var asked = 0;
+			var editor = new UpdateBooleanFieldViewModel(true, "Division Full Service", "Mark as Transfusion Only Service", vm => true, vm => { asked++; return false; }, null);
+
+			Assert.Equal(new object[] { true, false, 0 }, new object[] { editor.Data, editor.IsDirty, asked });
+			editor.Data = false;
+			Assert.Equal(new object[] { true, 1 }, new object[] { editor.Data, asked });
 		}
 
 		[Fact]

@@ -62,7 +62,7 @@ namespace VBECS.ClientDomain
                     errors.Clear();
                 }
 
-                _validator.Validate(context);
+                _validator.Validate(context).Errors.ForEach(error => errors.Add(error.ErrorMessage));
             }
 
             return GetErrorsFromCollection(errors);
@@ -74,9 +74,11 @@ namespace VBECS.ClientDomain
             {
                 var result = _validator.Validate(new FluentValidation.ValidationContext<object>(this));
                 _propertyErrors.Clear();
-                _propertyErrors = result.Errors
-                    .GroupBy(error => error.PropertyName)
-                    .ToDictionary(group => group.Key, group => group.Select(x => x.ErrorMessage).ToList());
+                // Filled in place: the dictionary is also the lock of its readers
+                foreach (var group in result.Errors.GroupBy(error => error.PropertyName))
+                {
+                    _propertyErrors.Add(group.Key, group.Select(x => x.ErrorMessage).ToList());
+                }
             }
         }
 
@@ -113,13 +115,16 @@ namespace VBECS.ClientDomain
             get
             {
                 var hasErrors = false;
-                foreach (var key in _propertyErrors.Keys)
+                lock (_propertyErrors)
                 {
-                    var errors = GetErrorsCollection(key);
-                    if (errors != null && errors.Count > 0)
+                    foreach (var key in _propertyErrors.Keys)
                     {
-                        hasErrors = true;
-                        break;
+                        var errors = GetErrorsCollection(key);
+                        if (errors != null && errors.Count > 0)
+                        {
+                            hasErrors = true;
+                            break;
+                        }
                     }
                 }
                 return hasErrors;

@@ -83,9 +83,10 @@ namespace VBECS.Module.ConfigureDivisions.ViewModels
                         IsDirty = false;
                     }
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
                     IsBusy = false;
+                    _eventAggregator.GetEvent<AddToastMessageEvent>().Publish(new AddToastMessageEventPayload(new ErrorToastMessage(Guid.NewGuid(), "Error", ex.Message), false));
                 }
                 finally
                 {

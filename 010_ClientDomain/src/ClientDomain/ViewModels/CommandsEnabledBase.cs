@@ -123,6 +123,7 @@ namespace VBECS.ClientDomain.ViewModels
         {
             InnerViewModels.ForEach(x => x.Reset());
             _localToastMessages.ForEach(m => ToastMessagePresenter.CloseMessage(m));
+            _localToastMessages.Clear();
         }
         public void ConfirmNavigationRequest(NavigationContext navigationContext, Action<bool> continuationCallback)
         {

@@ -2,6 +2,8 @@ using System;
 using System.Net;
 using System.Threading.Tasks;
 using FluentValidation;
+using renrelio.vbecs.Control.DialogService;
+using System.Windows;
 using VBECS.ClientDomain.Validators;
 using VBECS.Common2.Dto.VbecsEndPoint;
 using VBECS.Contract.Interfaces;
@@ -48,7 +50,7 @@ namespace VBECS.ClientDomain.ViewModels
             IsBusy = true;
             Task.Run(() =>
             {
-                bool actionSucceissState;
+                bool actionSucceissState = false;
                 try
                 {
                     var endPointAddress = IPAddress.TryParse(Address, out IPAddress discard);
@@ -70,6 +72,10 @@ namespace VBECS.ClientDomain.ViewModels
                         }
                         IsDirty = false;
                     }
+                }
+                catch (Exception ex)
+                {
+                    Application.Current.Dispatcher.Invoke(() => DialogService.Instance.ShowMessageBox(ex.Message, "Error", MessageBoxButton.OK, MessageBoxImage.Error, MessageBoxResult.OK));
                 }
                 finally
                 {

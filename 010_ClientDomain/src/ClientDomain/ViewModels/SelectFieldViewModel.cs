@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using System.Windows;
+using renrelio.vbecs.Control.DialogService;
 using System.Windows.Threading;
 using VBECS.ClientDomain.Models;
 using VBECS.ClientDomain.ViewModels;
@@ -49,6 +50,10 @@ namespace VBECS.ClientDomain.ViewModels
                         // This will ensure that IsIdle will execute at least once.
                         Application.Current.Dispatcher.Invoke(() => { }, DispatcherPriority.ContextIdle);
                     }
+                }
+                catch (Exception ex)
+                {
+                    Application.Current.Dispatcher.Invoke(() => DialogService.Instance.ShowMessageBox(ex.Message, "Error", MessageBoxButton.OK, MessageBoxImage.Error, MessageBoxResult.OK));
                 }
                 finally
                 {

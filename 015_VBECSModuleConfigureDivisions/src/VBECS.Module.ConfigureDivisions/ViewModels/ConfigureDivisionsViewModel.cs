@@ -240,13 +240,13 @@ namespace VBECS.Module.ConfigureDivisions.ViewModels
             set { SetProperty(ref _isBusy, value); }
         }
 
-        public void OnNavigatedTo(NavigationContext navigationContext)
+        public async void OnNavigatedTo(NavigationContext navigationContext)
         {
             if (!navigationContext.NavigationService.Journal.CanGoBack)
             {
                 SearchData = "";
 
-                this.refresh(true); 
+                await this.refresh(true); 
                 return;
             }
 

@@ -6,6 +6,7 @@ using VBECS.ClientDomain.Validators;
 using VBECS.Common2.Dto.VbecsEndPoint;
 using VBECS.Contract.Interfaces;
 using System.Windows;
+using renrelio.vbecs.Control.DialogService;
 using FluentValidation;
 using renrelio.vbecs.UI.Resources.Resources;
 using VBECS.Shared.Contracts;
@@ -97,6 +98,10 @@ namespace VBECS.ClientDomain.ViewModels
                         Application.Current.Dispatcher.Invoke(()=>{}, System.Windows.Threading.DispatcherPriority.ContextIdle);
                     }
 
+                }
+                catch (Exception ex)
+                {
+                    Application.Current.Dispatcher.Invoke(() => DialogService.Instance.ShowMessageBox(ex.Message, "Error", MessageBoxButton.OK, MessageBoxImage.Error, MessageBoxResult.OK));
                 }
                 finally
                 {

@@ -4,6 +4,7 @@ using Prism.Commands;
 using Prism.Mvvm;
 using VBECS.Contract.Interfaces;
 using System.Windows;
+using renrelio.vbecs.Control.DialogService;
 
 namespace VBECS.ClientDomain.ViewModels
 {
@@ -64,7 +65,8 @@ namespace VBECS.ClientDomain.ViewModels
             _actionNameResolver = actionNameResolver;
             ActionCommand = new DelegateCommand(on_action_command);
             _dataModel = data;
-            Data = data;
+            _data = data;
+            ActionName = _actionNameResolver(_data);
             Title = title;
         }
 
@@ -83,6 +85,10 @@ namespace VBECS.ClientDomain.ViewModels
                         Application.Current.Dispatcher.Invoke(() => { }, System.Windows.Threading.DispatcherPriority.ContextIdle);
 
                     }
+                }
+                catch (Exception ex)
+                {
+                    Application.Current.Dispatcher.Invoke(() => DialogService.Instance.ShowMessageBox(ex.Message, "Error", MessageBoxButton.OK, MessageBoxImage.Error, MessageBoxResult.OK));
                 }
                 finally
                 {

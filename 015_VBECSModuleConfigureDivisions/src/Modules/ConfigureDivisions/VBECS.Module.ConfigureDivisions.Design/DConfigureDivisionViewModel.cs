@@ -78,7 +78,7 @@ namespace VBECS.Module.ConfigureDivisions.Design
 
                 // Facility
                 new ValidatableSelectFacilityViewModel(facilityFieldViewModels,
-                                                       facilityFieldViewModels[2],
+                                                       facilityFieldViewModels[0],
                                           field => true,
                                            "Select Facility",
                                            "Assign new facility",

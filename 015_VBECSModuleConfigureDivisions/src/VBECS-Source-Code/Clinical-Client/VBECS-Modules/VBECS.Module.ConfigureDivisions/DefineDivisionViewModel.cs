@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using System.Windows;
+using renrelio.vbecs.Control.DialogService;
 using System.Windows.Threading;
 using VBECS.ClientDomain.Models;
 using VBECS.ClientDomain.ViewModels;
@@ -65,6 +66,10 @@ namespace VBECS.Module.ConfigureDivisions.ViewModels
 
                         Application.Current.Dispatcher.Invoke(() => { }, DispatcherPriority.ContextIdle);
                     }
+                }
+                catch (Exception ex)
+                {
+                    Application.Current.Dispatcher.Invoke(() => DialogService.Instance.ShowMessageBox(ex.Message, "Error", MessageBoxButton.OK, MessageBoxImage.Error, MessageBoxResult.OK));
                 }
                 finally
                 {

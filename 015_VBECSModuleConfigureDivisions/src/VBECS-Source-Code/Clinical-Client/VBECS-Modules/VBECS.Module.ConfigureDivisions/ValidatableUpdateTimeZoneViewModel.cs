@@ -6,6 +6,8 @@ using VBECS.ClientDomain.ViewModels;
 using VBECS.Module.ConfigureDivisions.Validators;
 using VBECS.Common2.Dto.Divisions;
 using VBECS.Contract.Interfaces;
+using System.Windows;
+using renrelio.vbecs.Control.DialogService;
 
 namespace VBECS.Module.ConfigureDivisions.ViewModels
 {
@@ -43,11 +45,18 @@ namespace VBECS.Module.ConfigureDivisions.ViewModels
             IsBusy = true;
             Task.Run(() =>
             {
-                if (_actionCommandExt(this))
+                try
                 {
-                    _selectedFieldOriginal = SelectedField;
-                    _observeDstModel = UsStandardDST;
-                    IsDirty = false;
+                    if (_actionCommandExt(this))
+                    {
+                        _selectedFieldOriginal = SelectedField;
+                        _observeDstModel = UsStandardDST;
+                        IsDirty = false;
+                    }
+                }
+                catch (Exception ex)
+                {
+                    Application.Current.Dispatcher.Invoke(() => DialogService.Instance.ShowMessageBox(ex.Message, "Error", MessageBoxButton.OK, MessageBoxImage.Error, MessageBoxResult.OK));
                 }
 
                 IsBusy = false;

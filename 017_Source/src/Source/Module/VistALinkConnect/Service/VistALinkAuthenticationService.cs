@@ -233,7 +233,7 @@ namespace VBECS.Module.VistALinkConnect.Service
                             if (authAVResponce.Result.Error == null)
                                 break;
                             else
-                                Task.Delay(500).ContinueWith(t => _eventAggregator.GetEvent<AddToastMessageEvent>().Publish(new AddToastMessageEventPayload(new WarningToastMessage(Guid.NewGuid(), "VistALink Connect", authAVResponce.Result.Error.Message))));
+                                Task.Delay(500).ContinueWith((t, message) => _eventAggregator.GetEvent<AddToastMessageEvent>().Publish(new AddToastMessageEventPayload(new WarningToastMessage(Guid.NewGuid(), "VistALink Connect", (string)message))), authAVResponce.Result.Error.Message);
                         }
                     }
 

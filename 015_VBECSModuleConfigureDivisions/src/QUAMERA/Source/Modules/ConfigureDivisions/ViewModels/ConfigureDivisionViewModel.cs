@@ -286,9 +286,13 @@ namespace VBECS.Module.ConfigureDivisions.ViewModels {
                 .ToList();
 
             InnerViewModels.Add(new OrdersMappingViewModel(mappedDivisions, (divs) => {
+                var mappedIds = divs.Where(x => x.IsMapped).ToDictionary(x => x, x => get_mapped_division_id(x.DivisionCode));
+                if (mappedIds.ContainsValue(null)) {
+                    return false;
+                }
                 var mappedDivsDtos = divs.Select(x => new {
                     commandObject = x.IsMapped ?
-                    new MappedDivision(get_mapped_division_id(x.DivisionCode).Value, x.DivisionCode, x.DivisionName, vbecsId) :
+                    new MappedDivision(mappedIds[x].Value, x.DivisionCode, x.DivisionName, vbecsId) :
                     null,
                     clientObject = x
                 })
