@@ -161,5 +161,20 @@ namespace VBECS.Tests
 			var segments = ((string)Database.Scalar("SELECT MessageStream FROM dbo.HL7MessageLog WHERE MessageStatusCode = 'P'")).Split('\r');
 			Assert.Equal("ORC|SC|C70001^OR|42^VBEC|G70001|OC", segments[2]);
 		}
+
+		[Fact]
+		public void TheSpecialInstructionsOfAnOrderedComponentStayInItsObr()
+		{
+			Database.Scalar("DELETE FROM dbo.HL7MessageLog");
+			var update = OrderUpdate(DBNull.Value);
+			update.Rows[0]["IsOrderedComponent"] = "1";
+			update.Rows[0]["ComponentClassName"] = "RBC";
+			update.Rows[0]["OrderSpecialInstructions"] = "Irradiate\r\nwarm to 37C";
+
+			new VbecsOmgMessage().PatientOrderUpdate(update);
+
+			var segments = ((string)Database.Scalar("SELECT MessageStream FROM dbo.HL7MessageLog WHERE MessageStatusCode = 'P'")).Split('\r');
+			Assert.Equal(new[] { "OBR|1|C70001^OR|42^VBEC|1^RBC^99VBC^^Irradiate\nwarm to 37C|||||||||L7;;;T1", "" }, segments.Skip(3));
+		}
 	}
 }

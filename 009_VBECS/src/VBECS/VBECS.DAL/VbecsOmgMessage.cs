@@ -273,7 +273,7 @@ namespace renrelio.vbecs.DAL.HL7AL
                 segment.Append("99VBC");								        //2, VBECS
                 segment.Append(intParms.EncodingCharacters[0]);			    //^+
                 segment.Append(intParms.EncodingCharacters[0]);		    //^++
-                segment.Append(OrderUpdate.Rows[0]["OrderSpecialInstructions"].ToString());
+                segment.Append(OrderUpdate.Rows[0]["OrderSpecialInstructions"].ToString().Replace(CARRIAGE_RETURN, string.Empty));
             }
             else
             {
