@@ -23,6 +23,10 @@ namespace renrelio.vbecs.DAL.HL7AL
 
         #endregion
 
+        /// <summary>The time of the last message's control ID; each message takes a later one, so no two share an ID.</summary>
+        private static DateTime _lastControlIdTime;
+        private static readonly object ControlIdLock = new object();
+
         #region Methods
 
         #region BceCotsInterfaceActivationUpdate method
@@ -225,6 +229,13 @@ namespace renrelio.vbecs.DAL.HL7AL
             PatientLocation patientLocation = PatientLocation.GetCurrentPatientLocation(patientGuid);
 
             DateTime now = DateTime.Now;
+            lock (ControlIdLock)
+            {
+                // The control ID counts ten-thousandths of a second: a message within the same one as the last takes the next.
+                if (now.Ticks / 1000 <= _lastControlIdTime.Ticks / 1000)
+                    now = _lastControlIdTime.AddTicks(1000);
+                _lastControlIdTime = now;
+            }
             messageTime = now.ToString("yyyyMMddHHmmsszzz").Replace(":", "");
             messageControlId = now.ToString("yMMddHHmmssffff");
 
