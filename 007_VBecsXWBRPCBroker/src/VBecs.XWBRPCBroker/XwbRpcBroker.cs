@@ -74,6 +74,7 @@ namespace renrelio.VBECS.XWBRPCBroker
                                     new MessagesProtocolEot(null, new XwbBrokerMessageFactory())), DefaultRpcRequestTimeout);
 
                         _messager.Disconnected += client_on_disconnected;
+                        _disposed = false; // a failed attempt's Close disposed the broker; Dispose releases the new connection
 
                         _messager.Connect();
                     }
