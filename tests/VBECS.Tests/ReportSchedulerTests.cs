@@ -15,12 +15,12 @@ namespace VBECS.Tests
 	public class ReportSchedulerTests
 	{
 		[Fact]
-		public void DueReportsArePrintedAndMarkedReadyAndAnUnknownReportIsLeftProcessing()
+		public void DueReportsArePrintedAndMarkedReadyAndAReportThatFailsIsDueAgain()
 		{
 			var division = Database.AddDivision(Database.ReportPrinter);
 			var jobsBefore = Database.CompletedPrintJobs();
-			var report = Database.AddDueReport(typeof(GlobalConfigurationReport).FullName, division);
 			var unknownReport = Database.AddDueReport("renrelio.vbecs.BOL.NoSuchReport", division);
+			var report = Database.AddDueReport(typeof(GlobalConfigurationReport).FullName, division);
 
 			DiContext.AppContext = new XmlApplicationContext("file://Spring.Common.xml", "file://Spring.xml");
 			var server = GlobalContext.Instance().Server;
@@ -40,7 +40,8 @@ namespace VBECS.Tests
 
 			Assert.Equal("R", Database.ReportStatus(report));
 			Assert.Equal(jobsBefore + 1, Database.CompletedPrintJobs());
-			Assert.Equal("P", Database.ReportStatus(unknownReport));
+			Assert.Equal("D", Database.ReportStatus(unknownReport));
+			Database.Scalar("DELETE FROM dbo.ScheduledReport WHERE ScheduledReportGuid = @p0", unknownReport);
 		}
 	}
 }

@@ -47,19 +47,30 @@ namespace renrelio.VBECS.ReportSchedulerServer
                     _logger.Debug(@"Start Processing Report");
                     VbecsReport.UpdateScheduledReportStatus((Guid)drScheduled["ScheduledReportGuid"], TaskStatus.Processing, (byte[])drScheduled["RowVersion"]);
 
-                    System.Xml.XmlReader xmlReader = new System.Xml.XmlTextReader(new StringReader(drScheduled["ReportParameters"].ToString())) { DtdProcessing = System.Xml.DtdProcessing.Prohibit };
-                    DataSet dsParams = new DataSet();
-                    dsParams.ReadXml(xmlReader);
-                    DataRow drParams = dsParams.Tables[0].Rows[0];
-                    string reportName = drParams["ReportName"].ToString();
-                    LogonUser.LogonUserDivisionCode = drParams["DivisionCode"].ToString();
-                    VbecsReport report = (VbecsReport)Activator.CreateInstance(@"VBECS.BOL", reportName).Unwrap();
-                    report.LoadPropertiesFromDataRow(drParams);
-                    report.IsScheduled = true;
-                    report.GenerateAndPrintReport();
+                    try
+                    {
+                        System.Xml.XmlReader xmlReader = new System.Xml.XmlTextReader(new StringReader(drScheduled["ReportParameters"].ToString())) { DtdProcessing = System.Xml.DtdProcessing.Prohibit };
+                        DataSet dsParams = new DataSet();
+                        dsParams.ReadXml(xmlReader);
+                        DataRow drParams = dsParams.Tables[0].Rows[0];
+                        string reportName = drParams["ReportName"].ToString();
+                        LogonUser.LogonUserDivisionCode = drParams["DivisionCode"].ToString();
+                        VbecsReport report = (VbecsReport)Activator.CreateInstance(@"VBECS.BOL", reportName).Unwrap();
+                        report.LoadPropertiesFromDataRow(drParams);
+                        report.IsScheduled = true;
+                        report.GenerateAndPrintReport();
 
-                    DataTable refreshedSchedTable = VbecsReport.GetScheduledReport((Guid)drScheduled["ScheduledReportGuid"]);
-                    VbecsReport.UpdateScheduledReportStatus((Guid)drScheduled["ScheduledReportGuid"], TaskStatus.Ready, (byte[])refreshedSchedTable.Rows[0]["RowVersion"]);
+                        DataTable refreshedSchedTable = VbecsReport.GetScheduledReport((Guid)drScheduled["ScheduledReportGuid"]);
+                        VbecsReport.UpdateScheduledReportStatus((Guid)drScheduled["ScheduledReportGuid"], TaskStatus.Ready, (byte[])refreshedSchedTable.Rows[0]["RowVersion"]);
+                    }
+                    catch (Exception exception)
+                    {
+                        // The report is due again, and the reports after it are run
+                        _logger.Error(exception.Message, exception);
+                        _eventsLogger.Error(exception.Message);
+                        DataTable failedSchedTable = VbecsReport.GetScheduledReport((Guid)drScheduled["ScheduledReportGuid"]);
+                        VbecsReport.UpdateScheduledReportStatus((Guid)drScheduled["ScheduledReportGuid"], TaskStatus.Due, (byte[])failedSchedTable.Rows[0]["RowVersion"]);
+                    }
                 }
             }
             catch(Exception exception)
