@@ -105,6 +105,28 @@ namespace VBECS.Tests
 		}
 
 		[Fact]
+		public void AnErrorTheDispatcherCannotHandleStopsItAndIsReportedToItsHost()
+		{
+			Database.Scalar("INSERT INTO dbo.HL7MessageLog (MessageControlId, InterfaceId, MessageStream, MessageStatusCode) "
+				+ "SELECT 'NOHEADER', InterfaceId, @p0, 'P' FROM dbo.HL7Interface WHERE InterfaceName = 'CPRS'", "PID|||12345\r");
+			Peer.Down();
+
+			var server = (IServer)new XmlApplicationContext("file://HL7Dispatcher/Spring.xml").GetObject("Server");
+			var fatalError = new TaskCompletionSource<Exception>();
+			server.FatalErrorOccured += (sender, e) => fatalError.TrySetResult(e.Exception);
+			server.Start();
+			try
+			{
+				Assert.True(fatalError.Task.Wait(TimeSpan.FromSeconds(20)));
+				Assert.IsType<HL7Exception>(fatalError.Task.Result);
+			}
+			finally
+			{
+				server.Stop();
+			}
+		}
+
+		[Fact]
 		public void OrderNumbersFollowOneAnotherAndAMessageTextGivesItsControlId()
 		{
 			var first = VbecsHL7Bridge.GetNextVbecsOrderNumber();

@@ -65,10 +65,22 @@ namespace renrelio.vbecs.DAL.HL7AL
 		{
 			lock(this)
 			{
+				HL7ClientMonitor monitor = new HL7ClientMonitor();
 				this.tmrHl7ClientMonitor = 
                     new System.Threading.Timer(
-                    new System.Threading.TimerCallback(
-                        (new HL7ClientMonitor()).GetAndSendHL7Message), 
+                    new System.Threading.TimerCallback(state =>
+                    {
+                        try
+                        {
+                            monitor.GetAndSendHL7Message(state);
+                        }
+                        catch (Exception exception)
+                        {
+                            //Suspend the monitor service and tell its host
+                            this.Stop();
+                            FatalErrorOccured?.Invoke(this, new ThreadExceptionEventArgs(exception));
+                        }
+                    }), 
                         null, 0, 5000);
 			}
 		}
