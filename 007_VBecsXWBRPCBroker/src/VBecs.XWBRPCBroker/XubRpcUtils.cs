@@ -44,7 +44,7 @@ namespace renrelio.VBECS.XWBRPCBroker
                 throw new ArgumentException("To generate message string must not exceed 255 chars");
             }
 
-            return Encoding.ASCII.GetString(new[] {Convert.ToByte(str.Length)}) + str;
+            return (char)str.Length + str;
         }
     }
 }
