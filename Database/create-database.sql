@@ -195,8 +195,8 @@ RETURNS int LANGUAGE sql AS $$
 	SELECT 0 $$;
 
 CREATE FUNCTION dbo.spHL7GetPendingTransmissionMessages()
-RETURNS TABLE ("InterfaceId" int, "MessageStream" text, "TransmitCount" int) LANGUAGE sql AS $$
-	SELECT l.InterfaceId, l.MessageStream, l.TransmitCount FROM dbo.HL7MessageLog l
+RETURNS TABLE ("InterfaceId" int, "MessageStream" text, "TransmitCount" int, "MessageControlId" text) LANGUAGE sql AS $$
+	SELECT l.InterfaceId, l.MessageStream, l.TransmitCount, l.MessageControlId FROM dbo.HL7MessageLog l
 	WHERE l.MessageStatusCode IN ('R', 'P') ORDER BY l.MessageLogId LIMIT 1 $$;
 
 CREATE FUNCTION dbo.spHL7InsertAckMessageControlId(messagecontrolid text, ackmessagecontrolid text, messagestatuscode text,

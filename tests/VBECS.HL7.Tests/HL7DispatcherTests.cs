@@ -105,6 +105,22 @@ namespace VBECS.Tests
 		}
 
 		[Fact]
+		public void AnEmptyMessageIsMarkedInErrorAndTheMessageAfterItIsSent()
+		{
+			Database.Scalar("INSERT INTO dbo.HL7MessageLog (MessageControlId, InterfaceId, MessageStream, MessageStatusCode) "
+				+ "SELECT 'EMPTY', InterfaceId, '', 'P' FROM dbo.HL7Interface WHERE InterfaceName = 'CPRS'");
+			var controlId = AddPendingMessage(0);
+			var peer = new Peer(true);
+
+			new VbecsHL7ClientMonitor.HL7ClientMonitor().GetAndSendHL7Message(null);
+			new VbecsHL7ClientMonitor.HL7ClientMonitor().GetAndSendHL7Message(null);
+
+			Assert.Equal("E", Status("EMPTY"));
+			Assert.Equal("C", Status(controlId));
+			Assert.Contains("|" + controlId + "|", peer.Received.Result);
+		}
+
+		[Fact]
 		public void AnErrorTheDispatcherCannotHandleStopsItAndIsReportedToItsHost()
 		{
 			Database.Scalar("INSERT INTO dbo.HL7MessageLog (MessageControlId, InterfaceId, MessageStream, MessageStatusCode) "

@@ -104,6 +104,17 @@ namespace renrelio.vbecs.DAL.HL7AL
 					HL7Interface hl7Interface = HL7Interface.GetInterfaceById (pendingTransmissionMessage.InterfaceId);
 					HL7ProtocolMessage hl7Message = GetHL7Message (pendingTransmissionMessage.MessageStream);
 
+					if (hl7Message == null)
+					{
+						//An empty message cannot be sent: mark it in error so that the messages after it are sent
+						HL7MessageLog.UpdateMessageStatus (
+							MessageStatus.ERROR,
+							pendingTransmissionMessage.MessageControlId, "The message is empty.",
+							pendingTransmissionMessage.TransmitCount,
+							"VBECS HL7 Client Monitor", UpdateFunction.CLASS_HL7_CLIENT_MONITOR);
+						return;
+					}
+
 					if (pendingTransmissionMessage.TransmitCount == 
                         Hl7ServerParameterNames.VBECS_ReTransmitAttempts)
 					{
@@ -211,6 +222,7 @@ namespace renrelio.vbecs.DAL.HL7AL
 					retMessage.InterfaceId = Convert.ToInt32 (messageTable["InterfaceId"]);
 					retMessage.MessageStream = Convert.ToString (messageTable["MessageStream"]);
 					retMessage.TransmitCount= Convert.ToInt32 (messageTable["TransmitCount"]);
+					retMessage.MessageControlId = Convert.ToString (messageTable["MessageControlId"]);
 				}
 				return retMessage;
 			}
@@ -227,6 +239,7 @@ namespace renrelio.vbecs.DAL.HL7AL
 			private int _interfaceId;
 			private int _transmitCount;
 			private string _messageStream;
+			private string _messageControlId;
 
 			internal int InterfaceId
 			{
@@ -242,6 +255,11 @@ namespace renrelio.vbecs.DAL.HL7AL
 			{
 				get { return _transmitCount; }
 				set { _transmitCount = value; }
+			}
+			internal string MessageControlId
+			{
+				get { return _messageControlId; }
+				set { _messageControlId = value; }
 			}
 		}
 
