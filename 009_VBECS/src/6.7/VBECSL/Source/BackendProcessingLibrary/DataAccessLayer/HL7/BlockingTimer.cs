@@ -90,10 +90,10 @@ namespace renrelio.vbecs.DAL.HL7AL
 
                 if (this._timer.AutoReset)
                 {
-                    this.Stop();
+                    this._timer.Stop();
                 }
                 this._elapsedCallback();
-                if (this._timer.AutoReset)
+                if (this._timer.AutoReset && !this._stoppedFlag) // the callback may have stopped or closed the timer
                 {
                     this.Start();
                 }
