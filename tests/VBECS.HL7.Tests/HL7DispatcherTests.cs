@@ -12,6 +12,7 @@ using renrelio.vbecs.Common;
 using renrelio.vbecs.DAL.HL7.OpenLibrary;
 using renrelio.vbecs.DAL.HL7.OpenLibrary.Messages;
 using renrelio.vbecs.DAL.HL7AL;
+using renrelio.VBECS.Communication.Clients;
 using renrelio.VBECS.Communication.Protocols;
 using Spring.Context.Support;
 using Xunit;
@@ -172,6 +173,37 @@ namespace VBECS.Tests
 
 			Assert.Equal(new List<string> { "MSH|abc", "MSH|d", "MSH|e" }, messages);
 			Assert.Equal("\x0bMSH|f\x1c\r", Encoding.ASCII.GetString(protocol.GetFrame(new renrelio.VBECS.Communication.Common.TextMessage("MSH|f"))));
+		}
+
+		[Fact]
+		public void AMessagerConnectedAgainAfterItsConnectionDroppedGetsItsReplies()
+		{
+			var listener = new TcpListener(IPAddress.Loopback, 0);
+			listener.Start();
+			Task.Run(() =>
+			{
+				listener.AcceptTcpClient().Close();
+				using (var client = listener.AcceptTcpClient())
+				{
+					var stream = client.GetStream();
+					while (stream.ReadByte() != '\r')
+					{
+					}
+					var reply = Encoding.ASCII.GetBytes("\x0bMSH|reply\x1c\r");
+					stream.Write(reply, 0, reply.Length);
+				}
+			});
+			var messager = new SequentialMessager<MockPinger>(ClientFactory.CreateClient<MockPinger>(listener.LocalEndpoint, new MessagesProtocolMllp()), 5000);
+			var dropped = new ManualResetEventSlim();
+			messager.Disconnected += (sender, e) => dropped.Set();
+
+			messager.Connect();
+			Assert.True(dropped.Wait(5000));
+			messager.Connect();
+
+			Assert.Equal("MSH|reply", Encoding.ASCII.GetString(messager.SendReceive(new renrelio.VBECS.Communication.Common.TextMessage("MSH|request")).GetBytes()));
+			messager.Dispose();
+			listener.Stop();
 		}
 
 		private static string Message(string controlId)

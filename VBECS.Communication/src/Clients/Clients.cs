@@ -46,7 +46,7 @@ namespace renrelio.VBECS.Communication.Clients
     {
         private readonly IClient _client;
         private readonly int _timeoutMilliseconds;
-        private readonly BlockingCollection<IMessage> _replies = new BlockingCollection<IMessage>();
+        private BlockingCollection<IMessage> _replies = new BlockingCollection<IMessage>();
         private readonly object _sendLock = new object();
 
         public event EventHandler Disconnected;
@@ -65,6 +65,10 @@ namespace renrelio.VBECS.Communication.Clients
 
         public void Connect()
         {
+            if (_replies.IsAddingCompleted)
+            {
+                _replies = new BlockingCollection<IMessage>(); // the dropped connection completed the last one
+            }
             _client.Connect();
         }
 
