@@ -68,6 +68,7 @@ namespace VBECS.Tests
 			var specimenUid = AddOrderedSpecimen("TECH02");
 
 			Assert.StartsWith("MSA|AE|AI" + specimenUid + "|Unsupported test panel", Listener.Send(Results("NoSuchPanel", specimenUid, "TECH02", "AntiA", "4"))[1]);
+			Assert.Equal("MSA|AE|AI" + specimenUid + "|Invalid Observation Date/Time OBX.14.", Listener.Send(Results("TypeAndScreen", specimenUid, "TECH02", "AntiA", "4").Replace("|20261210101010|", "||"))[1]);
 			Assert.Contains("Invalid User ID: NOBODY", Listener.Send(Results("TypeAndScreen", specimenUid, "NOBODY", "AntiA", "4"))[1]);
 			Assert.Contains("No Blood Unit Or Specimen Available", Listener.Send(Results("TypeAndScreen", "NOSUCHSPECIMEN", "TECH02", "AntiA", "4"))[1]);
 

@@ -14,7 +14,15 @@ namespace renrelio.vbecs.DAL.HL7.Parsers
 	{
 		public HL7ProtocolMessage ParseHL7Message(HL7Interface hl7Interface, string message)
 		{
-			var results = new HL7AIOruMessage(message);
+			HL7AIOruMessage results;
+			try
+			{
+				results = new HL7AIOruMessage(message);
+			}
+			catch (FormatException)
+			{
+				return HL7AckMessage.BuildAckMessage(message, AckCodes.AE, "Invalid Observation Date/Time OBX.14.");
+			}
 			BloodTestPanelName panel;
 			if (!Enum.TryParse(results.Obr.TestName, out panel))
 			{
