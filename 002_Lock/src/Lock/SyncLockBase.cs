@@ -60,6 +60,7 @@ namespace renrelio.vbecs.Lock
 			}
 			catch (TimeoutException e)
 			{
+				globalLock.Dispose();
 				throw new BaseApplicationException(Common.StrRes.SysErrMsg.Common.TimedOutWhileWaitingForGlobalSyncLock().ResString, e);
 			}
 
