@@ -151,14 +151,12 @@ namespace VBECS.Service
 						case "/i":
 
 							// Self install
-							SelfInstaller.InstallMe(Assembly.GetExecutingAssembly().Location, args);
-							return 0;
+							return SelfInstaller.InstallMe(Assembly.GetExecutingAssembly().Location, args) ? 0 : -1;
 						case "-u":
 						case "/u":
 
 							// Self uninstall
-							SelfInstaller.UninstallMe(Assembly.GetExecutingAssembly().Location);
-							return 0;
+							return SelfInstaller.UninstallMe(Assembly.GetExecutingAssembly().Location) ? 0 : -1;
 						case "-c":
 						case "/c":
 
