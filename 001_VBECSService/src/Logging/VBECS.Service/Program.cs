@@ -140,6 +140,10 @@ namespace VBECS.Service
 							return 0;
 						}
 					}
+					finally
+					{
+						serviceController.Dispose();
+					}
 				}
 
 				// if one parameter is passed
