@@ -57,7 +57,7 @@ namespace renrelio.vbecs.DAL.HL7AL
 
                 this._monitorThread.Abort();
                 this._monitorThread.Join(5000);
-                this.tmrHl7ClientMonitor.Change(Timeout.Infinite, Timeout.Infinite);
+                this.tmrHl7ClientMonitor?.Dispose();
             }
 		}
 
