@@ -91,6 +91,7 @@ namespace VBECS.Service
 		private void ServerOnFatalErrorOccured(object sender, ThreadExceptionEventArgs threadExceptionEventArgs)
 		{
 			_logger.Error("Server process has failed", threadExceptionEventArgs.Exception);
+			this.Stop();
 		}
 
 		/// <summary>
