@@ -41,14 +41,15 @@ namespace VBECS.Services.Common.Timing {
             if(!_disposed) {
                 if(disposing) {
                     _tokenSource.Cancel();
-                    if(null != _task) {
+                    var task = _task; // the continuation of a faulted worker clears _task
+                    if(null != task) {
                         try {
-                            _task.Wait();
+                            task.Wait();
                         }
                         catch (AggregateException ae) {
                             ae.Handle(e => e is OperationCanceledException);
                         }
-                        _task.Dispose();
+                        task.Dispose();
                         _task = null;
                     }
                 }
