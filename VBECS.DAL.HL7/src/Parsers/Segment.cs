@@ -45,7 +45,7 @@ namespace renrelio.vbecs.DAL.HL7.Parsers
 				return DBNull.Value;
 			}
 			var digits = value.Split('-', '+')[0];
-			return DateTime.ParseExact(digits.Substring(0, Math.Min(digits.Length, 14)), new[] { "yyyyMMdd", "yyyyMMddHHmm", "yyyyMMddHHmmss" },
+			return DateTime.ParseExact(digits.Substring(0, Math.Min(digits.Length, 14)), new[] { "yyyyMMdd", "yyyyMMddHH", "yyyyMMddHHmm", "yyyyMMddHHmmss" },
 				System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None);
 		}
 	}
