@@ -37,8 +37,14 @@ namespace renrelio.vbecs.Common
 		/// </summary>
 		public static void CommitTransaction()
 		{
-			_transaction.Commit();
-			end_transaction();
+			try
+			{
+				_transaction.Commit();
+			}
+			finally
+			{
+				end_transaction();
+			}
 		}
 
 		/// <summary>
