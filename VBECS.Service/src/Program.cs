@@ -178,7 +178,7 @@ namespace VBECS.Service
 			{
 				// we are in service mode
 				_logger.Debug("Service mode");
-				ServiceBase.Run(new ServiceBase[] { new Service1() });
+				ServiceBase.Run(new ServiceBase[] { new WindowsService() });
 			}
 
 

@@ -13,7 +13,7 @@ namespace VBECS.Service
 	/// <summary>
 	/// The service from windows service control
 	/// </summary>
-	public class Service1 : ServiceBase
+	public class WindowsService : ServiceBase
 	{
 		/// <summary>
 		/// The logger instance
@@ -31,9 +31,9 @@ namespace VBECS.Service
 		private IContainer components;
 
 		/// <summary>
-		/// Initializes a new instance of the <see cref="Service1"/> class.
+		/// Initializes a new instance of the <see cref="WindowsService"/> class.
 		/// </summary>
-		public Service1()
+		public WindowsService()
 		{
 			this.ServiceName = GlobalContext.Instance().ServiceProperties.Name;
 		}
@@ -119,9 +119,9 @@ namespace VBECS.Service
 			components = new Container();
 
 			//
-			// Service1
+			// WindowsService
 			// 
-			this.ServiceName = "Service1";
+			this.ServiceName = "WindowsService";
 		}
 		#endregion
 	}
