@@ -112,7 +112,7 @@ namespace VBECS.Service
 				if (args != null && args.Length == 0)
 				{
 					// Add check whether service has been installed. If it's installed, then display massage.
-					var serviceController = new System.ServiceProcess.ServiceController(GlobalContext.Instance().ServiceProperties.Name, ".");
+					var serviceController = new ServiceController(GlobalContext.Instance().ServiceProperties.Name, ".");
 					try
 					{
 						var status = serviceController.Status.ToString();
