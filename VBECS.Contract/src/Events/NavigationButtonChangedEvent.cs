@@ -11,9 +11,9 @@ namespace VBECS.Contract.Events
     {
         public NavigationButton NavigationButton { get; private set; }
 
-        public NavigationButtonChangedEventPayload(NavigationButton toastMessage)
+        public NavigationButtonChangedEventPayload(NavigationButton navigationButton)
         {
-            NavigationButton = toastMessage;
+            NavigationButton = navigationButton;
         }
     }
 }
