@@ -16,7 +16,7 @@ namespace renrelio.vbecs.Lock
 		/// Initializes a new instance of the <see cref="AppLockingException"/> class.
 		/// </summary>
 		/// <param name="inner">The inner.</param>
-		public AppLockingException(StringResourceItem res_item, System.Exception inner)
+		public AppLockingException(StringResourceItem res_item, Exception inner)
 			: base(res_item.ResString, inner)
 		{
 			Item = res_item;

@@ -25,7 +25,7 @@ namespace renrelio.vbecs.Lock
 		/// </summary>
 		/// <param name="message">The message.</param>
 		/// <param name="inner">The inner.</param>
-		public LockingException(string message, System.Exception inner)
+		public LockingException(string message, Exception inner)
 			: base(message, inner)
 		{
 		}

@@ -44,7 +44,7 @@ namespace renrelio.vbecs.Lock
 				throw new ArgumentNullException(nameof(name));
 
 			bool throwAway;
-			_mutex = new System.Threading.Mutex(false, name, out throwAway, CreateAccessSecurityForEveryone());
+			_mutex = new Mutex(false, name, out throwAway, CreateAccessSecurityForEveryone());
 		}
 
 		public SharedMutex(string name, out bool created)
@@ -52,7 +52,7 @@ namespace renrelio.vbecs.Lock
 			if (name == null)
 				throw new ArgumentNullException(nameof(name));
 
-			_mutex = new System.Threading.Mutex(false, name, out created, CreateAccessSecurityForEveryone());
+			_mutex = new Mutex(false, name, out created, CreateAccessSecurityForEveryone());
 		}
 
 		/// <summary>
