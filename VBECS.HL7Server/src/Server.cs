@@ -62,7 +62,7 @@ namespace renrelio.vbecs.HL7Server
 			TextMessage hl7Message = new TextMessage(((RawDataMessage)e.Message).Data);
 			IClientDummy sendingClient = (IClientDummy)sender;
 
-			_logger.Debug("Client sent a message: " + ((TextMessage)(new TextMessage(hl7Message.Text))).Text
+			_logger.Debug("Client sent a message: " + hl7Message.Text
 				+ " (Client Id = " + sendingClient.Id + ")");
 
 
