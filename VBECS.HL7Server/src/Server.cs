@@ -228,13 +228,13 @@ namespace renrelio.vbecs.HL7Server
 			HL7ProtocolMessage ackMessage = HL7AckMessage.BuildAckMessage(hl7Message, AckCodes.AE,
 				"Incorrect or unsupported key identifiers in message. Check HL7 Application Parameters.");
 
-			string eventErrorDetails = send_unsupported_Hl7_nessage_error_details(ipAddress, hl7Message, UnsupportedInterfaceError, null);
+			string eventErrorDetails = send_unsupported_Hl7_message_error_details(ipAddress, hl7Message, UnsupportedInterfaceError, null);
 			_eventsLogger.Warn(eventErrorDetails);
 
 			return ackMessage;
 		}
 
-		private string send_unsupported_Hl7_nessage_error_details(string ipAddress, string hl7Message, string errorMessage, HL7Interface hl7Interface)
+		private string send_unsupported_Hl7_message_error_details(string ipAddress, string hl7Message, string errorMessage, HL7Interface hl7Interface)
 		{
 			StringBuilder eventErrorDetails = new StringBuilder();
 			eventErrorDetails.Append("The ");
@@ -684,7 +684,7 @@ namespace renrelio.vbecs.HL7Server
 					}
 			}
 
-			string eventErrorDetails = send_unsupported_Hl7_nessage_error_details(ipAddress, hl7Message, detailedErrorMessage, hl7Interface);
+			string eventErrorDetails = send_unsupported_Hl7_message_error_details(ipAddress, hl7Message, detailedErrorMessage, hl7Interface);
 			_eventsLogger.Error(eventErrorDetails);
 
 			return ackMessage;
