@@ -50,7 +50,7 @@ namespace VBECS.Services.Common {
 
         protected abstract ILogger get_logger();
         protected abstract void client_message_received(object sender, MessageEventArgs e);
-        protected virtual System.Net.EndPoint get_endpoint() {
+        protected virtual EndPoint get_endpoint() {
             var endpoint = GlobalContext.Instance().AppSettingsReader.GetValue<IVbecsEndPoint>("VBECS_EndPoint");
             try {
                 return endpoint.GetConnectionEndPoint();

@@ -4,6 +4,6 @@ using VBECS.Shared.AppServices;
 namespace VBECS.Services.Common.AppServices {
     public interface IGlobalContext : Shared.AppServices.IGlobalContext {
         ServiceProperties ServiceProperties { get; }
-        renrelio.vbecs.Common.IServer Server { get; }
+        IServer Server { get; }
     }
 }
