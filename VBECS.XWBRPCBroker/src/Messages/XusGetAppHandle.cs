@@ -9,7 +9,7 @@ namespace renrelio.VBECS.XWBRPCBroker.Messages
 
         public override byte[] GetBytes()
         {
-            var resultString = string.Format("[XWB]11{0}02{1}{2}54f", 3,
+            var resultString = string.Format("[XWB]11{0}02{1}{2}54f", XubRpcUtils.CountWidth,
                 XubRpcUtils.SPack(_rpcVersion),
                 XubRpcUtils.SPack(_rpcName));
             return System.Text.Encoding.ASCII.GetBytes(resultString);
