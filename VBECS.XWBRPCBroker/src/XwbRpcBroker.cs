@@ -36,7 +36,7 @@ namespace renrelio.VBECS.XWBRPCBroker
             _parentWindow = parentWindow;
         }
 
-        public bool Connect(IVbecsEndPoint serverConnectionInfo, Action<Exception> exceptionCallback, bool nonBloking = false)
+        public bool Connect(IVbecsEndPoint serverConnectionInfo, Action<Exception> exceptionCallback, bool nonBlocking = false)
         {
             try
             {
