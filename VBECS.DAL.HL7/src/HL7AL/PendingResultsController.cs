@@ -716,15 +716,15 @@ namespace renrelio.vbecs.DAL.HL7AL
 
         String checkResult = ((XMInterpLookup[xmGrouped.TestResultText] as string) + (XMInterpLookup[xmPointSingle.TestResultText] as string));
 
-        if (false == XMInterpCoPYRnedLookup.Contains(checkResult))
+        if (false == XMInterpCombinedLookup.Contains(checkResult))
         {
           errorList.Add(string.Format("Not supported Interp: {0} on Test: {1} For Blood Test {2}.", xmGrouped.TestResultText, xmGrouped.OrderableTestName, xmGrouped.BloodTestTypeName));
           return;
         }
         PendingBloodUnitTest orig = new PendingBloodUnitTest(xmGrouped);
         orig.BloodTestTypeName = "XMInterp";
-        orig.TestResultText = XMInterpCoPYRnedLookup[checkResult] as string;
-        orig.TestResultId = XMInterpCoPYRnedLookup[checkResult] as string;
+        orig.TestResultText = XMInterpCombinedLookup[checkResult] as string;
+        orig.TestResultId = XMInterpCombinedLookup[checkResult] as string;
 
         pendingTests.Add(orig);
         xmGrouped.TestResultId = XMInterpLookup[xmGrouped.TestResultText] as string;
@@ -1460,23 +1460,23 @@ namespace renrelio.vbecs.DAL.HL7AL
 
     #region XmData
 
-    private static Hashtable _xminterpcoPYRnedLookup;
+    private static Hashtable _xminterpCombinedLookup;
 
-    private static Hashtable XMInterpCoPYRnedLookup
+    private static Hashtable XMInterpCombinedLookup
     {
       get
       {
-        if (null == _xminterpcoPYRnedLookup)
+        if (null == _xminterpCombinedLookup)
         {
-          _xminterpcoPYRnedLookup = new Hashtable();
-          _xminterpcoPYRnedLookup.Add(string.Empty, "X");
-          _xminterpcoPYRnedLookup.Add("X", "X");
-          _xminterpcoPYRnedLookup.Add("CC", "C");
-          _xminterpcoPYRnedLookup.Add("CI", "I");
-          _xminterpcoPYRnedLookup.Add("IC", "I");
-          _xminterpcoPYRnedLookup.Add("II", "I");
+          _xminterpCombinedLookup = new Hashtable();
+          _xminterpCombinedLookup.Add(string.Empty, "X");
+          _xminterpCombinedLookup.Add("X", "X");
+          _xminterpCombinedLookup.Add("CC", "C");
+          _xminterpCombinedLookup.Add("CI", "I");
+          _xminterpCombinedLookup.Add("IC", "I");
+          _xminterpCombinedLookup.Add("II", "I");
         }
-        return _xminterpcoPYRnedLookup;
+        return _xminterpCombinedLookup;
       }
     }
     #endregion
