@@ -751,11 +751,11 @@ namespace renrelio.vbecs.DAL.HL7AL
             return x.BloodTestTypeName == "IS";
           }))
         {
-          PendingBloodUnitTest aa = new PendingBloodUnitTest((pendingTests[0] as PendingBloodUnitTest));
-          aa.BloodTestTypeName = "IS";
-          aa.TestResultText = "X";
-          aa.TestResultId = "X";
-          pendingTests.Add(aa);
+          PendingBloodUnitTest immediateSpinTest = new PendingBloodUnitTest((pendingTests[0] as PendingBloodUnitTest));
+          immediateSpinTest.BloodTestTypeName = "IS";
+          immediateSpinTest.TestResultText = "X";
+          immediateSpinTest.TestResultId = "X";
+          pendingTests.Add(immediateSpinTest);
         }
       }
     }
