@@ -13,7 +13,7 @@ namespace renrelio.vbecs.DAL.HL7AL {
 				private const string LAST_UPDATE_USER_PARAMETER_VALUE = "CPRS";
 				private const string LAST_UPDATE_USER_VALUE = "VAFC PIMS (New Order)";
 				private const string LAST_UPDATE_FUNCTION_PARAMETER_NAME = "@LastUpdateFunctionId";
-				private static readonly global::VBECS.Shared.AppServices.ILogger Logger = global::VBECS.Shared.AppServices.LogManager.Instance().LoggerLocator.GetLogger(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
+				private static readonly global::VBECS.Shared.AppServices.ILogger Logger = global::VBECS.Shared.AppServices.LogManager.Instance().LoggerLocator.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
 	            private static readonly global::VBECS.Shared.AppServices.ILogger EventsLogger = global::VBECS.Shared.AppServices.LogManager.Instance().LoggerLocator.GetLogger("SystemEvents");
 
 		public CprsOmgMessage(){ }
@@ -254,7 +254,7 @@ namespace renrelio.vbecs.DAL.HL7AL {
 			    DataRow inboundPatientChangeRow = inboundPatientChangeTable.NewRow();
 
 			    inboundPatientChangeRow["PatientChangeStatusCode"] = "P";
-			    inboundPatientChangeRow["PatientChangeGuid"] = System.Guid.NewGuid();
+			    inboundPatientChangeRow["PatientChangeGuid"] = Guid.NewGuid();
 			    inboundPatientChangeRow["FromPatientGuid"] = vbecsPatientInfo["PatientGuid"];
 			    inboundPatientChangeRow["ToPatientGuid"] = vbecsPatientInfo["PatientGuid"];
 

@@ -16,7 +16,7 @@ namespace renrelio.vbecs.DAL.HL7AL
 {
   public class PendingResultsController
   {
-    static readonly global::VBECS.Shared.AppServices.ILogger _eventsLogger = global::VBECS.Shared.AppServices.LogManager.Instance().LoggerLocator.GetLogger("SystemEvents");
+    static readonly ILogger _eventsLogger = LogManager.Instance().LoggerLocator.GetLogger("SystemEvents");
     static readonly int MIN_USER_ID_LENGTH = 3;
     private static Hashtable _testResultLookup;
     private static Hashtable TestResultLookup
@@ -332,7 +332,7 @@ namespace renrelio.vbecs.DAL.HL7AL
       }
       else
       {
-        sqlParams[2].Value = System.DBNull.Value;
+        sqlParams[2].Value = DBNull.Value;
       }
 
       DataTable dt;
@@ -427,7 +427,7 @@ namespace renrelio.vbecs.DAL.HL7AL
 
       if (mySpecimenOrder.OrderedTestGuid == Guid.Empty)
       {
-        dr["OrderedTestGuid"] = System.DBNull.Value;
+        dr["OrderedTestGuid"] = DBNull.Value;
       }
       else
       {
@@ -436,7 +436,7 @@ namespace renrelio.vbecs.DAL.HL7AL
 
       if (mySpecimenOrder.PatientSpecimenGuid == Guid.Empty)
       {
-        dr["PatientSpecimenGuid"] = System.DBNull.Value;
+        dr["PatientSpecimenGuid"] = DBNull.Value;
       }
       else
       {
@@ -470,7 +470,7 @@ namespace renrelio.vbecs.DAL.HL7AL
 
       if (myBloodUnitOrder.BloodUnitTestGuid == Guid.Empty)
       {
-        dr["BloodUnitTestGuid"] = System.DBNull.Value;
+        dr["BloodUnitTestGuid"] = DBNull.Value;
       }
       else
       {
@@ -479,7 +479,7 @@ namespace renrelio.vbecs.DAL.HL7AL
 
       if (myBloodUnitOrder.BloodUnitGuid == Guid.Empty)
       {
-        dr["BloodUnitGuid"] = System.DBNull.Value;
+        dr["BloodUnitGuid"] = DBNull.Value;
       }
       else
       {
@@ -488,7 +488,7 @@ namespace renrelio.vbecs.DAL.HL7AL
 
       if (myBloodUnitOrder.OrderedUnitGuid == Guid.Empty)
       {
-        dr["OrderedUnitGuid"] = System.DBNull.Value;
+        dr["OrderedUnitGuid"] = DBNull.Value;
       }
       else
       {
@@ -503,7 +503,7 @@ namespace renrelio.vbecs.DAL.HL7AL
 
       if (myBloodUnitOrder.OrderedTestGuid == Guid.Empty)
       {
-        dr["OrderedTestGuid"] = System.DBNull.Value;
+        dr["OrderedTestGuid"] = DBNull.Value;
       }
       else
       {
@@ -511,7 +511,7 @@ namespace renrelio.vbecs.DAL.HL7AL
       }
       if (myBloodUnitOrder.OrderedComponentGuid == Guid.Empty)
       {
-        dr["OrderedComponentGuid"] = System.DBNull.Value;
+        dr["OrderedComponentGuid"] = DBNull.Value;
       }
       else
       {
@@ -524,7 +524,7 @@ namespace renrelio.vbecs.DAL.HL7AL
 
       if (myBloodUnitOrder.ResultSetGuid == Guid.Empty)
       {
-        dr["UnitResultSetGuid"] = System.DBNull.Value;
+        dr["UnitResultSetGuid"] = DBNull.Value;
       }
       else
       {
@@ -1008,19 +1008,19 @@ namespace renrelio.vbecs.DAL.HL7AL
           }
         }
 
-        orderableTestId = (bloodUnitTable.Rows[0]["OrderableTestId"] == System.DBNull.Value) ? 9 : (int)bloodUnitTable.Rows[0]["OrderableTestId"];
-        orderedTestGuid = (bloodUnitTable.Rows[0]["OrderedTestGuid"] == System.DBNull.Value) ? Guid.Empty : (Guid)(bloodUnitTable.Rows[0]["OrderedTestGuid"]);
+        orderableTestId = (bloodUnitTable.Rows[0]["OrderableTestId"] == DBNull.Value) ? 9 : (int)bloodUnitTable.Rows[0]["OrderableTestId"];
+        orderedTestGuid = (bloodUnitTable.Rows[0]["OrderedTestGuid"] == DBNull.Value) ? Guid.Empty : (Guid)(bloodUnitTable.Rows[0]["OrderedTestGuid"]);
         if (bloodUnitTable.Rows.Count == 1)
         {
-          orderedUnitGuid = (bloodUnitTable.Rows[0]["OrderedUnitGuid"] == System.DBNull.Value) ? Guid.Empty : (Guid)(bloodUnitTable.Rows[0]["OrderedUnitGuid"]);
+          orderedUnitGuid = (bloodUnitTable.Rows[0]["OrderedUnitGuid"] == DBNull.Value) ? Guid.Empty : (Guid)(bloodUnitTable.Rows[0]["OrderedUnitGuid"]);
         }
         else
         {
           orderedUnitGuid = Guid.Empty;
         }
-        orderedComponentGuid = (bloodUnitTable.Rows[0]["OrderedComponentGuid"] == System.DBNull.Value) ? Guid.Empty : (Guid)(bloodUnitTable.Rows[0]["OrderedComponentGuid"]);
-        patientSpecimenGuid = (bloodUnitTable.Rows[0]["PatientSpecimenGuid"] == System.DBNull.Value) ? Guid.Empty : (Guid)(bloodUnitTable.Rows[0]["PatientSpecimenGuid"]);
-        rowVersion = (bloodUnitTable.Rows[0]["RowVersion"] == System.DBNull.Value) ? null : (byte[])bloodUnitTable.Rows[0]["RowVersion"];
+        orderedComponentGuid = (bloodUnitTable.Rows[0]["OrderedComponentGuid"] == DBNull.Value) ? Guid.Empty : (Guid)(bloodUnitTable.Rows[0]["OrderedComponentGuid"]);
+        patientSpecimenGuid = (bloodUnitTable.Rows[0]["PatientSpecimenGuid"] == DBNull.Value) ? Guid.Empty : (Guid)(bloodUnitTable.Rows[0]["PatientSpecimenGuid"]);
+        rowVersion = (bloodUnitTable.Rows[0]["RowVersion"] == DBNull.Value) ? null : (byte[])bloodUnitTable.Rows[0]["RowVersion"];
       }
       IList<PendingTest> pendingTests = new List<PendingTest>();
       foreach (HL7AIOruMessage.ObxSegment row in message.ObxSegments)
@@ -1297,7 +1297,7 @@ namespace renrelio.vbecs.DAL.HL7AL
             errorList.Add(string.Format("There are no results to process for Blood Unit: {0}.", result.BloodUnitId));
             break;
           }
-          bool testExists = PendingBloodUnitTestExists(result.BloodUnitId, result.DivisionCode, System.Convert.ToInt16(dr["BloodTestTypeId"]));
+          bool testExists = PendingBloodUnitTestExists(result.BloodUnitId, result.DivisionCode, Convert.ToInt16(dr["BloodTestTypeId"]));
           if (testExists == true)
           {
             if (bloodTestPanelName == BloodTestPanelName.CrossMatch)
@@ -1336,7 +1336,7 @@ namespace renrelio.vbecs.DAL.HL7AL
             errorList.Add(string.Format("There are not specimen test rows to process for Specimen UID: {0} and Test Name: {1}.", result.SpecimenUid, result.OrderName));
             break;
           }
-          bool testExists = PendingSpecimenTestExists(result.SpecimenUid, result.DivisionCode, System.Convert.ToInt16(dr["BloodTestTypeId"]));
+          bool testExists = PendingSpecimenTestExists(result.SpecimenUid, result.DivisionCode, Convert.ToInt16(dr["BloodTestTypeId"]));
           if (testExists == true)
           {
             errorList.Add(string.Format("There is already a pending specimen test for Specimen UID: {0} and Test Name: {1}.", result.SpecimenUid, result.OrderName));

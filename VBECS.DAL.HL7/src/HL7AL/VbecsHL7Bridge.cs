@@ -43,7 +43,7 @@ namespace renrelio.vbecs.DAL.HL7AL
 		static SqlParameter MakeLastUpdateUserSqlParam ()
 		{
 			SqlParameter param = new SqlParameter (VbecsHL7Bridge.LAST_UPDATE_USER_PARAMETER_NAME, VbecsHL7Bridge.LAST_UPDATE_USER_PARAMETER_VALUE);
-			param.DbType = System.Data.DbType.String;
+			param.DbType = DbType.String;
 			return param;
 		}
 
@@ -58,7 +58,7 @@ namespace renrelio.vbecs.DAL.HL7AL
 		{
 			SqlParameter lastUpdateFunctionParam =
 				new SqlParameter(VbecsHL7Bridge.LAST_UPDATE_FUNCTION_PARAMETER_NAME, UpdateFunction.DALHL7BRIDGE);
-			lastUpdateFunctionParam.DbType = System.Data.DbType.Int32;
+			lastUpdateFunctionParam.DbType = DbType.Int32;
 			return lastUpdateFunctionParam;
 		}
 

@@ -26,7 +26,7 @@ namespace renrelio.vbecs.DAL.HL7AL
 	    private Thread _monitorThread;
 
         /// <summary>The thread timer.</summary>
-		private System.Threading.Timer tmrHl7ClientMonitor = null;
+		private Timer tmrHl7ClientMonitor = null;
 
 
 		static VbecsHL7ClientMonitor ()
@@ -67,8 +67,8 @@ namespace renrelio.vbecs.DAL.HL7AL
 			{
 				HL7ClientMonitor monitor = new HL7ClientMonitor();
 				this.tmrHl7ClientMonitor = 
-                    new System.Threading.Timer(
-                    new System.Threading.TimerCallback(state =>
+                    new Timer(
+                    new TimerCallback(state =>
                     {
                         try
                         {
