@@ -450,7 +450,7 @@ namespace renrelio.vbecs.DAL.HL7AL
       dr["AutoInstrumentName"] = mySpecimenOrder.AutoInstrumentName;
       dr["AutoInstrumentComments"] = mySpecimenOrder.AutoInstrumentComments;
       dr["DivisionCode"] = mySpecimenOrder.DivisionCode;
-      dr["PendingTestStatusId"] = 1;
+      dr["PendingTestStatusId"] = (int)PendingTestStatus.Pending;
       dr["SpecimenResultSetGuid"] = mySpecimenOrder.ResultSetGuid;
       dr["LastUpdateUser"] = mySpecimenOrder.LastUpdateUser;
       dr["LastUpdateFunctionId"] = UpdateFunction.HL7AutoInstrumentInterface;
@@ -1045,7 +1045,7 @@ namespace renrelio.vbecs.DAL.HL7AL
         pendingTest.TestDate = row.TestDateTime;
         pendingTest.TestResultText = row.TestResultId;
         pendingTest.DivisionCode = message.Msh.ReceivingFacility;
-        pendingTest.PendingTestStatusId = 1;
+        pendingTest.PendingTestStatusId = (byte)PendingTestStatus.Pending;
         pendingTest.AutoInstrumentName = message.Obr.InstrumentName;
         pendingTest.RowVersion = rowVersion;
         pendingTest.BloodUnitId = message.Obr.UnitId;
@@ -1084,7 +1084,7 @@ namespace renrelio.vbecs.DAL.HL7AL
         pendingTest.TestDate = row.TestDateTime;
         pendingTest.TestResultText = row.TestResultId;
         pendingTest.DivisionCode = message.Msh.ReceivingFacility;
-        pendingTest.PendingTestStatusId = 1;
+        pendingTest.PendingTestStatusId = (byte)PendingTestStatus.Pending;
         pendingTest.AutoInstrumentName = message.Obr.InstrumentName;
         pendingTest.SpecimenUid = message.Obr.SpecimenUid;
 
