@@ -423,7 +423,7 @@ namespace renrelio.vbecs.DAL.HL7AL
     public static bool AddPendingSpecimenRow(ref DataTable pendingResultTable, PendingSpecimenTest pendingTest)
     {
       DataRow dr = pendingResultTable.NewRow();
-      PendingSpecimenTest mySpecimenOrder = pendingTest as PendingSpecimenTest;
+      PendingSpecimenTest mySpecimenOrder = pendingTest;
 
       if (mySpecimenOrder.OrderedTestGuid == Guid.Empty)
       {
@@ -466,7 +466,7 @@ namespace renrelio.vbecs.DAL.HL7AL
     public static bool AddPendingUnitRow(ref DataTable pendingResultTable, PendingBloodUnitTest pendingTest)
     {
       DataRow dr = pendingResultTable.NewRow();
-      PendingBloodUnitTest myBloodUnitOrder = pendingTest as PendingBloodUnitTest;
+      PendingBloodUnitTest myBloodUnitOrder = pendingTest;
 
       if (myBloodUnitOrder.BloodUnitTestGuid == Guid.Empty)
       {
