@@ -234,9 +234,9 @@ namespace VBECS.LegacyRepository.Repository
         /// </summary>
         public Guid? FindInactiveDivisionIdByCode(string divisionCode)
         {
-            var activeDivision = VbecsDivisionFinder.FindVbecsDivisions().SingleOrDefault(d => !d.IsActive && string.Equals(d.DivisionCode, divisionCode, StringComparison.InvariantCultureIgnoreCase));
+            var inactiveDivision = VbecsDivisionFinder.FindVbecsDivisions().SingleOrDefault(d => !d.IsActive && string.Equals(d.DivisionCode, divisionCode, StringComparison.InvariantCultureIgnoreCase));
 
-            return activeDivision?.Id;
+            return inactiveDivision?.Id;
         }
     }
 }
