@@ -191,10 +191,10 @@ namespace VBECS.LegacyRepository.Repository
                 return get_ad_users(adminDomainGroupName, adminDomainGroupName, userDomainGroupName, adDomain);
             if (!role.HasValue)
             {
-                var realAdminUsers = get_ad_users(userDomainGroupName, adminDomainGroupName, userDomainGroupName, adDomain);
-                var realUsers = get_ad_users(adminDomainGroupName, adminDomainGroupName, userDomainGroupName, adDomain);
+                var realUsers = get_ad_users(userDomainGroupName, adminDomainGroupName, userDomainGroupName, adDomain);
+                var realAdminUsers = get_ad_users(adminDomainGroupName, adminDomainGroupName, userDomainGroupName, adDomain);
 
-                return realAdminUsers.Concat(realUsers).GroupBy(x => x.LogonName).Select(g =>
+                return realUsers.Concat(realAdminUsers).GroupBy(x => x.LogonName).Select(g =>
                 {
                     var u = g.First();
                     return g.Count() == 1
@@ -214,12 +214,12 @@ namespace VBECS.LegacyRepository.Repository
 
         private IList<PrincipalDto> get_ad_users(string domainGroupName, string adminDomainGroupName, string userDomainGroupName, string adDomain)
         {
-            var rt = new List<PrincipalDto>();
+            var principals = new List<PrincipalDto>();
             var contextAdGrp = new PrincipalContext(ContextType.Domain, adDomain);
             var group = GroupPrincipal.FindByIdentity(contextAdGrp, domainGroupName);
             if (group != null)
                 foreach (var principal in group.GetMembers())
-                    if (principal is UserPrincipal ppp)
+                    if (principal is UserPrincipal userPrincipal)
                     {
                         var roles = new List<UserRoles>();
                         if (domainGroupName == adminDomainGroupName)
@@ -228,10 +228,10 @@ namespace VBECS.LegacyRepository.Repository
                         if (domainGroupName == userDomainGroupName)
                             roles.Add(UserRoles.VbecsUser);
 
-                        rt.Add(new PrincipalDto(ppp.DisplayName, roles.ToArray(), ppp.SamAccountName, ppp.Surname, ppp.GivenName, ppp.EmailAddress, ppp.Description));
+                        principals.Add(new PrincipalDto(userPrincipal.DisplayName, roles.ToArray(), userPrincipal.SamAccountName, userPrincipal.Surname, userPrincipal.GivenName, userPrincipal.EmailAddress, userPrincipal.Description));
                     }
 
-            return rt;
+            return principals;
         }
     }
 }
