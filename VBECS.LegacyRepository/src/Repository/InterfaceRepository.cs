@@ -159,26 +159,26 @@ namespace VBECS.LegacyRepository.Repository
 
         internal IDictionary<Guid,int> getInterfaceToEndPointIdMapping()
         {
-            IDictionary<Guid, int> inter = new Dictionary<Guid, int>();
+            IDictionary<Guid, int> endPointIds = new Dictionary<Guid, int>();
 
 
             foreach (DataRow dr in StoredProcedure.GetDataTable("dbo.spHL7GetInterface", new System.Data.SqlClient.SqlParameter[] { }).Rows)
             {
-                inter.Add(_interfacingIdLookup[StDbNullConvert.ToString(dr["InterfaceName"])], StDbNullConvert.ToInt32(dr["EndPointId"]));
+                endPointIds.Add(_interfacingIdLookup[StDbNullConvert.ToString(dr["InterfaceName"])], StDbNullConvert.ToInt32(dr["EndPointId"]));
             }
 
             var vbecsConfigurations = _globalConfigurationRepository.GetByApplicationName(ApplicationNames.Vbecs);
             var vistaLinkConfigurations = _globalConfigurationRepository.GetByApplicationName(ApplicationNames.VistALinkService);
             var hl7Configurations = _globalConfigurationRepository.GetByApplicationName(ApplicationNames.Hl7Service);
 
-            inter.Add(_interfacingIdLookup["VistALink"], int.Parse(vbecsConfigurations.Single(x => x.Id.Key == "Interface_Vista_EndPoint").Value));
+            endPointIds.Add(_interfacingIdLookup["VistALink"], int.Parse(vbecsConfigurations.Single(x => x.Id.Key == "Interface_Vista_EndPoint").Value));
 
-            inter.Add(_interfacingIdLookup[ApplicationNames.VistALinkService], int.Parse(vistaLinkConfigurations.Single(x => x.Id.Key == "VBECS_EndPoint").Value));
+            endPointIds.Add(_interfacingIdLookup[ApplicationNames.VistALinkService], int.Parse(vistaLinkConfigurations.Single(x => x.Id.Key == "VBECS_EndPoint").Value));
 
-            inter.Add(_interfacingIdLookup[ApplicationNames.Hl7Service], int.Parse(hl7Configurations.Single(x => x.Id.Key == "VBECS_EndPoint").Value));
+            endPointIds.Add(_interfacingIdLookup[ApplicationNames.Hl7Service], int.Parse(hl7Configurations.Single(x => x.Id.Key == "VBECS_EndPoint").Value));
 
 
-            return inter;
+            return endPointIds;
         }
 
 
