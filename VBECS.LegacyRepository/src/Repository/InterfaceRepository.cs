@@ -193,7 +193,7 @@ namespace VBECS.LegacyRepository.Repository
         private Hl7Interface get_hl7_interface_by_id(int id)
         {
             System.Data.SqlClient.SqlParameter[] parameters = new System.Data.SqlClient.SqlParameter[] {
-				new System.Data.SqlClient.SqlParameter("@InterfaceId", System.Data.SqlDbType.Int)};
+				new System.Data.SqlClient.SqlParameter("@InterfaceId", SqlDbType.Int)};
             parameters[0].Value = id;
             return load(StoredProcedure.GetSingleDataRow("dbo.spHL7GetInterface", parameters));
         }

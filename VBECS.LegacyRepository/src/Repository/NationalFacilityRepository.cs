@@ -18,7 +18,7 @@ namespace VBECS.LegacyRepository.Repository
 
             var facilities = list.Select((item) =>
             {
-                return new Common2.Dto.Divisions.FacilityDto(item.Id,
+                return new FacilityDto(item.Id,
                                                     item.FdaRegistrationNumber,
                                                     item.FacilityName);
             });
@@ -32,7 +32,7 @@ namespace VBECS.LegacyRepository.Repository
             if (supplier == null)
                 throw new BusinessException(BusinessExceptionEnum.DataMissingException, "No Local supplier or National Facility is found");
 
-            var address = new System.Collections.Generic.List<string>();
+            var address = new List<string>();
             if (!string.IsNullOrEmpty(supplier.Address.AddressLine1?.Trim())) address.Add(supplier.Address.AddressLine1?.Trim());
             if (!string.IsNullOrEmpty(supplier.Address.AddressLine2?.Trim())) address.Add(supplier.Address.AddressLine2?.Trim());
             if (!string.IsNullOrEmpty(supplier.Address.AddressLine3?.Trim())) address.Add(supplier.Address.AddressLine3?.Trim());

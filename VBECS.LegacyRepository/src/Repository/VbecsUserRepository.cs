@@ -207,7 +207,7 @@ namespace VBECS.LegacyRepository.Repository
             return new List<PrincipalDto>();
         }
 
-        public void AddPrincipals(System.Collections.Generic.IEnumerable<PrincipalDto> principals)
+        public void AddPrincipals(IEnumerable<PrincipalDto> principals)
         {
             throw new NotImplementedException("Legacy repository doesn't support user principals insertion");
         }

@@ -10,7 +10,7 @@ namespace VBECS.LegacyRepository.Repository
 {
     internal class VbecsUserRolesRepository : IVbecsUserRolesRepository
     {
-        private IEnumerable<VBECS.RepositoryDomain.Entities.UserRole> get_items()
+        private IEnumerable<UserRole> get_items()
         {
             var list = new List<UserRole>();
             DataTable dt = StoredProcedure.GetDataTable("dbo.spGetUserRoleList", new System.Data.SqlClient.SqlParameter[] { });
@@ -26,21 +26,21 @@ namespace VBECS.LegacyRepository.Repository
             return list;
         }
 
-        public IEnumerable<Common2.Dto.User.UserRoleDto> GetUserRoles()
+        public IEnumerable<UserRoleDto> GetUserRoles()
         {
 
             var roles = get_items().Select((item) =>
             {
-                return new Common2.Dto.User.UserRoleDto((Common2.Dto.User.UserRoleTypeEnum)item.Id, item.Name, item.SortOrder);
+                return new UserRoleDto((UserRoleTypeEnum)item.Id, item.Name, item.SortOrder);
             }).ToList();
-            roles.Insert(0, new Common2.Dto.User.UserRoleDto((Common2.Dto.User.UserRoleTypeEnum)0, "-- None --", 0));
+            roles.Insert(0, new UserRoleDto((UserRoleTypeEnum)0, "-- None --", 0));
             return roles;
         }
 
         /// <summary>
         /// Inserts the roles; "-- None --" (id 0), which GetUserRoles adds to the list, is not a role
         /// </summary>
-        public void AddUserRoles(IList<Common2.Dto.User.UserRoleDto> userRoles)
+        public void AddUserRoles(IList<UserRoleDto> userRoles)
         {
             foreach (var role in userRoles.Where(r => r.Id != UserRoleTypeEnum.None))
             {
