@@ -464,7 +464,7 @@ namespace VBECS.LegacyRepository.EventStore
 			var lastUpdateDate = DateTime.MinValue;
 			if (table.Columns.Contains("LockConflictIndicator") && ( ! row.IsNull("LockConflictIndicator")))
 			{
-				lockConflictIndicator = (LockConflictType)row["LockConflictIndicator"] != 0;
+				lockConflictIndicator = (LockConflictType)row["LockConflictIndicator"] != LockConflictType.None;
 			}
 			if (table.Columns.Contains("LockedFormId") && ( ! row.IsNull("LockedFormId")))
 			{

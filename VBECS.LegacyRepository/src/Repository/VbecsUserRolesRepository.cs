@@ -33,7 +33,7 @@ namespace VBECS.LegacyRepository.Repository
             {
                 return new UserRoleDto((UserRoleTypeEnum)item.Id, item.Name, item.SortOrder);
             }).ToList();
-            roles.Insert(0, new UserRoleDto((UserRoleTypeEnum)0, "-- None --", 0));
+            roles.Insert(0, new UserRoleDto(UserRoleTypeEnum.None, "-- None --", 0));
             return roles;
         }
 
