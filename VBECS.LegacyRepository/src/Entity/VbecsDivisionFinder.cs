@@ -137,7 +137,7 @@ namespace VBECS.LegacyRepository.Entity
 
         private static VbecsDivision load(DataRow dtRow)
 		{
-			VbecsDivision division = new VbecsDivision
+			return new VbecsDivision
 			{
 				Id = StDbNullConvert.ToGuid( dtRow[ "DivisionGuid" ] ),
 				DivisionName = StDbNullConvert.ToString( dtRow[ "DivisionName" ] ),
@@ -155,8 +155,6 @@ namespace VBECS.LegacyRepository.Entity
 				RowVersion = StDbNullConvert.ToRowversion( dtRow[ "RowVersion" ] ),
 				LocalSupplierId = StDbNullConvert.ToGuid( dtRow[ "LocalSupplierGuid" ] )
 			};
-
-			return division;
 		}
 		#endregion
 

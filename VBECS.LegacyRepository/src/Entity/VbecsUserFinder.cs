@@ -92,10 +92,8 @@ namespace VBECS.LegacyRepository.Entity
 		/// <returns></returns>
 		public static IEnumerable<VbecsUser> All()
         {
-            var users = StoredProcedure.GetDataTable("dbo.spGetAllVbecsUsers")
+            return StoredProcedure.GetDataTable("dbo.spGetAllVbecsUsers")
                 .Rows.Cast<DataRow>().Select(dr => load(dr));
-
-            return users;
         }
 
         #region Find One
