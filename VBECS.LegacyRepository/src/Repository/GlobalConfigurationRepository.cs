@@ -71,7 +71,7 @@ namespace VBECS.LegacyRepository.Repository
             {
                 StoredProcedure.MakeParameter("@applicationName",  applicationName,  SqlDbType.VarChar),
                 StoredProcedure.MakeParameter("@parameterName",   key,              SqlDbType.VarChar),
-                StoredProcedure.MakeParameter("@parameterValue",  value == null ? null : Convert.ToString(value), SqlDbType.VarChar),
+                StoredProcedure.MakeParameter("@parameterValue",  value, SqlDbType.VarChar),
                 StoredProcedure.MakeParameter("@rowVersion",      byAppAndKey.RowVersion, SqlDbType.Timestamp), // use the retrived rv!
                 StoredProcedure.MakeParameter("@lastUpdateFunctionId",  68,  SqlDbType.Int),
                 StoredProcedure.MakeParameter("@lastupdateuser",     Environment.UserName, SqlDbType.VarChar),
