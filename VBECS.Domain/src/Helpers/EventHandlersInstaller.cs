@@ -25,7 +25,6 @@ namespace VBECS.Domain.Helpers
             container.RegisterType<IVistALinkService, VistALinkService>(new HierarchicalLifetimeManager());
             container.RegisterType<IVbecsAuthenticationService, VbecsAuthenticationService>(new HierarchicalLifetimeManager());
             container.RegisterType<IVistAAuthenticationService, VistAAuthenticationService>(new HierarchicalLifetimeManager());
-            container.RegisterType<IMigrationService, MigrationService>(new HierarchicalLifetimeManager());
 
             container.RegisterType<IHandles, ServiceEndPointChangedHandler>("ServiceEndPointChangedHandler", new PerResolveLifetimeManager());
             container.RegisterType<IHandles, UserInitialsChangedHandler>("UserInitialsChangedHandler", new PerResolveLifetimeManager());
