@@ -47,7 +47,7 @@ namespace VBECS.Domain.Handlings
                     domainSession = _unityContainer.Resolve<ISession>();
                     affectedUsersIds.ForEach(id =>
                     {
-                        var user = domainSession.Get<DomainModels.User.User>(id);
+                        var user = domainSession.Get<User>(id);
                         user.RemoveAccessFromUndefinedDivision(@event.Id, user.Version);
                     });
                 }

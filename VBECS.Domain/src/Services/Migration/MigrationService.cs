@@ -179,7 +179,7 @@ namespace VBECS.Domain.Services.Migration
             return new DtoUnassigned();
         }
 
-        public DtoUnassigned InsertVistaDivisions(IEnumerable<Common2.Dto.VistALink.VistaDivisionDto> items)
+        public DtoUnassigned InsertVistaDivisions(IEnumerable<VistaDivisionDto> items)
         {
             if (items != null)
             {
