@@ -25,8 +25,8 @@ namespace VBECS.Domain.Entities.Divisions
         public Guid NationalFacilityId { get; protected set; }
         public int LockInactivityTimeout { get; protected set; }
 
-        public int LockInactivityTimeoutMin { get { return 5; } }
-        public int LockInactivityTimeoutMax { get { return 15; } }
+        public int LockInactivityTimeoutMin { get { return DomainModels.Division.Division.LockInactivityTimeoutMin; } }
+        public int LockInactivityTimeoutMax { get { return DomainModels.Division.Division.LockInactivityTimeoutMax; } }
         public int AccessionAreaId { get; protected set; }
         public VbecsEndPoint LabelPrinterEndPoint { get; protected set; }
         public bool ObserverDst { get; protected set; }
