@@ -39,12 +39,12 @@ namespace VBECS.Domain.Services
         public DtoGeneric<IVbecsEnvironment> VbecsEnvironmentInfo()
         {
             // The info is available in the global configuration not requireing authentication
-            var rcontext = _configurationRepository.GetByApplicationName(ApplicationNames.Vbecs);
-            var envType = rcontext.Single(x => x.Id.Key == "VbecsEnvironmentType").Value;
-            var userGroupName = rcontext.Single(x => x.Id.Key == CONFIG_KEY_USER_DOMAIN_GROUP_NAME).Value;
-            var fdaUdiGtin = rcontext.SingleOrDefault(x => x.Id.Key == "FDA_UDI")?.Value;
-            var samlUrl = rcontext.SingleOrDefault(x => x.Id.Key == "SAML_URL")?.Value;
-            var helpUrl = rcontext.SingleOrDefault(x => x.Id.Key == "VbecsAdminHelpFileUrl")?.Value;
+            var configurations = _configurationRepository.GetByApplicationName(ApplicationNames.Vbecs);
+            var envType = configurations.Single(x => x.Id.Key == "VbecsEnvironmentType").Value;
+            var userGroupName = configurations.Single(x => x.Id.Key == CONFIG_KEY_USER_DOMAIN_GROUP_NAME).Value;
+            var fdaUdiGtin = configurations.SingleOrDefault(x => x.Id.Key == "FDA_UDI")?.Value;
+            var samlUrl = configurations.SingleOrDefault(x => x.Id.Key == "SAML_URL")?.Value;
+            var helpUrl = configurations.SingleOrDefault(x => x.Id.Key == "VbecsAdminHelpFileUrl")?.Value;
 
             var fileInfo = new FileInfo(new Uri(Assembly.GetEntryAssembly().CodeBase).LocalPath);
 
