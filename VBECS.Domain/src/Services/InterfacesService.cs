@@ -182,8 +182,8 @@ namespace VBECS.Domain.Services
 		public DtoGeneric<bool> RestartService(Guid serviceId)
 		{
 			var services = _interfaceRepository.GetServices();
-			var ridService = services?.SingleOrDefault(s => s.Id == serviceId);
-			var windowsServiceName = ridService?.WindowsServiceName;
+			var service = services?.SingleOrDefault(s => s.Id == serviceId);
+			var windowsServiceName = service?.WindowsServiceName;
 
 			return new DtoGeneric<bool>(windowsServiceName != null && restart_service(windowsServiceName));
 		}
