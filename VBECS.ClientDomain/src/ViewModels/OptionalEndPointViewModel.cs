@@ -50,18 +50,18 @@ namespace VBECS.ClientDomain.ViewModels
             IsBusy = true;
             Task.Run(() =>
             {
-                bool actionSucceissState = false;
+                bool actionSucceeded = false;
                 try
                 {
-                    var endPointAddress = IPAddress.TryParse(Address, out IPAddress discard);
+                    var isIp = IPAddress.TryParse(Address, out IPAddress discard);
                     var endPoint = HasValue
                         ? new VbecsEndPointDto(PortNumber, Address, IsNotLocalHost || EndPointModel == null
-                            ? (endPointAddress ? VbecsEndPointAddressTypeEnum.IpV4 : VbecsEndPointAddressTypeEnum.NetworkName)
+                            ? (isIp ? VbecsEndPointAddressTypeEnum.IpV4 : VbecsEndPointAddressTypeEnum.NetworkName)
                             : VbecsEndPointAddressTypeEnum.Localhost)
                         : null;
 
-                    actionSucceissState = _actionCommandExt(endPoint);
-                    if (actionSucceissState)
+                    actionSucceeded = _actionCommandExt(endPoint);
+                    if (actionSucceeded)
                     {
                         _hasValueModel = HasValue;
                         if (endPoint != null)
@@ -81,7 +81,7 @@ namespace VBECS.ClientDomain.ViewModels
                 {
                     IsBusy = false;
                 }
-                on_action_command_executed(actionSucceissState);
+                on_action_command_executed(actionSucceeded);
             });
         }
 
