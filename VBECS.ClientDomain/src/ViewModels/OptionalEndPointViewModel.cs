@@ -56,7 +56,7 @@ namespace VBECS.ClientDomain.ViewModels
                     var isIp = IPAddress.TryParse(Address, out IPAddress discard);
                     var endPoint = HasValue
                         ? new VbecsEndPointDto(PortNumber, Address, IsNotLocalHost || EndPointModel == null
-                            ? (isIp ? VbecsEndPointAddressTypeEnum.IpV4 : VbecsEndPointAddressTypeEnum.NetworkName)
+                            ? (isIp ? VbecsEndPointAddressTypeEnum.IpAddress : VbecsEndPointAddressTypeEnum.DnsName)
                             : VbecsEndPointAddressTypeEnum.Localhost)
                         : null;
 

@@ -34,7 +34,7 @@ namespace VBECS.ClientDomain.ViewModels
         public DelegateCommand ActionCommand { get; }
 
         public UpdateEndPointViewModel(int portNumber, string title, string actionName, Func<VbecsEndPointDto, bool> actionCommand, IAppSettingsPresenter appSettingsPresenter)
-            : this(new VbecsEndPointDto(portNumber, "localhost", VbecsEndPointAddressTypeEnum.LocalMachineName)
+            : this(new VbecsEndPointDto(portNumber, "localhost", VbecsEndPointAddressTypeEnum.Localhost)
                 , title, actionName, actionCommand, appSettingsPresenter)
         { }
 
@@ -85,8 +85,8 @@ namespace VBECS.ClientDomain.ViewModels
                 {
                     var isIp = IPAddress.TryParse(Address, out var ipAddress);
                     var endPoint = new VbecsEndPointDto(PortNumber, Address, IsNotLocalHost || EndPointModel == null
-                        ? isIp ? VbecsEndPointAddressTypeEnum.Ipaddress : VbecsEndPointAddressTypeEnum.HostName
-                        : VbecsEndPointAddressTypeEnum.LocalMachineName);
+                        ? isIp ? VbecsEndPointAddressTypeEnum.IpAddress : VbecsEndPointAddressTypeEnum.DnsName
+                        : VbecsEndPointAddressTypeEnum.Localhost);
 
                     result = _actionCommandExt(endPoint);
                     if (result)
@@ -131,7 +131,7 @@ namespace VBECS.ClientDomain.ViewModels
             get { return _address; }
             set
             {
-                if (value != "localhost" && EndPointModel != null && EndPointModel.AddressType == VbecsEndPointAddressTypeEnum.LocalMachineName)
+                if (value != "localhost" && EndPointModel != null && EndPointModel.AddressType == VbecsEndPointAddressTypeEnum.Localhost)
                     throw new InvalidOperationException("Can't set address for localhost endpoit");
                 SetProperty(ref _address, value);
             }
@@ -140,7 +140,7 @@ namespace VBECS.ClientDomain.ViewModels
         /// <summary>
         /// Indicates that the User can change the address
         /// </summary>
-        public bool IsNotLocalHost { get { return EndPointModel != null && EndPointModel.AddressType != VbecsEndPointAddressTypeEnum.LocalMachineName; } }
+        public bool IsNotLocalHost { get { return EndPointModel != null && EndPointModel.AddressType != VbecsEndPointAddressTypeEnum.Localhost; } }
 
         /// <summary>
         /// Depending on user's capability to change the address, presents the label for the PortNumber
