@@ -3,7 +3,7 @@ using System.Net;
 using System.Text.RegularExpressions;
 using FluentValidation;
 using VBECS.ClientDomain.ViewModels;
-using renrelio.vbecs.UI.Resources.Resources;
+using Resources = renrelio.vbecs.UI.Resources.Resources;
 
 
 namespace VBECS.ClientDomain.Validators
