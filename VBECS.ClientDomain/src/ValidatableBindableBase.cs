@@ -47,7 +47,7 @@ namespace VBECS.ClientDomain
                 throw new ArgumentException("Invalid property name", propertyName);
             }
 
-            var context = new FluentValidation.ValidationContext<object>(this, new FluentValidation.Internal.PropertyChain(), new FluentValidation.Internal.MemberNameValidatorSelector(new[] { propertyName }));
+            var context = new ValidationContext<object>(this, new FluentValidation.Internal.PropertyChain(), new FluentValidation.Internal.MemberNameValidatorSelector(new[] { propertyName }));
             ICollection<string> errors;
             lock (_propertyErrors)
             {
@@ -72,7 +72,7 @@ namespace VBECS.ClientDomain
         {
             lock (_propertyErrors)
             {
-                var result = _validator.Validate(new FluentValidation.ValidationContext<object>(this));
+                var result = _validator.Validate(new ValidationContext<object>(this));
                 _propertyErrors.Clear();
                 // Filled in place: the dictionary is also the lock of its readers
                 foreach (var group in result.Errors.GroupBy(error => error.PropertyName))

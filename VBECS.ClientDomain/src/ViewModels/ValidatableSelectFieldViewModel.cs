@@ -19,7 +19,7 @@ namespace VBECS.ClientDomain.ViewModels
         private string _title;
         private string _actionName;
 
-        public event System.EventHandler ActionSuccessfulyCompleted;
+        public event EventHandler ActionSuccessfulyCompleted;
         public DelegateCommand ActionCommand { get; }
 
         public ValidatableSelectFieldViewModel(IList<T> fields, T selectedField,
@@ -63,7 +63,7 @@ namespace VBECS.ClientDomain.ViewModels
                     IsBusy = false;
                     if (verifiedAndSavedIfRequired)
                     {
-                        ActionSuccessfulyCompleted?.Invoke(this, System.EventArgs.Empty);
+                        ActionSuccessfulyCompleted?.Invoke(this, EventArgs.Empty);
                     }
                 }
             });
