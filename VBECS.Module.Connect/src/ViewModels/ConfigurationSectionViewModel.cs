@@ -73,10 +73,8 @@ namespace VBECS.Module.Connect.ViewModels
 
             _regionManager.RequestNavigate( "VbecsAdmin.WorkspaceRegion", new Uri( "HomeView", UriKind.Relative ), nr =>
             {
-                {
-                    if ( nr.Error != null )
-                        _logger.Log( nr.Error.Message, Category.Exception, Priority.Medium );
-                }
+                if ( nr.Error != null )
+                    _logger.Log( nr.Error.Message, Category.Exception, Priority.Medium );
 
                 _navigationButtons.ForEach( x => x.IsActive = false );
                 SectionHeader = null;
