@@ -1,11 +1,10 @@
 using VBECS.Module.ConfigureDivisions.ViewModels;
 using System.Windows.Controls;
-
 namespace VBECS.Module.ConfigureDivisions.Views
 {
-    public partial class ConfigureDivisionView : UserControl
+    public partial class ConfigureDivisionsView : UserControl
     {
-        public ConfigureDivisionView(ConfigureDivisionViewModel viewModel)
+        public ConfigureDivisionsView(ConfigureDivisionsViewModel viewModel)
         {
             InitializeComponent();
             DataContext = viewModel;

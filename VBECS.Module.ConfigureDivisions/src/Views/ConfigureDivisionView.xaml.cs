@@ -1,10 +1,11 @@
 using VBECS.Module.ConfigureDivisions.ViewModels;
 using System.Windows.Controls;
+
 namespace VBECS.Module.ConfigureDivisions.Views
 {
-    public partial class ConfigureDivisionsView : UserControl
+    public partial class ConfigureDivisionView : UserControl
     {
-        public ConfigureDivisionsView(ConfigureDivisionsViewModel viewModel)
+        public ConfigureDivisionView(ConfigureDivisionViewModel viewModel)
         {
             InitializeComponent();
             DataContext = viewModel;
