@@ -66,7 +66,7 @@ namespace VBECS.Module.ConfigureDivisions.ViewModels
                 if (filter.Equals(ListFilterEnum.Invalid))
                 {
                     var toast = new InformToastMessage(invalidItemsNotificationId, "Information", ListFilterEnum.Invalid.DescriptionAttr());
-                    toast.Actions = new List<ToastMessageAction>() { new ToastMessageAction("Click here to Clear all invalid divisions", cs) };
+                    toast.Actions = new List<ToastMessageAction>() { new ToastMessageAction("Click here to Clear all invalid divisions", on_clear_invalid_divisions) };
                     _eventAggregator.GetEvent<AddToastMessageEvent>().Publish(new AddToastMessageEventPayload(toast));
                 }
                 else
@@ -328,7 +328,7 @@ namespace VBECS.Module.ConfigureDivisions.ViewModels
             return System.Globalization.CultureInfo.InvariantCulture.CompareInfo.IndexOf(text, SearchData, System.Globalization.CompareOptions.IgnoreCase) >= 0;
         }
 
-        private async void cs(ToastMessageBase toast)
+        private async void on_clear_invalid_divisions(ToastMessageBase toast)
         {
             var result = DialogService.Instance.ShowMessageBox(Messages.InvalidDivisionsUndefineConfirmation,
                   "Warning", MessageBoxButton.OKCancel, MessageBoxImage.Warning, MessageBoxResult.Cancel);
