@@ -36,7 +36,7 @@ namespace VBECS.Module.ConfigureDivisions.ViewModels
             ActionCommand = new DelegateCommand(on_action_command);
             MapDivisionCommand = new DelegateCommand<MappedDivisionViewModel>(on_map_division_command);
 
-            EnumerableExtensions.ForEach(Divisions, d => d.PropertyChanged += d_onPropertyChanged);
+            EnumerableExtensions.ForEach(Divisions, d => d.PropertyChanged += on_division_property_changed);
         }
 
         public ObservableCollection<MappedDivisionViewModel> Divisions { get; }
@@ -121,7 +121,7 @@ namespace VBECS.Module.ConfigureDivisions.ViewModels
             EnumerableExtensions.ForEach(Divisions, x => x.Reset());
         }
 
-        private void d_onPropertyChanged(object sender, PropertyChangedEventArgs args)
+        private void on_division_property_changed(object sender, PropertyChangedEventArgs args)
         {
             if (args.PropertyName == "IsDirty")
             {
