@@ -160,14 +160,14 @@ namespace VBECS.Module.ConfigureDivisions.Presenters
 
             _vistaDivisions = response.Result.ToList();
 
-            var response2 = await _divisionsService.ExecuteAsync(s => s.GetDivisionsForAdmin(_vistaDivisions));
-            if (response2.Response.HasException)
+            var adminDivisionsResponse = await _divisionsService.ExecuteAsync(s => s.GetDivisionsForAdmin(_vistaDivisions));
+            if (adminDivisionsResponse.Response.HasException)
             {
-                throw new ServiceException(response2.Response.BusinessException.Message);
+                throw new ServiceException(adminDivisionsResponse.Response.BusinessException.Message);
             }
 
             // Transform the DTO into an object graph that is easier to consume by UI
-            _divisions = response2.Result.Select(x =>
+            _divisions = adminDivisionsResponse.Result.Select(x =>
                 x.DivisionAtributes?.VbecsDivisionFields != null
                     ? new DivisionListItemViewModel(x.DivisionCode, x.DivisionName, x.DivisionAtributes.Id, facilities.Single(f => f.Id == x.DivisionAtributes.VbecsDivisionFields.NationalFacilityId).Name, x.DivisionAtributes.VbecsDivisionFields.IsFullService, x.DivisionAtributes.VbecsDivisionFields.VistADivisionNameOffline, this)
                 : x.DivisionAtributes?.MappedTo != null
