@@ -27,8 +27,8 @@ namespace VBECS.Module.ConfigureDivisions
 
             // Registering type as ContainerControlledLifetimeManager(Singleton) to persist changes in Presenter.
             // Unity 5 keeps the concrete type apart from the mapping: the division page takes the concrete presenter, the list the interface, one and the same.
-            _container.RegisterFactory<Presenters.DivisionsPresenter>(c => c.Resolve<Contract.Interfaces.IDivisionsPresenter>());
-            _container.RegisterType<Contract.Interfaces.IDivisionsPresenter, Presenters.DivisionsPresenter>(new ContainerControlledLifetimeManager());
+            _container.RegisterFactory<DivisionsPresenter>(c => c.Resolve<Contract.Interfaces.IDivisionsPresenter>());
+            _container.RegisterType<Contract.Interfaces.IDivisionsPresenter, DivisionsPresenter>(new ContainerControlledLifetimeManager());
             _container.Resolve<Contract.Interfaces.INavigationBarPresenter>().AddButton("Edit Divisions", "Edit blood bank division details", "EditDivisionsButtonImage",
                 new[] { new System.Uri("ConfigureDivisionsView", System.UriKind.RelativeOrAbsolute), new System.Uri("ConfigureDivisionView", System.UriKind.RelativeOrAbsolute)}, false, true, true, 1);
             

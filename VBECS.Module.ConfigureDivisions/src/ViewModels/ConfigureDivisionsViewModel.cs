@@ -261,7 +261,7 @@ namespace VBECS.Module.ConfigureDivisions.ViewModels
 
         public void OnNavigatedFrom(NavigationContext navigationContext) { }
 
-        protected override void OnPropertyChanged(System.ComponentModel.PropertyChangedEventArgs args)
+        protected override void OnPropertyChanged(PropertyChangedEventArgs args)
         {
             base.OnPropertyChanged(args);
 
@@ -275,7 +275,7 @@ namespace VBECS.Module.ConfigureDivisions.ViewModels
         {
             _itemsView = CollectionViewSource.GetDefaultView(_divisions);
             _itemsView.SortDescriptions.Clear();
-            _itemsView.SortDescriptions.Add(new System.ComponentModel.SortDescription("DisplayName", System.ComponentModel.ListSortDirection.Ascending));
+            _itemsView.SortDescriptions.Add(new SortDescription("DisplayName", ListSortDirection.Ascending));
             _itemsView.Filter = item_list_filters;
             ListItemViewModelSelected = get_first_element_from_view();
         }
