@@ -14,7 +14,7 @@ namespace VBECS.Module.VistALinkConnect.Context
 	internal class VistAUserIdentityManager : IVistAUserIdentityManager
 	{
 		private readonly IUserContext _userContext;
-		private readonly IServiceAdapter<IVistALinkService> _visatService;
+		private readonly IServiceAdapter<IVistALinkService> _vistALinkService;
 		private readonly IEventAggregator _eventAggregator;
 		private readonly IUnityContainer _container;
 
@@ -24,17 +24,17 @@ namespace VBECS.Module.VistALinkConnect.Context
 		/// No VistA user identity reference passed outside of VistALinkConnectModule.
 		/// </summary>
 		/// <param name="userContext">User context to hold VistA user identity</param>
-		/// <param name="visatService">VistALink client-side service adapter</param>
+		/// <param name="vistALinkService">VistALink client-side service adapter</param>
 		/// <param name="eventAggregator">For publishing VistALink connection events</param>
 		/// <param name="container">Used for resolving token instance</param>
 		public VistAUserIdentityManager(
 			IUserContext userContext,
-			IServiceAdapter<IVistALinkService> visatService,
+			IServiceAdapter<IVistALinkService> vistALinkService,
 			IEventAggregator eventAggregator,
 			IUnityContainer container)
 		{
 			_userContext = userContext;
-			_visatService = visatService;
+			_vistALinkService = vistALinkService;
 			_eventAggregator = eventAggregator;
 			_container = container;
 		}
@@ -69,7 +69,7 @@ namespace VBECS.Module.VistALinkConnect.Context
 
 		public void RenewToken(string token)
 		{
-			_visatService.ExecuteAsync<AuthenticationTokenDto>(s => s.ReNewToken(token), true);
+			_vistALinkService.ExecuteAsync<AuthenticationTokenDto>(s => s.ReNewToken(token), true);
 		}
 	}
 }
