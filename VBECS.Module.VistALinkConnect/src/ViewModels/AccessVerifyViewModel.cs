@@ -15,7 +15,7 @@ namespace VBECS.Module.VistALinkConnect.ViewModels
         private bool _pivMode;
         private string _access;
         private string _verify;
-        public bool _requestVerifyChange;
+        private bool _requestVerifyChange;
         private VistAServerInfoDto _vistAServerInfo;
 
 
