@@ -154,7 +154,7 @@ namespace VBECS.Module.VistALinkConnect.Service
             var vistAServerInfo = _authService.Execute<VistAServerInfoDto>(s => s.GetServerInfo(vistaInterface.ExternalVistALinkAttributes.EndPoint), true);
             if (vistAServerInfo.Response.HasException)
             {
-                _eventAggregator.GetEvent<AddToastMessageEvent>().Publish(new AddToastMessageEventPayload(new WarningToastMessage(Guid.NewGuid(), "VistALink Connect", "Failed to connect to VistA link server"))); ;
+                _eventAggregator.GetEvent<AddToastMessageEvent>().Publish(new AddToastMessageEventPayload(new WarningToastMessage(Guid.NewGuid(), "VistALink Connect", "Failed to connect to VistA link server")));
                 return false;
             }
 
@@ -163,7 +163,7 @@ namespace VBECS.Module.VistALinkConnect.Service
             //Presence of result with no error indicates successful authentication
             if (token == string.Empty)
             {
-                _eventAggregator.GetEvent<AddToastMessageEvent>().Publish(new AddToastMessageEventPayload(new InformToastMessage(Guid.NewGuid(), "VistALink Connect", "User canceled PIV certificate selection", 5000))); ;
+                _eventAggregator.GetEvent<AddToastMessageEvent>().Publish(new AddToastMessageEventPayload(new InformToastMessage(Guid.NewGuid(), "VistALink Connect", "User canceled PIV certificate selection", 5000)));
                 return false;
             }
 
