@@ -11,7 +11,7 @@ using VBECS.VistALinkRepository.Services;
 namespace VBECS.VistALinkRepository.RepositoryConcrete {
     class DivisionRepository : RepositoryBase, IVistaDivisionRepository {
 
-        private const string AccessionAreasLookupRpcName = "VBECS DIVISION LOOKUP";
+        private const string DivisionsLookupRpcName = "VBECS DIVISION LOOKUP";
         private readonly IVistAUserIdentity _context;
 
 
@@ -20,7 +20,7 @@ namespace VBECS.VistALinkRepository.RepositoryConcrete {
         }
 
         public IEnumerable<VistaDivisionDto> GetDivisions() {
-            var dt = LoadXmlStringIntoSingleDataTable(ExecuteRpc(_context.EndPoint, AccessionAreasLookupRpcName));
+            var dt = LoadXmlStringIntoSingleDataTable(ExecuteRpc(_context.EndPoint, DivisionsLookupRpcName));
             
             foreach (DataRow dtRow in dt.Rows) {
                 yield return load(dtRow);
