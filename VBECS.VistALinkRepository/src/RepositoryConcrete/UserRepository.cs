@@ -71,7 +71,7 @@ namespace VBECS.VistALinkRepository.RepositoryConcrete {
                 }
             } catch(InvalidAccessVerifyException ex) {
                 return new AuthenticationResponceDto(null, new AuthenticationError(AuthenticationErrorEnum.InvalidAccessVerify, ex.Message));
-            } catch(Exceptions.ChangeAccessVerifyException ex) {
+            } catch(ChangeAccessVerifyException ex) {
                 return new AuthenticationResponceDto(null, new AuthenticationError(AuthenticationErrorEnum.ChangeAccessVerify, ex.Message));
             }
         }

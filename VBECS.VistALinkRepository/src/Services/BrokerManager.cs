@@ -68,7 +68,7 @@ namespace VBECS.VistALinkRepository.Services {
                         return rpcBrokerCvAccessVerify.UserInfo;
                     } catch(InvalidAccessVerifyException) {
                         throw;
-                    } catch(Exceptions.ChangeAccessVerifyException) {
+                    } catch(ChangeAccessVerifyException) {
                         throw;
                     } catch(Exception ex) {
                         throw new BusinessException(BusinessExceptionEnum.SystemError, "Failed to authenticate user in VistA: " + ex.Message, ex);
