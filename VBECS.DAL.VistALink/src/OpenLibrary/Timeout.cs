@@ -23,12 +23,12 @@ namespace renrelio.vbecs.DAL.VistALink.OpenLibrary
         /// <summary>
         /// Creates new instance.
         /// </summary>
-        /// <param name="d">Timeout value in milliseconds</param>
-        public Timeout(int d)
+        /// <param name="valueInMilliseconds">Timeout value in milliseconds</param>
+        public Timeout(int valueInMilliseconds)
         {
-            if (!IsValidTimeoutValueInMilliseconds(d, out var outputString)) throw new ArgumentOutOfRangeException("interDNS" + "  Milliseconds", SR.Exceptions.TimeoutSuppliedValueIsInvalid(outputString));
+            if (!IsValidTimeoutValueInMilliseconds(valueInMilliseconds, out var outputString)) throw new ArgumentOutOfRangeException("interDNS" + "  Milliseconds", SR.Exceptions.TimeoutSuppliedValueIsInvalid(outputString));
 
-            _valueInMilliseconds = d;
+            _valueInMilliseconds = valueInMilliseconds;
         }
         #endregion
 
@@ -39,21 +39,21 @@ namespace renrelio.vbecs.DAL.VistALink.OpenLibrary
         /// <summary>
         /// Parses a string that contains timeout value in seconds and returns an instance of the <b>Timeout</b> class
         ///  </summary>
-        /// <param name="d">A string that contains a timeout value in seconds</param>
+        /// <param name="timeoutInSecondsString">A string that contains a timeout value in seconds</param>
         /// <returns>An instance of the <b>Timeout</b> class</returns>
-        public static Timeout ParseStringInSeconds(string d)
+        public static Timeout ParseStringInSeconds(string timeoutInSecondsString)
         {
-            if (d == null)
+            if (timeoutInSecondsString == null)
             {
                 throw new ArgumentNullException("interDNS" + "  Seconds", SR.Exceptions.TimeoutInputStringIsNull());
             }
 
-            if (!IsValidTimeoutInSecondsString(d, out var errorString))
+            if (!IsValidTimeoutInSecondsString(timeoutInSecondsString, out var errorString))
             {
                 throw new StringParseException(SR.Exceptions.TimeoutSuppliedValueIsInvalid(errorString));
             }
 
-            return new Timeout(checked(Convert.ToInt32(d) * MsMultiplier));
+            return new Timeout(checked(Convert.ToInt32(timeoutInSecondsString) * MsMultiplier));
         }
         #endregion
 
