@@ -102,7 +102,7 @@ namespace renrelio.vbecs.DAL.VistALink.OpenLibrary
             }
             catch (OverflowException)
             {
-                errorMessage = SR.Exceptions.TimeoutValueInInputStringIsTooLarge(System.Int32.MaxValue);
+                errorMessage = SR.Exceptions.TimeoutValueInInputStringIsTooLarge(Int32.MaxValue);
                 return (false);
             }
 
@@ -111,9 +111,9 @@ namespace renrelio.vbecs.DAL.VistALink.OpenLibrary
                 return (false);
             }
 
-            if ((Convert.ToDouble(n) * Convert.ToDouble(MsMultiplier)) >= Convert.ToDouble(System.Int32.MaxValue))
+            if ((Convert.ToDouble(n) * Convert.ToDouble(MsMultiplier)) >= Convert.ToDouble(Int32.MaxValue))
             {
-                errorMessage = SR.Exceptions.TimeoutInputStringSecondsValueIsTooLarge(Convert.ToInt32(Convert.ToDouble(System.Int32.MaxValue) / Convert.ToDouble(MsMultiplier)));
+                errorMessage = SR.Exceptions.TimeoutInputStringSecondsValueIsTooLarge(Convert.ToInt32(Convert.ToDouble(Int32.MaxValue) / Convert.ToDouble(MsMultiplier)));
                 return (false);
             }
 
